@@ -6,7 +6,6 @@ using CYRINO.CORE.Entities;
 using CYRINO.CORE.Utilities;
 using System.Collections.Generic;
 using System.Linq;
-using CYRINO.CORE.Interfaces;
 
 
 namespace CYRINO.CORE.BLL

@@ -398,6 +398,11 @@ namespace CYRINO.CORE.DAL
             LogMessage(ex.Message, ex.Source, "Error", logData, StringFunction.GetStringFromJSON(ex), CFD: "T1=Exception");
         }
 
+        public static void LogMessage(string sMsg, string logCategory, string rptContents)
+        {
+            LogMessage(sMsg, logCategory, "Information", rptContents);
+        }
+
         public static void LogMessage(string sMsg, string sModule, string sStatus, object logData, object T1 = null, object T2 = null, object T3 = null, string CFD = null)
         {
             // Object arguments are serialised to JSON first, then passed to the string overload.

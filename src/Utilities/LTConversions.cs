@@ -6,7 +6,7 @@ namespace CYRINO.CORE.Utilities
     /// <summary>
     /// Methods suitable for conversion from one type to another.
     /// </summary>
-    public class LTConversions
+    public static class LTConversions
     {
         /// <summary>
         /// Turns a string into a date time. Faster than Convert.ToDateTime (no try/catch statement like-so)
@@ -14,7 +14,7 @@ namespace CYRINO.CORE.Utilities
         /// </summary>
         /// <param name="s"></param>
         /// <returns>DateTime if valid date, otherwise returns DateTime.Minvalue</returns>
-        public static DateTime ToDateTime(string s)
+        public static DateTime ToDateTime(this string s)
         {
             DateTime outDateTime;
             // On failure outDateTime is DateTime.MinValue. Parsing follows the current culture.
@@ -61,7 +61,7 @@ namespace CYRINO.CORE.Utilities
             return returnValue;
         }
 
-        public static bool ToBoolean(string s)
+        public static bool ToBoolean(this string s)
         {
             bool boolResult = false;
             // Throws on null. The "1" and "0" checks run before the case-insensitive words.
@@ -86,7 +86,7 @@ namespace CYRINO.CORE.Utilities
         /// </summary>
         /// <param name="o"></param>
         /// <returns></returns>
-        public static decimal ToDecimal(string o)
+        public static decimal ToDecimal(this string o)
         {
             decimal returnValue = new decimal();
             try
@@ -154,7 +154,7 @@ namespace CYRINO.CORE.Utilities
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static int ToInt32(string value)
+        public static int ToInt32(this string value)
         {
             int returnValue = 0;
             Int32.TryParse(value, out returnValue);

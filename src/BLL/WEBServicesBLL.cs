@@ -1,0 +1,28 @@
+using CYRINO.CORE.LTLicenceService;
+
+namespace CYRINO.CORE.BLL
+{
+    /// <summary>
+    /// Calls to the licence web service. The endpoint address comes from the
+    /// system.serviceModel client configuration of the calling application.
+    /// </summary>
+    public class WEBServicesBLL
+    {
+        /// <summary>
+        /// Returns the rules as the JSON text of a List of IntegrationRulesListEntity. A service
+        /// fault is thrown to the caller.
+        /// </summary>
+        public static string GetFTPIntegrationRules(string companyID, string companyName, string integrationCode)
+        {
+            LicenceSoapClient client = new LicenceSoapClient();
+            try
+            {
+                return client.GetFTPIntegrationRules(companyID, companyName, integrationCode);
+            }
+            finally
+            {
+                client.Abort();
+            }
+        }
+    }
+}
