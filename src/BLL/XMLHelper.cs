@@ -114,7 +114,7 @@ namespace CYRINO.CORE.BLL
 
             try
             {
-                xdoc.Load (xml);
+                xdoc.LoadXml(xml);
             }
             catch (Exception ex)
             {
