@@ -46,10 +46,10 @@ namespace DevExpress.Web
             return items == null ? new List<object>() : items.Cast<object>().ToList();
         }
 
-        // A missing field or a database null gives null.
+        // A database null gives null; a field the row does not have throws ArgumentException.
         public static object Field(object row, string fieldName)
         {
-            if (row == null || string.IsNullOrEmpty(fieldName))
+            if (row == null)
             {
                 return null;
             }
@@ -57,14 +57,19 @@ namespace DevExpress.Web
             var dataRow = row as DataRow;
             if (dataRow != null)
             {
-                value = dataRow.Table.Columns.Contains(fieldName) ? dataRow[fieldName] : null;
+                value = dataRow.Table.Columns.Contains(fieldName ?? "") ? dataRow[fieldName] : NoField(fieldName);
             }
             else
             {
-                PropertyDescriptor property = TypeDescriptor.GetProperties(row).Find(fieldName, true);
-                value = property == null ? null : property.GetValue(row);
+                PropertyDescriptor property = TypeDescriptor.GetProperties(row).Find(fieldName ?? "", true);
+                value = property == null ? NoField(fieldName) : property.GetValue(row);
             }
             return value is DBNull ? null : value;
+        }
+
+        private static object NoField(string fieldName)
+        {
+            throw new ArgumentException("A field or property with the name '" + fieldName + "' was not found in the data source.", "fieldName");
         }
 
         // One field name gives its value, several give an object[].

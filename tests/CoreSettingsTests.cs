@@ -1,0 +1,127 @@
+using System;
+using System.Configuration;
+using System.IO;
+using CYRINO.CORE.BLL;
+using CYRINO.CORE.DAL;
+using CYRINO.CORE.Utilities;
+using Xunit;
+
+namespace CYRINO.CORE.Tests
+{
+    /// <summary>
+    /// J2: settings and the connection string; J3: logging to LT_SYS_Log and to the daily file.
+    /// </summary>
+    public class CoreSettingsTests
+    {
+        [Fact]
+        public void ConfiguredConnectionIsDecryptedAndItsPartsRead()
+        {
+            string stored = ConfigurationManager.ConnectionStrings["LinkConnection"].ConnectionString;
+            Assert.Equal(stored, AppConfig.GetConnectionString());
+            Assert.Equal(BaseDAL.GetEncryptedSqlPassKey(), BaseDAL.GetConnectionStringProperties(stored, "PWD"));
+            Assert.Equal(BaseDAL.GetSqlPassKey(), BaseDAL.GetConnectionStringValues("password"));
+            Assert.Equal("AppAdmin", BaseDAL.GetConnectionStringValues("uid"));
+            Assert.Equal("cyrino", BaseDAL.GetConnectionStringValues("LinkConnection", "Initial Catalog"));
+            Assert.Equal("127.0.0.1,5432", BaseDAL.GetConnectionStringBuilder().DataSource);
+            Assert.Equal("", BaseDAL.GetConnectionStringValues("port"));
+            Assert.Throws<NullReferenceException>(() => BaseDAL.GetDecryptedConnectionString("NoSuchConnection"));
+            Assert.Equal("", BaseDAL.ReadConfig("NoSuchKey"));
+            Assert.Equal(30, BaseDAL.GetCommandTimeout());
+            Assert.Equal(45, BaseDAL.GetDataViewCommandTimeout());
+            Assert.Equal("cyrino", UtilityDAL.ExecuteSQLStringCommand("SELECT DB_NAME() AS result"));
+        }
+
+        [Fact]
+        public void WrittenSettingAndConnectionStringWorkAtTheNextStart()
+        {
+            // Under the test runner the "exe" configuration is the test assembly's own .dll.config. Mono's
+            // RefreshSection does not reload it in this process, so a new application domain reads what was written.
+            string file = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath;
+            string saved = File.ReadAllText(file);
+            string written = Path.Combine(Path.GetTempPath(), "core-" + Core.Key() + ".config");
+            try
+            {
+                AppConfig.WriteConfig("DataViewCommandTimeout", "1");
+                Assert.Throws<NullReferenceException>(() => AppConfig.WriteConfig("NoSuchKey", "1"));
+                BaseDAL.UpdateConnectionString("127.0.0.1,5432", "cyrino", "POS");
+                File.Copy(file, written);
+            }
+            finally
+            {
+                File.WriteAllText(file, saved);
+            }
+            AppDomain domain = AppDomain.CreateDomain("core-config", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = written });
+            try
+            {
+                Assert.Contains("password=" + BaseDAL.GetEncryptedSqlPassKey() + ";", File.ReadAllText(written));
+                domain.DoCallBack(ReadWrittenConfiguration);
+                Assert.Equal("1|30|Contoso Systems - Point of Sales|Contoso Systems - Point of Sales", domain.GetData("result"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(written);
+            }
+        }
+
+        private static void ReadWrittenConfiguration()
+        {
+            AppDomain.CurrentDomain.SetData("result", string.Join("|", AppConfig.ReadConfig("DataViewCommandTimeout"), BaseDAL.GetDataViewCommandTimeout(),
+                BaseDAL.GetConnectionStringValues("application"), UtilityDAL.ExecuteSQLStringCommand("SELECT current_setting('application_name') AS result")));
+        }
+
+        [Fact]
+        public void MessagesGoToTheLogTableAndTheDailyFile()
+        {
+            string message = "core log " + Core.Key();
+            // Outside ASP.NET the file is Application.StartupPath\Content\Logs\LinkPOS_yyyyMMdd.txt (the folder must exist).
+            string folder = Path.Combine(Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]), "Content", "Logs");
+            bool made = !Directory.Exists(folder);
+            Directory.CreateDirectory(folder);
+            try
+            {
+                BaseDAL.LogMessage(message, "CoreTests", "Warning", "data 'quoted'", T1: "t1", CFD: "cfd", sourceReference: "ref");
+                Assert.Equal("CoreTests|Warning|data 'quoted'|t1|cfd|ref|0|" + Environment.UserName + "|" + Environment.MachineName,
+                    TestDb.Scalar("SELECT concat_ws('|', Module, Status, LogData, T1, CFD, SourceReference, Consolidate, UserName, MachineName) FROM LT_SYS_Log WHERE Message = @p0", message));
+                string text = File.ReadAllText(Path.Combine(folder, "LinkPOS_" + DateTime.Now.ToString("yyyyMMdd") + ".txt"));
+                Assert.Contains(" Module: CoreTests Status: Warning Message: " + message + Environment.NewLine + "data 'quoted'" + Environment.NewLine, text);
+
+                BaseDAL.LogMessage(new InvalidOperationException(message + " failed"), "context");
+                Assert.Equal("Error|context|T1=Exception|1", TestDb.Scalar("SELECT concat_ws('|', Status, LogData, CFD, CAST(T1 LIKE '%' || Message || '%' AS integer)) FROM LT_SYS_Log WHERE Message = @p0", message + " failed"));
+
+                BaseDAL.LogEvent(message + " event", DateTime.Now.AddMinutes(-3), "CoreTests");
+                Assert.StartsWith("'<b>Event Log</b> " + message + " event <b>Start</b>: ", (string)TestDb.Scalar("SELECT Message FROM LT_SYS_Log WHERE Message LIKE '%' || @p0 || '%'", message + " event"));
+
+                DateTime start = (DateTime)TestDb.Scalar("SELECT localtimestamp");
+                LTBaseWebBLL.LogMessage(message + " web", "CoreWeb", "Information");
+                LTBaseWebBLL.LogMessage(new Exception("Thread was being aborted."));
+                Assert.Equal("CoreWeb", TestDb.Scalar("SELECT Module FROM LT_SYS_Log WHERE Message = @p0", message + " web"));
+                Assert.Equal(0L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_Log WHERE Message = 'Thread was being aborted.' AND LogDate >= @p0", start));
+            }
+            finally
+            {
+                TestDb.Execute("DELETE FROM LT_SYS_Log WHERE Message LIKE '%' || @p0 || '%'", message);
+                if (made)
+                    Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
+
+        [Fact]
+        public void FailedStatementIsLoggedUnlessAskedNotTo()
+        {
+            string table = "core_missing_" + Core.Key();
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => UtilityDAL.ExecuteSQLStringCommand("SELECT x AS result FROM " + table));
+                Assert.Equal("", UtilityDAL.ExecuteSQLStringCommand("SELECT x AS result FROM " + table + "_quiet", raiseError: false, logMessage: false));
+                Assert.Equal("", UtilityDAL.ExecuteSQLStringCommand("SELECT x AS result FROM " + table + "_kept", raiseError: false));
+                Assert.Equal("Error,Error", TestDb.Scalar("SELECT string_agg(Status, ',') FROM LT_SYS_Log WHERE Message LIKE '%' || @p0 || '%'", table));
+                Assert.Equal(0L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_Log WHERE Message LIKE '%' || @p0 || '%'", table + "_quiet"));
+            }
+            finally
+            {
+                TestDb.Execute("DELETE FROM LT_SYS_Log WHERE Message LIKE '%' || @p0 || '%'", table);
+            }
+        }
+    }
+}

@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using CYRINO.CORE.BLL;
+using CYRINO.CORE.Entities;
+using Quartz;
+using Quartz.Impl;
+using Xunit;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
+namespace CYRINO.CORE.Tests
+{
+    /// <summary>
+    /// Done once when the test assembly loads, for two things Mono does unlike .NET on Windows:
+    /// * the first touch of System.Web outside ASP.NET hosting (BaseDAL.LogMessageFile calls
+    ///   HostingEnvironment.MapPath) swaps the configuration system for System.Web's, which does not read
+    ///   the test assembly's config, so every setting read after the first log line would be lost: let
+    ///   System.Web make its swap now, then put the client one back (not inside the ASP.NET host);
+    /// * Application.DoEvents (FTPManagerBLL.PublishFile) needs an X display: the one .ci/ftp.sh starts.
+    /// </summary>
+    internal static class MonoHost
+    {
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Prepare()
+        {
+            FieldInfo field = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            ConfigurationManager.AppSettings.Get("DefaultConnection");
+            object client = field?.GetValue(null);
+            System.Web.Hosting.HostingEnvironment.MapPath("~/");
+            if (client != null && System.Web.HttpRuntime.AppDomainAppVirtualPath == null)
+                field.SetValue(null, client);
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
+                Environment.SetEnvironmentVariable("DISPLAY", ":99");
+        }
+    }
+
+    /// <summary>
+    /// The scheduled maintenance job and the backup FTP uploads (J16), against the FTP server that
+    /// .ci/ftp.sh starts and the refusing licence service stand-in.
+    /// </summary>
+    [Collection("Files")]
+    public class MaintenanceTests : IDisposable
+    {
+        public const string FtpAddress = "ftp://127.0.0.1:2121";
+        public const string FtpUser = "ftpuser";
+        public const string FtpPassword = "ftppass";
+        public const string FtpFolder = "/tmp/cyrino-ftp";
+        private static readonly string[] Folders = { "App_Data/Attachments", "App_Data/UploadTemp", "Content/Attachments", "Content/Temp", "Content/Logs" };
+
+        private readonly string key = Guid.NewGuid().ToString("N").Substring(0, 10);
+        private readonly string dir;
+        private readonly string company;
+
+        public MaintenanceTests()
+        {
+            dir = Path.Combine("/tmp/cyrino-tests", "maint-" + key);
+            company = "F" + key;
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            TestDb.Execute("DELETE FROM LT_SYS_DatabaseBackupLog WHERE ProcessSource = @p0", key);
+            TestDb.Execute("DELETE FROM LT_SYS_FTPUpload WHERE FileName LIKE @p0", "%" + key + "%");
+            TestDb.Execute("DELETE FROM LT_SYS_ModuleConfiguration WHERE SourceID IN (SELECT ID FROM LT_SYS_Configuration_vw WHERE CompanyID = @p0)", company);
+            TestDb.Execute("DELETE FROM LT_SYS_ConfigurationMaster WHERE CompanyID = @p0", company);
+            Directory.Delete(dir, true);
+            foreach (string file in Directory.GetFiles(FtpFolder, "*" + key + "*"))
+                File.Delete(file);
+        }
+
+        private string BackupFile(string name, int size)
+        {
+            string path = Path.Combine(dir, name);
+            if (size >= 0)
+                File.WriteAllBytes(path, Enumerable.Range(0, size).Select(i => (byte)(i % 251)).ToArray());
+            return path;
+        }
+
+        private Guid BackupRow(string path, int ftpUpload, int ftpCustom)
+        {
+            return (Guid)TestDb.Scalar("INSERT INTO LT_SYS_DatabaseBackupLog (CompanyID, ServerName, DatabaseName, Filename, FullFilename, Status, FTPUpload, FTPCustom, ProcessSource, SourceReference) "
+                + "VALUES (@p0, 'SRV', 'cyrino', @p1, @p2, 'Waiting for FTP Upload', @p3, @p4, @p5, 'J16') RETURNING ID", company, Path.GetFileName(path), path, ftpUpload, ftpCustom, key);
+        }
+
+        // Status|FTPUpload|FTPCustom|custom upload date set
+        private static string Row(Guid id)
+        {
+            return (string)TestDb.Scalar("SELECT Status || '|' || FTPUpload || '|' || FTPCustom || '|' || (FTPCustomDate IS NOT NULL) FROM LT_SYS_DatabaseBackupLog WHERE ID = @p0", id);
+        }
+
+        // The company's "System.DatabaseBackup.FTPUploadCustom" rule and its module settings.
+        private void CustomFTPRule(string value, string password)
+        {
+            TestDb.Execute("WITH m AS (INSERT INTO LT_SYS_ConfigurationMaster (ApplicationName, CompanyID) VALUES ('LinkWeb', @p0) RETURNING ID), "
+                + "d AS (INSERT INTO LT_SYS_ConfigurationDetail (ConfigurationMasterID, ModuleID) SELECT ID, 'System' FROM m RETURNING ID), "
+                + "r AS (INSERT INTO LT_SYS_ConfigurationRule (ConfigurationDetailID, RuleCode, Value) SELECT ID, 'System.DatabaseBackup.FTPUploadCustom', @p1 FROM d RETURNING ID) "
+                + "INSERT INTO LT_SYS_ModuleConfiguration (ApplicationName, ModuleName, SourceID, Flag, Value) SELECT 'LinkWeb', 'System.DatabaseBackup', r.ID, v.f, v.v FROM r, "
+                + "(VALUES ('CustomFTP.Address', @p2), ('CustomFTP.Username', @p3), ('CustomFTP.Password', @p4), ('CustomFTP.UsePassiveMode', 'true')) v(f, v)",
+                company, value, FtpAddress, FtpUser, password);
+        }
+
+        private static string Remote(string fileName)
+        {
+            return Directory.GetFiles(FtpFolder, "*_SRV_" + fileName).SingleOrDefault();
+        }
+
+        [Fact]
+        public void ScheduledMaintenanceJobCleansFoldersAndUploadsCustomBackups()
+        {
+            DateTime start = DateTime.Now.AddSeconds(-1);
+            foreach (string folder in Folders)
+            {
+                Directory.CreateDirectory(Path.Combine(dir, folder));
+                File.WriteAllText(Path.Combine(dir, folder, "new.txt"), "new");
+                File.WriteAllText(Path.Combine(dir, folder, "old.txt"), "old");
+                File.SetLastWriteTime(Path.Combine(dir, folder, "old.txt"), DateTime.Now.AddDays(-2));
+            }
+            CustomFTPRule("Y", FtpPassword);
+            string backup = BackupFile("db_" + key + ".bak", 20000);
+            Guid custom = BackupRow(backup, 0, 1);
+            Guid central = BackupRow(BackupFile("central_" + key + ".bak", 10), 1, 0);
+
+            IScheduler scheduler = new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", "Maintenance" + key }, { "quartz.threadPool.threadCount", "1" } }).GetScheduler().Result;
+            IJobDetail job = JobBuilder.Create<ScheduledMaintenanceJob>().WithIdentity("maintenance", key)
+                .UsingJobData("ApplicationStartupPath", dir).UsingJobData("ProcessSource", key).UsingJobData("ApplicationName", "LinkWeb").Build();
+            scheduler.ScheduleJob(job, TriggerBuilder.Create().StartNow().Build()).Wait();
+            scheduler.Start().Wait();
+            for (int i = 0; i < 600 && scheduler.CheckExists(job.Key).Result; i++)
+                Thread.Sleep(100);
+            scheduler.Shutdown(true).Wait();
+
+            foreach (string folder in Folders)
+            {
+                Assert.False(File.Exists(Path.Combine(dir, folder, "old.txt")), folder);
+                Assert.True(File.Exists(Path.Combine(dir, folder, "new.txt")), folder);
+            }
+            Assert.Equal(File.ReadAllBytes(backup), File.ReadAllBytes(Remote(Path.GetFileName(backup))));
+            Assert.Equal("Completed|0|0|true", Row(custom));
+            // The central batch asks the licence service for its FTP rules; the stand-in refuses.
+            Assert.Equal("Waiting for FTP Upload|1|0|false", Row(central));
+            Assert.Null(Remote("central_" + key + ".bak"));
+            Assert.NotEqual(0L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_Log WHERE Message LIKE '%refused%' AND LogDate >= @p0", start));
+        }
+
+        [Fact]
+        public void CustomItemsAreClearedWithoutUploadWhenNotAllowed()
+        {
+            // Company rule not "Y": skipped; the row also waiting for the central upload keeps its status.
+            CustomFTPRule("N", FtpPassword);
+            Guid notEnabled = BackupRow(BackupFile("n_" + key + ".bak", 10), 1, 1);
+            FTPManagerBLL.ProcessDatabaseBackupFTPJob(key);
+            Assert.Equal("Waiting for FTP Upload|1|0|false", Row(notEnabled));
+
+            // The upload fails (login refused): only logged, the flag is cleared all the same.
+            TestDb.Execute("UPDATE LT_SYS_ConfigurationRule SET Value = 'Y' WHERE ID IN (SELECT ID FROM LT_SYS_Configuration_vw WHERE CompanyID = @p0)", company);
+            TestDb.Execute("UPDATE LT_SYS_ModuleConfiguration SET Value = 'wrong' WHERE Flag = 'CustomFTP.Password' AND SourceID IN (SELECT ID FROM LT_SYS_Configuration_vw WHERE CompanyID = @p0)", company);
+            Guid failed = BackupRow(BackupFile("f_" + key + ".bak", 10), 0, 1);
+            FTPManagerBLL.ProcessDatabaseBackupFTPJob(key);
+            Assert.Equal("Completed|0|0|false", Row(failed));
+
+            // AllowCustomFTP not "yes" in the host's settings: every custom flag is cleared.
+            TestDb.Execute("UPDATE LT_SYS_ModuleConfiguration SET Value = @p1 WHERE Flag = 'CustomFTP.Password' AND SourceID IN (SELECT ID FROM LT_SYS_Configuration_vw WHERE CompanyID = @p0)", company, FtpPassword);
+            Guid disabled = BackupRow(BackupFile("d_" + key + ".bak", 10), 0, 1);
+            string config = Path.Combine(dir, "off.config");
+            File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
+                .Replace("</appSettings>", "<add key=\"AllowCustomFTP\" value=\"no\" /></appSettings>"));
+            AppDomain domain = AppDomain.CreateDomain("CustomFTPOff", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            domain.SetData("ProcessSource", key);
+            domain.DoCallBack(RunBackupJob);
+            Assert.Equal("Completed|0|0|false", Row(disabled));
+            Assert.Empty(Directory.GetFiles(FtpFolder, "*" + key + "*"));
+        }
+
+        private static void RunBackupJob()
+        {
+            FTPManagerBLL.ProcessDatabaseBackupFTPJob((string)AppDomain.CurrentDomain.GetData("ProcessSource"));
+        }
+
+        private FileManagerEntity Item(Guid id, string path, string command, string password = FtpPassword)
+        {
+            return new FileManagerEntity { ID = id.ToString(), FTPAddress = FtpAddress, FTPUsername = FtpUser, FTPPassword = password, UsePassiveMode = true,
+                UploadLimitPerCustomer = int.MaxValue, UploadLimitPerFile = 10, FileNameAndPath = path, FileName = "LIC_SRV_" + Path.GetFileName(path), Command = command, SourceReference = "J16" };
+        }
+
+        [Fact]
+        public void ProcessFTPItemsUploadsThenDeletesByRename()
+        {
+            string path = BackupFile("up_" + key + ".bak", 1100000);
+            Guid id = BackupRow(path, 1, 0);
+            FileManagerEntity item = Item(id, path, "Upload");
+            FTPManagerBLL.ProcessFTPItems(item);
+            Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(Path.Combine(FtpFolder, item.FileName)));
+            Assert.Equal("Completed|0|0|false", Row(id));
+            Assert.Equal(1, TestDb.Scalar("SELECT FileSizeMB FROM LT_SYS_FTPUpload WHERE FileName = @p0", item.FileName));
+
+            item.Command = "delete";
+            FTPManagerBLL.ProcessFTPItems(item);
+            Assert.True(File.Exists(Path.Combine(FtpFolder, item.FileName + "_Deleted")));
+            Assert.False(File.Exists(Path.Combine(FtpFolder, item.FileName)));
+            Assert.Equal("Deleted|0|0|false", Row(id));
+            Assert.Null(TestDb.Scalar("SELECT FileSizeMB FROM LT_SYS_FTPUpload WHERE FileName = @p0", item.FileName));
+
+            // The file is already gone from the server: the delete still counts as done.
+            TestDb.Execute("UPDATE LT_SYS_DatabaseBackupLog SET Status = 'Waiting for FTP Delete' WHERE ID = @p0", id);
+            FTPManagerBLL.ProcessFTPItems(item);
+            Assert.Equal("Deleted|0|0|false", Row(id));
+        }
+
+        [Theory]
+        [InlineData("Upload", 2100000, 1, int.MaxValue, FtpPassword, "FTP Upload Failed")] // 2 MB over the 1 MB per file
+        [InlineData("Upload", 10, 10, -1, FtpPassword, "FTP Upload Failed")]               // usage over the per-customer limit
+        [InlineData("Upload", -1, 10, int.MaxValue, FtpPassword, "FTP Upload Failed")]      // the file is missing
+        [InlineData("Upload", 10, 10, int.MaxValue, "wrong", "FTP Upload Failed")]          // the server refuses the login
+        [InlineData("Copy", 10, 10, int.MaxValue, FtpPassword, "Invalid Command - Copy")]
+        public void ProcessFTPItemsMarksTheRowWhenItCannotUpload(string command, int size, int perFile, int perCustomer, string password, string status)
+        {
+            string path = BackupFile("x_" + key + ".bak", size);
+            Guid id = BackupRow(path, 1, 0);
+            FileManagerEntity item = Item(id, path, command, password);
+            item.UploadLimitPerFile = perFile;
+            item.UploadLimitPerCustomer = perCustomer;
+            FTPManagerBLL.ProcessFTPItems(item);
+            Assert.Equal(status + "|0|0|false", Row(id));
+            Assert.False(File.Exists(Path.Combine(FtpFolder, item.FileName)));
+        }
+    }
+}

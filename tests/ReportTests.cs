@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Web.UI.WebControls;
+using CYRINO.CORE.BLL;
+using CYRINO.CORE.DAL;
+using CYRINO.CORE.Entities;
+using DevExpress.Web;
+using MimeKit;
+using Quartz;
+using Quartz.Impl;
+using Xunit;
+
+namespace CYRINO.CORE.Tests
+{
+    /// <summary>
+    /// J14 reports and their e-mail queue, J15 the report e-mail scheduler job in a real Quartz
+    /// scheduler. Each test keeps to its own key (company, process source, report description).
+    /// </summary>
+    public class ReportTests
+    {
+        // An e-mail select script of two recipients with every column the readers ask for (quoted
+        // aliases keep their case on PostgreSQL).
+        private static string Script()
+        {
+            var blank = new[] { "EmailCC", "EmailBCC", "Status", "AttachmentSourcePrimaryKey", "AttachmentReference", "AttachmentDescription",
+                "AttachmentModuleName", "AttachmentApplicationName", "AttachmentFileDescription" }.Concat(Enumerable.Range(4, 12).Select(i => "FLD" + i.ToString("00")));
+            return "SELECT t.id AS \"ID\", t.mail AS \"EmailTo\", '<p>Dear {@FLD02}</p>' AS \"EmailBody\", '{@CompanyID}' AS \"EmailSourceReference\", "
+                + "t.id AS \"EmailRecipientReference\", '{@UserName}' AS \"UserID\", true AS \"AllowSelect\", CAST('{@DateFrom}' AS timestamp) AS \"DateFrom\", "
+                + "NULL AS \"DateTo\", '{@FLD01}' AS \"FLD01\", '{@FLD02}' AS \"FLD02\", '{@FLD03}' AS \"FLD03\", "
+                + string.Join(", ", blank.Select(c => "'' AS \"" + c + "\""))
+                + " FROM (VALUES ('1', 'ann@cyrino.test'), ('2', 'bob@cyrino.test')) AS t(id, mail)";
+        }
+
+        /// <summary>A LinkWeb report "Sales-key[-n].rpt" with FLD01 and FLD02 active, FLD03 not, and its default e-mail setup.</summary>
+        private static string Report(string key, string name, string dataScript)
+        {
+            string id = (string)TestDb.Scalar(@"INSERT INTO LT_SYS_Reports (ReportName, ReportDescription, MODULE, DateFrom, UserID, CompanyID_Active,
+                FLD01_Active, FLD01_TAG, FLD02_Active, FLD02_TAG, FLD02_Type, FLD02_Script, FLD03_TAG)
+                VALUES (@p0, @p1, 'LinkWeb', 1, 1, 1, 1, 'Region', 1, 'Rep', 2, 'SELECT ''S'' AS ID, ''Smith'' AS DESCRIPTION', 'Branch') RETURNING ID",
+                name + ".rpt", "Sales " + key);
+            TestDb.Execute("INSERT INTO LT_SYS_ReportEmailSetup (ReportID, Description, DataScript, IsDefault) VALUES (@p0, 'Customers', @p1, 1)", id, dataScript);
+            return id;
+        }
+
+        private static string QueueEmail(string key, string controlId, string reportId)
+        {
+            TestDb.Execute("INSERT INTO LT_SYS_ReportEmailControl (ID, CompanyID, ReportID, EmailSubject, ProcessSource) VALUES (@p0, @p1, @p2, @p3, @p1)",
+                controlId, key, reportId, "Sales " + key);
+            return (string)TestDb.Scalar(@"INSERT INTO LT_SYS_ReportEmail (ReportEmailControlID, UserName, EmailTo, EmailCC, EmailBCC, EmailBody, FLD01, FLD02, DateFrom)
+                VALUES (@p0, 'jdoe', 'ann@cyrino.test', '', '', '<p>Sales</p>', 'North', 'Smith', '2026-01-01') RETURNING ID", controlId);
+        }
+
+        private static string Folder(string name)
+        {
+            return Directory.CreateDirectory(Path.Combine("/tmp/cyrino-tests", name)).FullName;
+        }
+
+        private static async Task RunScheduler(string key, string reportPath, string attachmentPath)
+        {
+            IScheduler scheduler = await new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", "Reports" + key }, { "quartz.threadPool.threadCount", "1" } }).GetScheduler();
+            var map = new JobDataMap { { "ReportPath", reportPath }, { "AttachmentPath", attachmentPath }, { "ApplicationName", "LinkWeb" }, { "ProcessSource", key } };
+            IJobDetail job = JobBuilder.Create<ReportEmailSchedulerBLL>().UsingJobData(map).Build();
+            await scheduler.ScheduleJob(job, TriggerBuilder.Create().StartNow().Build());
+            await scheduler.Start();
+            for (int i = 0; i < 600 && await scheduler.CheckExists(job.Key); i++)
+                await Task.Delay(100);
+            await scheduler.Shutdown(true);
+        }
+
+        private static void Clean(string key)
+        {
+            TestDb.Execute(@"DELETE FROM LT_SYS_ReportEmail WHERE ReportEmailControlID IN (SELECT c.ID FROM LT_SYS_ReportEmailControl c
+                    JOIN LT_SYS_Reports r ON r.ID = c.ReportID WHERE r.ReportDescription = 'Sales ' || @p0);
+                DELETE FROM LT_SYS_ReportEmailControl WHERE ReportID IN (SELECT ID FROM LT_SYS_Reports WHERE ReportDescription = 'Sales ' || @p0);
+                DELETE FROM LT_SYS_ReportSchedule WHERE CompanyID = @p0;
+                DELETE FROM LT_SYS_AttachmentFromReports WHERE CompanyID = @p0;
+                DELETE FROM LT_SYS_Attachments WHERE SourcePrimaryKey = @p0;
+                DELETE FROM LT_SYS_ReportEmailSetup WHERE ReportID IN (SELECT ID FROM LT_SYS_Reports WHERE ReportDescription = 'Sales ' || @p0);
+                DELETE FROM LT_SYS_Reports WHERE ReportDescription = 'Sales ' || @p0", key);
+            Mail.Clean(key);
+        }
+
+        [Fact]
+        public void ReportWithTwoActiveFieldsFillsItsSelectScriptAndQueuesItsEmails()
+        {
+            string key = Mail.NewKey();
+            Mail.Rules(key, "Live", "tester@cyrino.test");
+            string reportId = Report(key, "Sales-" + key, Script());
+            try
+            {
+                var schedule = new ReportScheduleEntity { CompanyID = key, UserID = "u1", UserName = "jdoe", EmailSubject = "Sales " + key, DateFrom = new DateTime(2026, 1, 1),
+                    FieldValues = new FieldValueEntity { FLD01 = "North", FLD02 = "Smith", FLD03 = "Central" } };
+                ReporterEntity rpt = ReporterDAL.GetReportEntity("LinkWeb", key, "jdoe", reportId);
+                ReportParameterValuesEntity rpv = ReporterBLL.TransformReportScheduleProcessListToRPV(schedule);
+                string script = ReporterBLL.FormatEmailSelectScript(rpt, rpv);
+                Assert.Equal("live", rpt.EmailMode);
+                Assert.Contains("'jdoe' AS \"UserID\"", script);
+                Assert.Contains("CAST('2026-01-01 00:00:00' AS timestamp)", script);
+                Assert.Contains("'North' AS \"FLD01\", 'Smith' AS \"FLD02\", '{@FLD03}' AS \"FLD03\"", script);
+
+                EmailReportsBLL.QueueEmails(rpt, ReporterDAL.GetReportEmailDataList(script), schedule, rpv);
+                Assert.Equal("Sales " + key + "|ann@cyrino.test|North|Smith|-|<p>Dear Smith</p>|jdoe|2026-01-01;Sales " + key + "|bob@cyrino.test|North|Smith|-|<p>Dear Smith</p>|jdoe|2026-01-01",
+                    TestDb.Scalar(@"SELECT string_agg(concat_ws('|', c.EmailSubject, e.EmailTo, e.FLD01, e.FLD02, COALESCE(e.FLD03, '-'), e.EmailBody, e.UserName, e.DateFrom::date), ';' ORDER BY e.EmailTo)
+                        FROM LT_SYS_ReportEmail e JOIN LT_SYS_ReportEmailControl c ON c.ID = e.ReportEmailControlID WHERE c.ReportID = @p0 AND e.Status = 'Queued'", reportId));
+            }
+            finally
+            {
+                Clean(key);
+            }
+        }
+
+        [Fact]
+        public async Task SchedulerSendsQueuedReportEmailWithItsPdfAndPendingNotifications()
+        {
+            string key = Mail.NewKey();
+            string reports = Folder("reports-" + key), attachments = Folder("pdf-" + key);
+            File.WriteAllText(Path.Combine(reports, "Sales-" + key + ".rpt"), "");
+            Mail.Rules(key, "Live", "tester@cyrino.test");
+            string emailId = QueueEmail(key, key + "-1", Report(key, "Sales-" + key, Script()));
+            string notificationId = Mail.Notification(key, "carl@cyrino.test", "", "", null, "Reminder " + key, "<p>r</p>");
+            try
+            {
+                await RunScheduler(key, reports, attachments);
+
+                Assert.Equal("Sent", Mail.Column("Status", "LT_SYS_ReportEmail", emailId));
+                MimeMessage m = Mail.Sent("Sales " + key).Single();
+                Assert.Equal("ann@cyrino.test", m.To.Mailboxes.Single().Address);
+                MimePart pdf = m.Attachments.OfType<MimePart>().Single();
+                Assert.Equal(Path.GetFileName(Directory.GetFiles(attachments).Single()), pdf.FileName);
+                string text = Mail.Text(pdf);
+                Assert.StartsWith("%PDF-", text);
+                foreach (string line in new[] { "Sales-" + key + ".rpt)", "@FLD01=North)", "@FLD02=Smith)", "@CompanyID=" + key + ")", "@USERID=jdoe)" })
+                    Assert.Contains(line, text);
+                Assert.Equal("Sent", Mail.Column("Status", "LT_SYS_MSG_Notifications", notificationId));
+                Assert.Single(Mail.Sent("Reminder " + key));
+            }
+            finally
+            {
+                Clean(key);
+            }
+        }
+
+        [Fact]
+        public async Task FailedExportSetsErrorAndTheNextItemIsStillSent()
+        {
+            string key = Mail.NewKey();
+            string reports = Folder("reports-" + key), attachments = Folder("pdf-" + key);
+            File.WriteAllText(Path.Combine(reports, "Sales-" + key + "-2.rpt"), "");
+            Mail.Rules(key, "Live", "tester@cyrino.test");
+            string missing = QueueEmail(key, key + "-1", Report(key, "Sales-" + key + "-1", Script()));
+            string present = QueueEmail(key, key + "-2", Report(key, "Sales-" + key + "-2", Script()));
+            try
+            {
+                await RunScheduler(key, reports, attachments);
+
+                Assert.Equal("Error", Mail.Column("Status", "LT_SYS_ReportEmail", missing));
+                Assert.Contains("Load report failed", (string)Mail.Column("StatusMessage", "LT_SYS_ReportEmail", missing));
+                Assert.Equal("Sent", Mail.Column("Status", "LT_SYS_ReportEmail", present));
+                Assert.Single(Mail.Sent("Sales " + key));
+            }
+            finally
+            {
+                Clean(key);
+            }
+        }
+
+        [Fact]
+        public async Task BlankEmailSelectScriptIsLoggedAndNothingQueued()
+        {
+            string key = Mail.NewKey();
+            DateTime start = (DateTime)TestDb.Scalar("SELECT localtimestamp");
+            string reportId = Report(key, "Sales-" + key, " ");
+            var schedule = new ReportScheduleEntity { ID = Guid.NewGuid().ToString(), CompanyID = key, ReportID = reportId, FrequencyID = "Daily", Active = true,
+                EmailSubject = "Sales " + key, DateFromType = "month", DateFromOffset = -1, NextRunDate = DateTime.Now.AddMinutes(-1) };
+            try
+            {
+                ReporterDAL.ReportSchedule_Update(new ReportParameterValuesEntity { FieldValues = new FieldValueEntity { FLD01 = "North" } }, schedule);
+                TestDb.Execute("UPDATE LT_SYS_ReportSchedule SET ProcessSource = @p0 WHERE CompanyID = @p0", key);
+                ReportScheduleEntity saved = ReporterDAL.GetReportScheduleEntity(schedule.ID);
+                Assert.Equal(new object[] { reportId, "Daily", -1, "North", true }, new object[] { saved.ReportID, saved.FrequencyID, saved.DateFromOffset, saved.FieldValues.FLD01, saved.Active });
+
+                await RunScheduler(key, Folder("reports-" + key), Folder("pdf-" + key));
+
+                Assert.Equal(0L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_ReportEmailControl WHERE ReportID = @p0", reportId));
+                Assert.Equal(1L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_Log WHERE Message = 'Email Select Script is invalid for this report' AND LogDate >= @p0", start));
+                Assert.True(ReporterDAL.GetReportScheduleEntity(schedule.ID).NextRunDate > DateTime.Now.AddHours(23));
+            }
+            finally
+            {
+                Clean(key);
+            }
+        }
+
+        [Fact]
+        public async Task QueuedReportsAreExportedAndSavedAsAttachmentsOnlyOnRequest()
+        {
+            string key = Mail.NewKey();
+            string reports = Folder("reports-" + key), attachments = Folder("pdf-" + key);
+            File.WriteAllText(Path.Combine(reports, "Sales-" + key + ".rpt"), "");
+            string reportId = Report(key, "Sales-" + key, Script());
+            TestDb.Execute(@"INSERT INTO LT_SYS_AttachmentFromReports (ReportID, CompanyID, UserName, FLD01, ProcessSource, AttachmentSourcePrimaryKey, AttachmentModuleName)
+                VALUES (@p0, @p1, 'jdoe', 'North', @p1, @p1, 'Invoices'), (@p0, @p1, 'jdoe', 'South', @p1, NULL, NULL)", reportId, key);
+            try
+            {
+                await RunScheduler(key, reports, attachments);
+
+                Assert.Equal(2L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_AttachmentFromReports WHERE CompanyID = @p0 AND Status = 'Processed'", key));
+                Assert.Equal(2, Directory.GetFiles(attachments, "*.pdf").Length);
+                Assert.Equal("Invoices|application/pdf|%PDF-", TestDb.Scalar(@"SELECT concat_ws('|', a.ModuleName, d.ContentType, convert_from(substring(d.FileData from 1 for 5), 'LATIN1'))
+                    FROM LT_SYS_Attachments a JOIN LT_SYS_AttachmentDetails d ON d.AttachmentID = a.ID WHERE a.SourcePrimaryKey = @p0", key));
+                Assert.Empty(Mail.Sent("Sales " + key));
+            }
+            finally
+            {
+                Clean(key);
+            }
+        }
+
+        [Fact]
+        public void ReportPageBindsRecipientsQueuesTheSelectedOneAndSavesItsPdf()
+        {
+            string key = Mail.NewKey();
+            string reportId = Report(key, "Sales-" + key, Script());
+            try
+            {
+                string[] page = new WebHost("jdoe", Guid.NewGuid()).Run(ReportPage, "report=" + reportId).Split('\n');
+                Assert.Equal("2|EmailTo,EmailCC,EmailBCC,Status|0", page[0]);
+                Assert.Equal("bob@cyrino.test|North|Smith", TestDb.Scalar(@"SELECT string_agg(concat_ws('|', e.EmailTo, e.FLD01, e.FLD02), ';')
+                    FROM LT_SYS_ReportEmail e JOIN LT_SYS_ReportEmailControl c ON c.ID = e.ReportEmailControlID WHERE c.ReportID = @p0", reportId));
+                Assert.Matches("^Sales-" + key + @"-jdoe-\d{17}\.pdf$", page[1]);
+                Assert.Contains("(@USERID=jdoe)", page[2]);
+                Assert.Contains("(@FLD02=Smith)", page[2]);
+                Assert.Equal("True|False|False|S|Smith|", page[3]);
+            }
+            finally
+            {
+                Clean(key);
+            }
+        }
+
+        // The report page: bind the recipient grid, pick the second row and queue it, save the PDF,
+        // then set up the FLD02 combo (type 2, lookup script) and read it back.
+        private static string ReportPage()
+        {
+            string user = LTBaseWebBLL.GetUserName();
+            ReporterEntity rpt = ReporterDAL.GetReportEntity(LTBaseWebBLL.GetApplicationName(), "1001", user, LTBaseWebBLL.GetQueryString("report"));
+            var rpv = new ReportParameterValuesEntity { CompanyID = "1001", UserName = user, DateFrom = new DateTime(2026, 1, 1),
+                FieldValues = new FieldValueEntity { FLD01 = "North", FLD02 = "Smith" } };
+            var grid = new ASPxGridView();
+            grid.Columns.Add(new GridViewDataTextColumn());
+            EmailReportsBLL.BindReportDataGrid(rpt, rpv, grid);
+            grid.Selection.SelectRow(1);
+            EmailReportsBLL.QueueEmails(rpt, "Sales", grid);
+            string bound = grid.VisibleRowCount + "|" + string.Join(",", grid.VisibleColumns.OfType<GridViewDataColumn>().Select(c => c.FieldName)) + "|" + grid.Selection.Count;
+
+            Directory.CreateDirectory(LTBaseWebBLL.GetReportPath());
+            Directory.CreateDirectory(LTBaseWebBLL.GetTempFilePath());
+            File.WriteAllText(LTBaseWebBLL.GetReportNameWithPath(rpt), "");
+            ReporterBLL.SaveReportAsPDF(rpt, rpv, user);
+            string pdf = LTBaseWebBLL.SessionGetString("PDFViewerFileName");
+
+            var combo = new ASPxComboBox();
+            var txt = new TextBox();
+            var btn = new ASPxButton();
+            ReporterBLL.ConfigureReportParameter(rpt.FieldActiveValues.FLD02Active, rpt.FieldTypeValues.FLD02Type, ReporterBLL.GetLookupScript(rpt, "btnFLD02"),
+                rpt.FieldDefaultValues.FLD02Default, combo, txt, btn, "S");
+            string controls = string.Join("|", combo.Visible, txt.Visible, btn.Visible, ReporterBLL.GetReportObjectValue(true, 2, txt, combo, true),
+                ReporterBLL.GetReportObjectValue(true, 2, txt, combo, false), ReporterBLL.GetReportObjectValue(false, 2, txt, combo, true));
+            return string.Join("\n", bound, pdf, File.ReadAllText(LTBaseWebBLL.GetPDFFileNameWithTempPath(pdf)), controls);
+        }
+    }
+}
