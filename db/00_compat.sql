@@ -57,9 +57,10 @@ CREATE FUNCTION dbo.tsql_concat(a text, b text) RETURNS text LANGUAGE sql IMMUTA
 CREATE OPERATOR dbo.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = dbo.tsql_concat);
 
 -- sys.databases: this server's databases and SQL Server's four system ones; service_broker_guid is a
--- stable GUID made from the cluster's identifier and the database name.
+-- stable GUID made from the cluster's identifier and the database name, as text (T-SQL converts a
+-- uniqueidentifier passed to a text parameter by itself).
 CREATE VIEW sys.databases AS
-    SELECT d.name, d.database_id, md5(s.system_identifier::text || d.name)::uuid AS service_broker_guid
+    SELECT d.name, d.database_id, md5(s.system_identifier::text || d.name)::uuid::text AS service_broker_guid
     FROM (
         SELECT datname::text AS name, oid::integer AS database_id FROM pg_database WHERE NOT datistemplate
         UNION ALL

@@ -293,13 +293,13 @@ BEGIN
     END IF;
 END $$;
 
--- One note per application, company, module and source key.
+-- One note per application, company, module and source key; a note without a source key is always added.
 CREATE TABLE IF NOT EXISTS LT_SYS_Notes
 (
     ID uuid PRIMARY KEY DEFAULT gen_random_uuid(),
     ApplicationName text,
     CompanyID text,
-    SourcePrimaryKey text NOT NULL,
+    SourcePrimaryKey text,
     ModuleName text,
     Notes text,
     IsReadOnly integer NOT NULL DEFAULT 0,

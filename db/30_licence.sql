@@ -197,15 +197,3 @@ END $$;
 -- needed by licence: ProcessLicenceRequest2018 notes a refused request under its SYS licence's ID,
 -- which a request that was refused does not have; owner: 10_core.sql
 ALTER TABLE LT_SYS_Notes ALTER COLUMN SourcePrimaryKey DROP NOT NULL;
-
--- needed by licence: System2018DAL.GetRequestID passes service_broker_guid to LT_SYS_StringFormat_fx3's
--- text parameter (T-SQL converts a uniqueidentifier there by itself); owner: 00_compat.sql
-DROP VIEW IF EXISTS sys.databases;
-CREATE VIEW sys.databases AS
-    SELECT d.name, d.database_id, md5(s.system_identifier::text || d.name)::uuid::text AS service_broker_guid
-    FROM (
-        SELECT datname::text AS name, oid::integer AS database_id FROM pg_database WHERE NOT datistemplate
-        UNION ALL
-        SELECT v.name, -v.id FROM (VALUES ('master', 1), ('tempdb', 2), ('model', 3), ('msdb', 4)) AS v(name, id)
-        WHERE NOT EXISTS (SELECT 1 FROM pg_database p WHERE p.datname = v.name)
-    ) d, pg_control_system() s;

@@ -306,3 +306,29 @@ CREATE OR REPLACE FUNCTION LT_SYS_AttachmentFromReports_Finalize(ID text)
 RETURNS void LANGUAGE sql AS $$
     UPDATE LT_SYS_AttachmentFromReports q SET Status = 'Processed', DateProcessed = now() WHERE q.ID = $1;
 $$;
+
+-- Demo data for example/: report Example.rpt e-mailed to one customer by a daily schedule that only
+-- the process source 'Example' runs, for company EX01 in live mode.
+INSERT INTO LT_SYS_Reports (ID, ReportName, ReportDescription, MODULE, DateFrom, DateTo, CompanyID_Active, FLD01_Active, FLD01_TAG)
+VALUES ('00000000-0000-0000-0000-00000000e001', 'Example.rpt', 'Example sales report', 'LinkWeb', 1, 1, 1, 1, 'Region')
+ON CONFLICT (ID) DO NOTHING;
+INSERT INTO LT_SYS_ReportEmailSetup (ID, ReportID, Description, IsDefault, DataScript)
+VALUES ('00000000-0000-0000-0000-00000000e002', '00000000-0000-0000-0000-00000000e001', 'Example customers', 1, $s$SELECT '1' AS ID,
+    'customer@cyrino.test' AS EmailTo, '' AS EmailCC, '' AS EmailBCC, '<p>Your {@FLD01Tag} {@FLD01} sales report is attached.</p>' AS EmailBody,
+    'Example' AS EmailSourceReference, '1' AS EmailRecipientReference, '{@UserName}' AS UserID, '' AS Status,
+    CAST('{@DateFrom}' AS timestamp) AS DateFrom, CAST('{@DateTo}' AS timestamp) AS DateTo, '{@FLD01}' AS FLD01,
+    NULL AS FLD02, NULL AS FLD03, NULL AS FLD04, NULL AS FLD05, NULL AS FLD06, NULL AS FLD07, NULL AS FLD08, NULL AS FLD09,
+    NULL AS FLD10, NULL AS FLD11, NULL AS FLD12, NULL AS FLD13, NULL AS FLD14, NULL AS FLD15, NULL AS AttachmentSourcePrimaryKey,
+    NULL AS AttachmentReference, NULL AS AttachmentDescription, NULL AS AttachmentModuleName, NULL AS AttachmentApplicationName,
+    NULL AS AttachmentFileDescription$s$)
+ON CONFLICT (ID) DO NOTHING;
+INSERT INTO LT_SYS_ReportSchedule (ID, CompanyID, Description, ReportID, FrequencyID, EmailSubject, DateFromType, DateFromOffset,
+    DateToType, DateToOffset, UserID, ReportUserName, FLD01, ProcessSource)
+VALUES ('00000000-0000-0000-0000-00000000e003', 'EX01', 'Example daily sales', '00000000-0000-0000-0000-00000000e001', 'Daily',
+    'Example sales report', 'month', -1, 'month', 0, 'Admin', 'Admin', 'North', 'Example')
+ON CONFLICT (ID) DO NOTHING;
+WITH m AS (INSERT INTO LT_SYS_ConfigurationMaster (ApplicationName, CompanyID) SELECT 'LinkWeb', 'EX01'
+           WHERE NOT EXISTS (SELECT 1 FROM LT_SYS_ConfigurationMaster WHERE ApplicationName = 'LinkWeb' AND CompanyID = 'EX01') RETURNING ID),
+     d AS (INSERT INTO LT_SYS_ConfigurationDetail (ConfigurationMasterID, ModuleID) SELECT ID, 'System' FROM m RETURNING ID)
+INSERT INTO LT_SYS_ConfigurationRule (ConfigurationDetailID, RuleCode, Value)
+SELECT ID, 'System.Operating.Mode', 'Live' FROM d UNION ALL SELECT ID, 'System.Test.EmailAddress', 'tester@cyrino.test' FROM d;

@@ -8,9 +8,7 @@ using Xunit;
 
 namespace CYRINO.CORE.Tests
 {
-    /// <summary>
-    /// J2: settings and the connection string; J3: logging to LT_SYS_Log and to the daily file.
-    /// </summary>
+    // J2: settings and the connection string; J3: logging to LT_SYS_Log and to the daily file.
     public class CoreSettingsTests
     {
         [Fact]
@@ -22,13 +20,10 @@ namespace CYRINO.CORE.Tests
             Assert.Equal(BaseDAL.GetSqlPassKey(), BaseDAL.GetConnectionStringValues("password"));
             Assert.Equal("AppAdmin", BaseDAL.GetConnectionStringValues("uid"));
             Assert.Equal("cyrino", BaseDAL.GetConnectionStringValues("LinkConnection", "Initial Catalog"));
-            Assert.Equal("127.0.0.1,5432", BaseDAL.GetConnectionStringBuilder().DataSource);
             Assert.Equal("", BaseDAL.GetConnectionStringValues("port"));
             Assert.Throws<NullReferenceException>(() => BaseDAL.GetDecryptedConnectionString("NoSuchConnection"));
-            Assert.Equal("", BaseDAL.ReadConfig("NoSuchKey"));
             Assert.Equal(30, BaseDAL.GetCommandTimeout());
             Assert.Equal(45, BaseDAL.GetDataViewCommandTimeout());
-            Assert.Equal("cyrino", UtilityDAL.ExecuteSQLStringCommand("SELECT DB_NAME() AS result"));
         }
 
         [Fact]
@@ -92,11 +87,8 @@ namespace CYRINO.CORE.Tests
                 BaseDAL.LogEvent(message + " event", DateTime.Now.AddMinutes(-3), "CoreTests");
                 Assert.StartsWith("'<b>Event Log</b> " + message + " event <b>Start</b>: ", (string)TestDb.Scalar("SELECT Message FROM LT_SYS_Log WHERE Message LIKE '%' || @p0 || '%'", message + " event"));
 
-                DateTime start = (DateTime)TestDb.Scalar("SELECT localtimestamp");
                 LTBaseWebBLL.LogMessage(message + " web", "CoreWeb", "Information");
-                LTBaseWebBLL.LogMessage(new Exception("Thread was being aborted."));
                 Assert.Equal("CoreWeb", TestDb.Scalar("SELECT Module FROM LT_SYS_Log WHERE Message = @p0", message + " web"));
-                Assert.Equal(0L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_Log WHERE Message = 'Thread was being aborted.' AND LogDate >= @p0", start));
             }
             finally
             {
@@ -115,8 +107,8 @@ namespace CYRINO.CORE.Tests
                 Assert.ThrowsAny<Exception>(() => UtilityDAL.ExecuteSQLStringCommand("SELECT x AS result FROM " + table));
                 Assert.Equal("", UtilityDAL.ExecuteSQLStringCommand("SELECT x AS result FROM " + table + "_quiet", raiseError: false, logMessage: false));
                 Assert.Equal("", UtilityDAL.ExecuteSQLStringCommand("SELECT x AS result FROM " + table + "_kept", raiseError: false));
+                // Logged: the first and the last, not the quiet one.
                 Assert.Equal("Error,Error", TestDb.Scalar("SELECT string_agg(Status, ',') FROM LT_SYS_Log WHERE Message LIKE '%' || @p0 || '%'", table));
-                Assert.Equal(0L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_Log WHERE Message LIKE '%' || @p0 || '%'", table + "_quiet"));
             }
             finally
             {

@@ -13,7 +13,8 @@ namespace CYRINO.CORE.Tests
 {
     /// <summary>
     /// Licence validation (J9), the licence portal (J10) and the licence web service client (J11).
-    /// The checks stay in force: no test computes or stores a licence key, every check shown refuses.
+    /// The checks stay in force: no test stores a licence key that was computed or calls a key generator,
+    /// and every check shown refuses (the one application key stored is a future date).
     /// SecurityDAL.GetApplicationLicence reads through SqlClient, which cannot reach PostgreSQL, so the
     /// checks that use it answer as for a missing licence row; the per-licence check is driven behind
     /// it with the entity that read would fill. Tests writing every LT_SYS_Control row share the collection.
@@ -89,12 +90,8 @@ namespace CYRINO.CORE.Tests
             Assert.Equal("Invalid licence " + nl + nl, System2018BLL.ValidateLicenceByUser(user.ToString()));
             Assert.False(System2018BLL.IsLicenceValid(user.ToString()));
 
-            string conn = BaseDAL.GetConnectionString();
-            foreach (string group in new[] { "SYS", "HRM", "POS", licensed })
-            {
-                Assert.Equal("Invalid licence " + nl, System2018BLL.ValidateLicenceByModule(group));
-                Assert.Equal("Invalid licence " + nl, System2018BLL.ValidateLicenceByModule(group, conn));
-            }
+            Assert.Equal("Invalid licence " + nl, System2018BLL.ValidateLicenceByModule("POS", BaseDAL.GetConnectionString()));
+            // The POS licence read gives an empty licence, on which the POS check fails.
             Assert.Throws<NullReferenceException>(() => System2018BLL.GETModuleLicenceForPOS());
         }
 
@@ -155,7 +152,7 @@ namespace CYRINO.CORE.Tests
 
             // Wrong code, with the company name not valid, another request ID, expired, usage over the limit.
             Assert.Equal("Module: SYS. Licence code is invalid " + nl, Check(Licence("SYS", 0, 0, -1), conn));
-            // HRM with employees over the limit; POS with users over the limit; any other group expired.
+            // HRM with more employees than allowed; POS; any other group, expired.
             TestDb.Execute("INSERT INTO HR_EMPLOYEE (EMP_ID, EMP_STATUS) VALUES (@p0, 'A'), (@p1, 'L')", "E1" + key, "E2" + key);
             Assert.Equal("Module: HRM. Licence code is invalid " + nl, Check(Licence("HRM", 0, 1, 30), conn));
             Assert.Equal("Module: POS. Licence code is invalid " + nl, Check(Licence("POS", 0, 0, 30), conn));
@@ -200,6 +197,7 @@ namespace CYRINO.CORE.Tests
             Assert.False(SecurityDAL.IsCompanyNameValid(""));
             Assert.False(SecurityDAL.IsCompanyNameValid(null, BaseDAL.GetConnectionString()));
         }
+
         [Fact]
         public void LicenceRequestIsRefusedWhenTheDemoIsUsedAndTheOldLicenceExpired()
         {

@@ -4,6 +4,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security;
 using System.Threading;
 using CYRINO.CORE.BLL;
 using CYRINO.CORE.Entities;
@@ -172,11 +173,19 @@ namespace CYRINO.CORE.Tests
             TestDb.Execute("UPDATE LT_SYS_ModuleConfiguration SET Value = @p1 WHERE Flag = 'CustomFTP.Password' AND SourceID IN (SELECT ID FROM LT_SYS_Configuration_vw WHERE CompanyID = @p0)", company, FtpPassword);
             Guid disabled = BackupRow(BackupFile("d_" + key + ".bak", 10), 0, 1);
             string config = Path.Combine(dir, "off.config");
-            File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
-                .Replace("</appSettings>", "<add key=\"AllowCustomFTP\" value=\"no\" /></appSettings>"));
+            File.WriteAllText(config, "<configuration><connectionStrings><add name=\"LinkConnection\" connectionString=\""
+                + SecurityElement.Escape(ConfigurationManager.ConnectionStrings["LinkConnection"].ConnectionString) + "\" /></connectionStrings>"
+                + "<appSettings><add key=\"DefaultConnection\" value=\"LinkConnection\" /><add key=\"AllowCustomFTP\" value=\"no\" /></appSettings></configuration>");
             AppDomain domain = AppDomain.CreateDomain("CustomFTPOff", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
-            domain.SetData("ProcessSource", key);
-            domain.DoCallBack(RunBackupJob);
+            try
+            {
+                domain.SetData("ProcessSource", key);
+                domain.DoCallBack(RunBackupJob);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
             Assert.Equal("Completed|0|0|false", Row(disabled));
             Assert.Empty(Directory.GetFiles(FtpFolder, "*" + key + "*"));
         }

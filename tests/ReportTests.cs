@@ -226,14 +226,14 @@ namespace CYRINO.CORE.Tests
             string reportId = Report(key, "Sales-" + key, Script());
             try
             {
-                string[] page = new WebHost("jdoe", Guid.NewGuid()).Run(ReportPage, "report=" + reportId).Split('\n');
+                string[] page = new WebHost("jdoe", Guid.NewGuid()).Run(ReportPage, "report=" + reportId).Split(new[] { '\n' }, 4);
                 Assert.Equal("2|EmailTo,EmailCC,EmailBCC,Status|0", page[0]);
                 Assert.Equal("bob@cyrino.test|North|Smith", TestDb.Scalar(@"SELECT string_agg(concat_ws('|', e.EmailTo, e.FLD01, e.FLD02), ';')
                     FROM LT_SYS_ReportEmail e JOIN LT_SYS_ReportEmailControl c ON c.ID = e.ReportEmailControlID WHERE c.ReportID = @p0", reportId));
                 Assert.Matches("^Sales-" + key + @"-jdoe-\d{17}\.pdf$", page[1]);
-                Assert.Contains("(@USERID=jdoe)", page[2]);
-                Assert.Contains("(@FLD02=Smith)", page[2]);
-                Assert.Equal("True|False|False|S|Smith|", page[3]);
+                Assert.Equal("True|False|False|S|Smith|", page[2]);
+                Assert.Contains("(@USERID=jdoe)", page[3]);
+                Assert.Contains("(@FLD02=Smith)", page[3]);
             }
             finally
             {
@@ -269,7 +269,7 @@ namespace CYRINO.CORE.Tests
                 rpt.FieldDefaultValues.FLD02Default, combo, txt, btn, "S");
             string controls = string.Join("|", combo.Visible, txt.Visible, btn.Visible, ReporterBLL.GetReportObjectValue(true, 2, txt, combo, true),
                 ReporterBLL.GetReportObjectValue(true, 2, txt, combo, false), ReporterBLL.GetReportObjectValue(false, 2, txt, combo, true));
-            return string.Join("\n", bound, pdf, File.ReadAllText(LTBaseWebBLL.GetPDFFileNameWithTempPath(pdf)), controls);
+            return string.Join("\n", bound, pdf, controls, File.ReadAllText(LTBaseWebBLL.GetPDFFileNameWithTempPath(pdf)));
         }
     }
 }

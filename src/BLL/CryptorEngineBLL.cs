@@ -32,10 +32,13 @@ namespace CYRINO.CORE.BLL
         }
 
         /// <summary>
-        /// Text that is not Base64, or not encrypted with this key, throws.
+        /// Null or empty text gives an empty string. Text that is not Base64, or not encrypted
+        /// with this key, throws.
         /// </summary>
         public static string Decrypt(string cipherString, string key)
         {
+            if (string.IsNullOrEmpty(cipherString))
+                return string.Empty;
             byte[] data = Convert.FromBase64String(cipherString);
             using (TripleDESCryptoServiceProvider tdes = CreateProvider(key))
             {

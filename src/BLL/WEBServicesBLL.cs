@@ -1,3 +1,5 @@
+using System;
+using System.ServiceModel;
 using CYRINO.CORE.LTLicenceService;
 
 namespace CYRINO.CORE.BLL
@@ -18,6 +20,12 @@ namespace CYRINO.CORE.BLL
             try
             {
                 return client.GetFTPIntegrationRules(companyID, companyName, integrationCode);
+            }
+            catch (FaultException ex)
+            {
+                // Mono cannot serialise a FaultException (GetObjectData is not implemented), so
+                // BaseDAL.LogMessage(ex) would throw: the fault's text goes on in a plain exception.
+                throw new Exception(ex.Message);
             }
             finally
             {
