@@ -1,6 +1,6 @@
 -- E-mail notifications, reports, report e-mail queue and schedules (J13, J14, J15).
--- IDs are uuid text; T-SQL bit columns are integer 0/1. A ProcessSource of NULL on a queued row
--- means any processor may take it; otherwise only the processor with that ProcessSource.
+-- IDs are text holding GUIDs; T-SQL bit columns are integer 0/1. A ProcessSource of NULL on a queued
+-- row or schedule means any processor may take it; otherwise only the processor with that ProcessSource.
 SET search_path = dbo, public;
 SET client_min_messages = warning;
 
@@ -9,7 +9,7 @@ DROP VIEW IF EXISTS LT_SYS_ReportEmail_vw, LT_SYS_ReportSchedule_vw CASCADE;
 CREATE TABLE IF NOT EXISTS LT_SYS_MSG_Notifications (
     ID text PRIMARY KEY DEFAULT gen_random_uuid()::text,
     ApplicationName text, ProcessSource text, CompanyID text,
-    CreateDate timestamp NOT NULL DEFAULT now(),
+    CreateDate timestamp NOT NULL DEFAULT localtimestamp,
     FromAddress text, ToAddress text, CopyAddress text, BlindAddress text,
     EmailSubject text, Body text, Reference text, EmailType text, AttachmentFilePath text,
     Status text NOT NULL DEFAULT 'Pending', StatusMessage text, SentDate timestamp,
@@ -21,7 +21,7 @@ CREATE TABLE IF NOT EXISTS LT_SYS_Reports (
     IsShowDataReport integer DEFAULT 0, Active integer DEFAULT 1,
     DateFrom integer DEFAULT 0, DateTo integer DEFAULT 0, TimeFrom integer DEFAULT 0, TimeTo integer DEFAULT 0,
     UserID integer DEFAULT 0, CompanyID_Active integer DEFAULT 0, DateFrom_Tag text, DateTo_Tag text,
-    QueryScript text, EmailMode text, Notes text, AllowCrystalViewer integer DEFAULT 0, AllowPDFViewer integer DEFAULT 1,
+    QueryScript text, EmailMode text /* filled by LT_SYS_Reports_Select */, Notes text, AllowCrystalViewer integer DEFAULT 0, AllowPDFViewer integer DEFAULT 1,
     FLD01_Active integer DEFAULT 0, FLD01_TAG text, FLD01_Script text, FLD01_Default text, FLD01_Type integer DEFAULT 0,
     FLD02_Active integer DEFAULT 0, FLD02_TAG text, FLD02_Script text, FLD02_Default text, FLD02_Type integer DEFAULT 0,
     FLD03_Active integer DEFAULT 0, FLD03_TAG text, FLD03_Script text, FLD03_Default text, FLD03_Type integer DEFAULT 0,
@@ -45,7 +45,7 @@ CREATE TABLE IF NOT EXISTS LT_SYS_ReportRules (
 
 CREATE TABLE IF NOT EXISTS LT_SYS_ReportEmailSetup (
     ID text PRIMARY KEY DEFAULT gen_random_uuid()::text,
-    ReportID text NOT NULL, Description text, DataScript text, DataExistsScript text,
+    ReportID text NOT NULL REFERENCES LT_SYS_Reports ON DELETE CASCADE, Description text, DataScript text, DataExistsScript text,
     DocumentTemplateID text, IsDefault integer DEFAULT 0);
 
 CREATE TABLE IF NOT EXISTS LT_SYS_Frequency (
@@ -56,7 +56,7 @@ ON CONFLICT (ID) DO NOTHING;
 
 CREATE TABLE IF NOT EXISTS LT_SYS_ReportSchedule (
     ID text PRIMARY KEY DEFAULT gen_random_uuid()::text,
-    CompanyID text, Description text, ReportID text, FrequencyID text, EmailSubject text, EmailTo text,
+    CompanyID text, Description text, ReportID text REFERENCES LT_SYS_Reports ON DELETE CASCADE, FrequencyID text, EmailSubject text, EmailTo text,
     DateFromType text, DateFromOffset integer DEFAULT 0, DateToType text, DateToOffset integer DEFAULT 0,
     UserID text, CreatedByUserName text, ReportUserName text, EmailSendMode text, ReportEmailSetupID text,
     FLD01 text, FLD02 text, FLD03 text, FLD04 text, FLD05 text, FLD06 text, FLD07 text, FLD08 text,
@@ -67,13 +67,13 @@ CREATE TABLE IF NOT EXISTS LT_SYS_ReportSchedule (
 -- One row per batch of queued report e-mails.
 CREATE TABLE IF NOT EXISTS LT_SYS_ReportEmailControl (
     ID text PRIMARY KEY DEFAULT gen_random_uuid()::text,
-    CompanyID text, ReportID text, EmailSubject text, ReportEmailSetupID text, UserID text,
-    ProcessSource text, DateCreated timestamp NOT NULL DEFAULT now());
+    CompanyID text, ReportID text REFERENCES LT_SYS_Reports ON DELETE CASCADE, EmailSubject text, ReportEmailSetupID text, UserID text,
+    ProcessSource text, DateCreated timestamp NOT NULL DEFAULT localtimestamp);
 
 -- SourceID is the ID of the row the e-mail select script returned.
 CREATE TABLE IF NOT EXISTS LT_SYS_ReportEmail (
     ID text PRIMARY KEY DEFAULT gen_random_uuid()::text,
-    ReportEmailControlID text NOT NULL, SourceID text, EmailSendMode text, UserName text,
+    ReportEmailControlID text NOT NULL REFERENCES LT_SYS_ReportEmailControl ON DELETE CASCADE, SourceID text, EmailSendMode text, UserName text,
     EmailTo text, EmailCC text, EmailBCC text, EmailBody text, EmailSourceReference text, EmailRecipientReference text,
     DateFrom timestamp, DateTo timestamp,
     FLD01 text, FLD02 text, FLD03 text, FLD04 text, FLD05 text, FLD06 text, FLD07 text, FLD08 text,
@@ -86,13 +86,13 @@ CREATE TABLE IF NOT EXISTS LT_SYS_ReportEmail (
 -- Reports to export to PDF (and save as attachments) without e-mailing them.
 CREATE TABLE IF NOT EXISTS LT_SYS_AttachmentFromReports (
     ID text PRIMARY KEY DEFAULT gen_random_uuid()::text,
-    ReportID text NOT NULL, CompanyID text, UserName text, DateFrom timestamp, DateTo timestamp,
+    ReportID text NOT NULL REFERENCES LT_SYS_Reports ON DELETE CASCADE, CompanyID text, UserName text, DateFrom timestamp, DateTo timestamp,
     FLD01 text, FLD02 text, FLD03 text, FLD04 text, FLD05 text, FLD06 text, FLD07 text, FLD08 text,
     FLD09 text, FLD10 text, FLD11 text, FLD12 text, FLD13 text, FLD14 text, FLD15 text,
     AttachmentSourcePrimaryKey text, AttachmentReference text, AttachmentDescription text,
     AttachmentModuleName text, AttachmentApplicationName text, AttachmentFileDescription text,
     DataExistsScript text, ProcessSource text, Status text NOT NULL DEFAULT 'Queued',
-    DateCreated timestamp NOT NULL DEFAULT now(), DateProcessed timestamp);
+    DateCreated timestamp NOT NULL DEFAULT localtimestamp, DateProcessed timestamp);
 
 CREATE VIEW LT_SYS_ReportEmail_vw AS
     SELECT e.*, c.CompanyID, c.ReportID, c.EmailSubject, NULL::text AS EmailFrom, c.ProcessSource,
@@ -107,8 +107,8 @@ CREATE VIEW LT_SYS_ReportEmail_vw AS
 -- the report's default.
 CREATE VIEW LT_SYS_ReportSchedule_vw AS
     SELECT s.*, r.MODULE AS ApplicationName, s.ReportUserName AS UserName,
-           date_trunc(s.DateFromType, now()) + s.DateFromOffset * ('1 ' || s.DateFromType)::interval AS DateFrom,
-           date_trunc(s.DateToType, now()) + s.DateToOffset * ('1 ' || s.DateToType)::interval AS DateTo,
+           date_trunc(s.DateFromType, localtimestamp) + s.DateFromOffset * ('1 ' || s.DateFromType)::interval AS DateFrom,
+           date_trunc(s.DateToType, localtimestamp) + s.DateToOffset * ('1 ' || s.DateToType)::interval AS DateTo,
            es.DataScript, es.DataExistsScript
     FROM LT_SYS_ReportSchedule s
     JOIN LT_SYS_Reports r ON r.ID = s.ReportID
@@ -129,8 +129,8 @@ $$;
 CREATE OR REPLACE FUNCTION LT_SYS_MSG_Notifications_UPDATE(ID text, Status text, StatusMessage text, UserID text DEFAULT NULL)
 RETURNS void LANGUAGE sql AS $$
     UPDATE LT_SYS_MSG_Notifications n
-    SET Status = $2, StatusMessage = $3, UserModified = $4, DateModified = now(),
-        SentDate = CASE WHEN $2 = 'Sent' THEN now() ELSE n.SentDate END
+    SET Status = $2, StatusMessage = $3, UserModified = $4, DateModified = localtimestamp,
+        SentDate = CASE WHEN $2 = 'Sent' THEN localtimestamp ELSE n.SentDate END
     WHERE n.ID = $1;
 $$;
 
@@ -198,7 +198,7 @@ $$;
 
 CREATE OR REPLACE FUNCTION LT_SYS_Reports_Update3(ID text, UserID text, Notes text)
 RETURNS void LANGUAGE sql AS $$
-    UPDATE LT_SYS_Reports SET Notes = $3, UserModified = $2, DateModified = now() WHERE LT_SYS_Reports.ID = $1;
+    UPDATE LT_SYS_Reports SET Notes = $3, UserModified = $2, DateModified = localtimestamp WHERE LT_SYS_Reports.ID = $1;
 $$;
 
 CREATE OR REPLACE FUNCTION LT_SYS_ReportEmailSetup_SELECT(ReportID text, ApplicationName text DEFAULT NULL, UserName text DEFAULT NULL)
@@ -220,7 +220,7 @@ RETURNS void LANGUAGE sql AS $$
         ReportEmailSetupID, EmailTo, FLD01, FLD02, FLD03, FLD04, FLD05, FLD06, FLD07, FLD08, FLD09, FLD10, FLD11, FLD12, FLD13,
         FLD14, FLD15, DateModified)
     VALUES (COALESCE(NULLIF($1, ''), gen_random_uuid()::text), $2, $3, $4, $5, $6, $7, $8, $9, $10, $11, $12, $13, $13, $14,
-        $15, NULLIF($16, ''), $17, $18, $19, $20, $21, $22, $23, $24, $25, $26, $27, $28, $29, $30, $31, $32, now())
+        $15, NULLIF($16, ''), $17, $18, $19, $20, $21, $22, $23, $24, $25, $26, $27, $28, $29, $30, $31, $32, localtimestamp)
     ON CONFLICT (ID) DO UPDATE SET CompanyID = EXCLUDED.CompanyID, Description = EXCLUDED.Description,
         ReportID = EXCLUDED.ReportID, FrequencyID = EXCLUDED.FrequencyID, EmailSubject = EXCLUDED.EmailSubject,
         DateFromType = EXCLUDED.DateFromType, DateFromOffset = EXCLUDED.DateFromOffset, DateToType = EXCLUDED.DateToType,
@@ -230,7 +230,7 @@ RETURNS void LANGUAGE sql AS $$
         FLD01 = EXCLUDED.FLD01, FLD02 = EXCLUDED.FLD02, FLD03 = EXCLUDED.FLD03, FLD04 = EXCLUDED.FLD04, FLD05 = EXCLUDED.FLD05,
         FLD06 = EXCLUDED.FLD06, FLD07 = EXCLUDED.FLD07, FLD08 = EXCLUDED.FLD08, FLD09 = EXCLUDED.FLD09, FLD10 = EXCLUDED.FLD10,
         FLD11 = EXCLUDED.FLD11, FLD12 = EXCLUDED.FLD12, FLD13 = EXCLUDED.FLD13, FLD14 = EXCLUDED.FLD14, FLD15 = EXCLUDED.FLD15,
-        DateModified = now();
+        DateModified = localtimestamp;
 $$;
 
 -- The active schedules that are due, for reports of this application; each one returned is moved
@@ -242,10 +242,10 @@ DECLARE
 BEGIN
     SELECT array_agg(v.ID) INTO ids FROM LT_SYS_ReportSchedule_vw v
     WHERE v.Active = 1 AND v.ApplicationName = $1 AND (v.ProcessSource IS NULL OR v.ProcessSource = $2)
-      AND COALESCE(v.NextRunDate, now()) <= now() AND LT_SYS_IsFrequencyActive_fx(v.FrequencyID) = 1;
+      AND COALESCE(v.NextRunDate, localtimestamp) <= localtimestamp AND LT_SYS_IsFrequencyActive_fx(v.FrequencyID) = 1;
     RETURN QUERY SELECT * FROM LT_SYS_ReportSchedule_vw v WHERE v.ID = ANY (ids);
-    UPDATE LT_SYS_ReportSchedule s SET LastRunDate = now(),
-        NextRunDate = now() + (SELECT f.RunInterval FROM LT_SYS_Frequency f WHERE f.ID = s.FrequencyID)
+    UPDATE LT_SYS_ReportSchedule s SET LastRunDate = localtimestamp,
+        NextRunDate = localtimestamp + (SELECT f.RunInterval FROM LT_SYS_Frequency f WHERE f.ID = s.FrequencyID)
     WHERE s.ID = ANY (ids);
 END;
 $$;
@@ -278,8 +278,8 @@ $$;
 CREATE OR REPLACE FUNCTION LT_SYS_ReportEmail_UpdateStatus(ID text, Status text, StatusMessage text, UserID text DEFAULT NULL)
 RETURNS void LANGUAGE sql AS $$
     UPDATE LT_SYS_ReportEmail e
-    SET Status = $2, StatusMessage = $3, UserModified = $4, DateModified = now(),
-        EmailSentDate = CASE WHEN $2 = 'Sent' THEN now() ELSE e.EmailSentDate END
+    SET Status = $2, StatusMessage = $3, UserModified = $4, DateModified = localtimestamp,
+        EmailSentDate = CASE WHEN $2 = 'Sent' THEN localtimestamp ELSE e.EmailSentDate END
     WHERE e.ID = $1;
 $$;
 
@@ -304,7 +304,7 @@ $$;
 
 CREATE OR REPLACE FUNCTION LT_SYS_AttachmentFromReports_Finalize(ID text)
 RETURNS void LANGUAGE sql AS $$
-    UPDATE LT_SYS_AttachmentFromReports q SET Status = 'Processed', DateProcessed = now() WHERE q.ID = $1;
+    UPDATE LT_SYS_AttachmentFromReports q SET Status = 'Processed', DateProcessed = localtimestamp WHERE q.ID = $1;
 $$;
 
 -- Demo data for example/: report Example.rpt e-mailed to one customer by a daily schedule that only

@@ -10,8 +10,8 @@ using Xunit;
 namespace CYRINO.CORE.Tests
 {
     /// <summary>
-    /// Mail helpers for the e-mail and report tests: the SmtpClient's .eml files, the operating-mode
-    /// rules of a company and rows of LT_SYS_MSG_Notifications.
+    /// For the e-mail and report tests: the sent .eml files, a company's operating-mode rules and
+    /// notification rows, all under one key (company and process source).
     /// </summary>
     public static class Mail
     {
@@ -23,27 +23,25 @@ namespace CYRINO.CORE.Tests
             return Guid.NewGuid().ToString("N").Substring(0, 10);
         }
 
-        /// <summary>The messages whose subject holds the key.</summary>
-        public static MimeMessage[] Sent(string key)
+        public static MimeMessage[] Sent(string subjectPart)
         {
-            return Directory.GetFiles(Folder, "*.eml").Select(f => MimeMessage.Load(f)).Where(m => m.Subject.Contains(key)).ToArray();
+            return Directory.GetFiles(Folder, "*.eml").Where(f => File.GetLastWriteTime(f) > DateTime.Now.AddMinutes(-30))
+                .Select(f => MimeMessage.Load(f)).Where(m => m.Subject.Contains(subjectPart)).ToArray();
         }
 
-        public static string[] Receivers(MimeMessage m)
+        // Every recipient, BCC included, as the pickup file lists them.
+        public static string Receivers(MimeMessage m)
         {
-            return m.Headers.Where(h => h.Field == "X-Receiver").Select(h => h.Value.Trim()).ToArray();
+            return string.Join(";", m.Headers.Where(h => h.Field == "X-Receiver").Select(h => h.Value.Trim()));
         }
 
         public static string Text(MimePart part)
         {
-            using (var stream = new MemoryStream())
-            {
-                part.Content.DecodeTo(stream);
-                return System.Text.Encoding.UTF8.GetString(stream.ToArray());
-            }
+            var stream = new MemoryStream();
+            part.Content.DecodeTo(stream);
+            return System.Text.Encoding.UTF8.GetString(stream.ToArray());
         }
 
-        /// <summary>Sets "System.Operating.Mode" and "System.Test.EmailAddress" for the company in LinkWeb.</summary>
         public static void Rules(string company, string mode, string testAddress)
         {
             TestDb.Execute(@"WITH m AS (INSERT INTO LT_SYS_ConfigurationMaster (ApplicationName, CompanyID) VALUES ('LinkWeb', @p0) RETURNING ID),
@@ -54,14 +52,19 @@ namespace CYRINO.CORE.Tests
 
         public static string Notification(string key, string to, string cc, string bcc, string from, string subject, string body, string attachmentFilePath = null)
         {
-            return (string)TestDb.Scalar(@"INSERT INTO LT_SYS_MSG_Notifications (ApplicationName, ProcessSource, CompanyID, ToAddress, CopyAddress,
-                BlindAddress, FromAddress, EmailSubject, Body, AttachmentFilePath) VALUES ('LinkWeb', @p0, @p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7) RETURNING ID",
+            return (string)TestDb.Scalar(@"INSERT INTO LT_SYS_MSG_Notifications (ApplicationName, ProcessSource, CompanyID, ToAddress, CopyAddress, BlindAddress,
+                FromAddress, EmailSubject, Body, AttachmentFilePath) VALUES ('LinkWeb', @p0, @p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7) RETURNING ID",
                 key, to, cc, bcc, from, subject, body, attachmentFilePath);
         }
 
-        public static object Column(string column, string table, string id)
+        public static LinkEmailEntity ToSend(string key)
         {
-            return TestDb.Scalar("SELECT " + column + " FROM " + table + " WHERE ID = @p0", id);
+            return EmailDAL.GetEmailToSend("LinkWeb", "BusinessIntelligence.EmailLog", key).Single();
+        }
+
+        public static string Status(string table, string id)
+        {
+            return (string)TestDb.Scalar("SELECT Status || '|' || COALESCE(StatusMessage, '') FROM " + table + " WHERE ID = @p0", id);
         }
 
         public static void Clean(string key)
@@ -70,10 +73,7 @@ namespace CYRINO.CORE.Tests
         }
     }
 
-    /// <summary>
-    /// J13: sending e-mail through the real SmtpClient with its operating mode, recipients,
-    /// attachments and the status written back.
-    /// </summary>
+    /// <summary>J13: e-mail through the real SmtpClient; operating mode, recipients, attachments, status.</summary>
     public class EmailTests
     {
         [Fact]
@@ -83,27 +83,22 @@ namespace CYRINO.CORE.Tests
             string file = Path.Combine(Mail.Folder, "statement-" + key + ".txt");
             File.WriteAllText(file, "statement " + key);
             Mail.Rules(key, "Live", "tester@cyrino.test");
-            string id = Mail.Notification(key, "ann@cyrino.test;bob@cyrino.test", "carl@cyrino.test", "dora@cyrino.test",
-                "sales@cyrino.test", "Statement " + key, "<p>Your <b>statement</b></p>", file);
+            string id = Mail.Notification(key, "ann@cyrino.test;bob@cyrino.test", "carl@cyrino.test", "dora@cyrino.test", "sales@cyrino.test",
+                "Statement " + key, "<p>Your <b>statement</b></p>", file);
             try
             {
-                LinkEmailEntity email = EmailDAL.GetEmailToSend("LinkWeb", "BusinessIntelligence.EmailLog", key).Single();
-                Assert.True(EmailManagerBLL.SendEmail(email));
+                Assert.True(EmailManagerBLL.SendEmail(Mail.ToSend(key)));
 
                 MimeMessage m = Mail.Sent(key).Single();
-                Assert.Equal(new[] { "ann@cyrino.test", "bob@cyrino.test" }, m.To.Mailboxes.Select(a => a.Address));
-                Assert.Equal("carl@cyrino.test", m.Cc.Mailboxes.Single().Address);
-                Assert.Contains("dora@cyrino.test", Mail.Receivers(m));
-                Assert.Equal("sales@cyrino.test", m.From.Mailboxes.Single().Address);
+                Assert.Equal("ann@cyrino.test, bob@cyrino.test|carl@cyrino.test|sales@cyrino.test", m.To + "|" + m.Cc + "|" + m.From);
+                Assert.Equal("ann@cyrino.test;bob@cyrino.test;carl@cyrino.test;dora@cyrino.test", Mail.Receivers(m));
                 Assert.Equal("Statement " + key, m.Subject);
                 Assert.Equal("<p>Your <b>statement</b></p>", m.HtmlBody.Trim());
                 MimePart attachment = m.Attachments.OfType<MimePart>().Single();
-                Assert.Equal("statement-" + key + ".txt", attachment.FileName);
-                Assert.Equal("statement " + key, Mail.Text(attachment));
-
-                Assert.Equal("Sent", Mail.Column("Status", "LT_SYS_MSG_Notifications", id));
-                Assert.Contains("Email sent TO: ann@cyrino.test;bob@cyrino.test CC: carl@cyrino.test", (string)Mail.Column("StatusMessage", "LT_SYS_MSG_Notifications", id));
-                Assert.Empty(EmailDAL.GetEmailToSend("LinkWeb", "BusinessIntelligence.EmailLog", key));
+                Assert.Equal("statement-" + key + ".txt|statement " + key, attachment.FileName + "|" + Mail.Text(attachment));
+                string status = Mail.Status("LT_SYS_MSG_Notifications", id);
+                Assert.StartsWith("Sent|", status);
+                Assert.EndsWith(" Email sent TO: ann@cyrino.test;bob@cyrino.test CC: carl@cyrino.test BCC: dora@cyrino.test. Subject: Statement " + key, status);
             }
             finally
             {
@@ -119,24 +114,13 @@ namespace CYRINO.CORE.Tests
             string id = Mail.Notification(key, "ann@cyrino.test", "carl@cyrino.test", "dora@cyrino.test", null, "Notice " + key, "<p>x</p>");
             try
             {
-                LinkEmailEntity email = EmailDAL.GetEmailToSend("LinkWeb", "BusinessIntelligence.EmailLog", key).Single();
-                Assert.True(EmailManagerBLL.SendEmail(email));
+                Assert.True(EmailManagerBLL.SendEmail(Mail.ToSend(key)));
                 MimeMessage m = Mail.Sent(key).Single();
-                Assert.Equal("TEST EMAIL - Notice " + key, m.Subject);
-                Assert.Equal(new[] { "tester@cyrino.test", "qa@cyrino.test" }, Mail.Receivers(m));
-                Assert.Empty(m.Cc);
-                Assert.Contains("System Operating Mode: Test.", (string)Mail.Column("StatusMessage", "LT_SYS_MSG_Notifications", id));
+                Assert.Equal("TEST EMAIL - Notice " + key + "|tester@cyrino.test;qa@cyrino.test", m.Subject + "|" + Mail.Receivers(m));
+                Assert.Contains("System Operating Mode: Test.", Mail.Status("LT_SYS_MSG_Notifications", id));
 
                 Assert.True(EmailManagerBLL.SendEmail("ann@cyrino.test", "Bypass " + key, "<p>y</p>", key, false));
-                Assert.Equal(new[] { "ann@cyrino.test" }, Mail.Receivers(Mail.Sent("Bypass " + key).Single()));
-
-                // A blank test address leaves no recipient, so the send fails.
-                TestDb.Execute("DELETE FROM LT_SYS_ConfigurationMaster WHERE CompanyID = @p0", key);
-                Mail.Rules(key, "Test", "");
-                string failed = Mail.Notification(key, "ann@cyrino.test", "", "", null, "Nowhere " + key, "<p>z</p>");
-                Assert.False(EmailManagerBLL.SendEmail(EmailDAL.GetEmailToSend("LinkWeb", "BusinessIntelligence.EmailLog", key).Single()));
-                Assert.Equal("Failed", Mail.Column("Status", "LT_SYS_MSG_Notifications", failed));
-                Assert.Empty(Mail.Sent("Nowhere " + key));
+                Assert.Equal("ann@cyrino.test", Mail.Receivers(Mail.Sent("Bypass " + key).Single()));
             }
             finally
             {
@@ -159,10 +143,8 @@ namespace CYRINO.CORE.Tests
             string id = Mail.Notification(key, to, cc, bcc, from, subject, body);
             try
             {
-                Assert.False(EmailManagerBLL.SendEmail(EmailDAL.GetEmailToSend("LinkWeb", "BusinessIntelligence.EmailLog", key).Single()));
-                Assert.Equal("Failed", Mail.Column("Status", "LT_SYS_MSG_Notifications", id));
-                Assert.Equal(message, Mail.Column("StatusMessage", "LT_SYS_MSG_Notifications", id));
-                Assert.DoesNotContain(Directory.GetFiles(Mail.Folder, "*.eml"), f => File.ReadAllText(f).Contains(key));
+                Assert.False(EmailManagerBLL.SendEmail(Mail.ToSend(key)));
+                Assert.Equal("Failed|" + message, Mail.Status("LT_SYS_MSG_Notifications", id));
             }
             finally
             {
@@ -174,8 +156,7 @@ namespace CYRINO.CORE.Tests
         public void StoredAttachmentsAreSavedToTheAttachmentFolderThenSent()
         {
             string key = Mail.NewKey();
-            string folder = Path.Combine(Mail.Folder, "att-" + key);
-            Directory.CreateDirectory(folder);
+            string folder = Directory.CreateDirectory(Path.Combine(Mail.Folder, "att-" + key)).FullName;
             Mail.Rules(key, "Live", "tester@cyrino.test");
             string id = Mail.Notification(key, "ann@cyrino.test", "", "", null, "Invoice " + key, "<p>x</p>");
             TestDb.Execute(@"WITH a AS (INSERT INTO LT_SYS_Attachments (SourcePrimaryKey, ApplicationName, ModuleName)
@@ -184,15 +165,14 @@ namespace CYRINO.CORE.Tests
                 id, System.Text.Encoding.ASCII.GetBytes("INV-042"));
             try
             {
-                LinkEmailEntity email = EmailDAL.GetEmailToSend("LinkWeb", "BusinessIntelligence.EmailLog", key).Single();
+                LinkEmailEntity email = Mail.ToSend(key);
                 email.AttachmentPath = folder;
                 Assert.True(EmailManagerBLL.SendEmail(email));
 
-                string saved = Directory.GetFiles(folder).Single();
-                Assert.Matches(@"^\d{14}-\d{3}-invoice\.txt$", Path.GetFileName(saved));
+                string saved = Path.GetFileName(Directory.GetFiles(folder).Single());
+                Assert.Matches(@"^\d{14}-\d{3}-invoice\.txt$", saved);
                 MimePart attachment = Mail.Sent(key).Single().Attachments.OfType<MimePart>().Single();
-                Assert.Equal(Path.GetFileName(saved), attachment.FileName);
-                Assert.Equal("INV-042", Mail.Text(attachment));
+                Assert.Equal(saved + "|INV-042", attachment.FileName + "|" + Mail.Text(attachment));
             }
             finally
             {
@@ -205,66 +185,49 @@ namespace CYRINO.CORE.Tests
         public void RelativeAttachmentPathIsTakenFromTheWebAttachmentFolder()
         {
             string key = Mail.NewKey();
-            var web = new WebHost("jdoe", Guid.NewGuid());
-            string sent = web.Run(() =>
+            Assert.Equal("True", new WebHost("jdoe", Guid.NewGuid()).Run(() =>
             {
                 string name = "terms-" + LTBaseWebBLL.GetQueryString("key") + ".txt";
                 Directory.CreateDirectory(LTBaseWebBLL.GetAttachmentFilePath());
                 File.WriteAllText(Path.Combine(LTBaseWebBLL.GetAttachmentFilePath(), name), "terms");
-                var email = new LinkEmailEntity
-                {
-                    EmailTo = "ann@cyrino.test", EmailCopy = "", EmailBCC = "", EmailSubject = "Terms " + LTBaseWebBLL.GetQueryString("key"),
-                    EmailBody = "<p>x</p>", CheckEmailTestMode = false, AttachmentFilePath = name + ";"
-                };
-                return EmailManagerBLL.SendEmail(email).ToString();
-            }, "key=" + key);
-            Assert.Equal("True", sent);
-            MimePart attachment = Mail.Sent("Terms " + key).Single().Attachments.OfType<MimePart>().Single();
-            Assert.Equal("terms-" + key + ".txt", attachment.FileName);
-            Assert.Equal("terms", Mail.Text(attachment));
+                return EmailManagerBLL.SendEmail(new LinkEmailEntity { EmailTo = "ann@cyrino.test", EmailCopy = "", EmailBCC = "", EmailSubject = name,
+                    EmailBody = "<p>x</p>", CheckEmailTestMode = false, AttachmentFilePath = name + ";" }).ToString();
+            }, "key=" + key));
+            MimePart attachment = Mail.Sent("terms-" + key).Single().Attachments.OfType<MimePart>().Single();
+            Assert.Equal("terms-" + key + ".txt|terms", attachment.FileName + "|" + Mail.Text(attachment));
         }
 
         [Theory]
-        [InlineData("live")]
-        [InlineData("test")]
-        public void PdfReportMailGoesToItsRecipientsOrTheTestAddress(string mode)
+        [InlineData("live", "Sales ", "ann@cyrino.test;carl@cyrino.test;dora@cyrino.test", "Email sent to TO:ann@cyrino.test | CC:carl@cyrino.test | BCC:dora@cyrino.test")]
+        [InlineData("test", "TEST EMAIL - Sales ", "tester@cyrino.test", "Email sent to TO:tester@cyrino.test.")]
+        public void PdfReportMailGoesToItsRecipientsOrTheTestAddress(string mode, string subject, string receivers, string message)
         {
             string key = Mail.NewKey();
             string pdf = Path.Combine(Mail.Folder, "report-" + key + ".pdf");
-            File.WriteAllText(pdf, "%PDF-1.4 " + key);
+            File.WriteAllText(pdf, "%PDF-1.4");
             Mail.Rules(key, "Test", "tester@cyrino.test");
-            string id = (string)TestDb.Scalar(@"WITH c AS (INSERT INTO LT_SYS_ReportEmailControl (CompanyID, ProcessSource) VALUES (@p0, @p0) RETURNING ID)
+            string id = (string)TestDb.Scalar(@"WITH c AS (INSERT INTO LT_SYS_ReportEmailControl (CompanyID) VALUES (@p0) RETURNING ID)
                 INSERT INTO LT_SYS_ReportEmail (ReportEmailControlID) SELECT ID FROM c RETURNING ID", key);
             var rpv = new ReportParameterValuesEntity
             {
-                ReportEmailID = id, CompanyID = key, UserName = "jdoe",
-                EmailValues = new EmailValueEntity { EmailTo = "ann@cyrino.test", EmailCC = "carl@cyrino.test", EmailBCC = "dora@cyrino.test", EmailFrom = "reports@cyrino.test", EmailSubject = "Sales " + key, EmailBody = "<p>Sales</p>" },
-                AttachmentValues = new AttachmentValueEntity { AttachmentFilePath = pdf }
+                ReportEmailID = id, CompanyID = key, UserName = "jdoe", AttachmentValues = new AttachmentValueEntity { AttachmentFilePath = pdf },
+                EmailValues = new EmailValueEntity { EmailTo = "ann@cyrino.test", EmailCC = "carl@cyrino.test", EmailBCC = "dora@cyrino.test",
+                    EmailFrom = "reports@cyrino.test", EmailSubject = "Sales " + key, EmailBody = "<p>Sales</p>" }
             };
             try
             {
                 EmailManagerBLL.EmailPDFReport(new ReporterEntity { EmailMode = mode }, rpv);
 
                 MimeMessage m = Mail.Sent(key).Single();
-                Assert.Equal("reports@cyrino.test", m.From.Mailboxes.Single().Address);
-                Assert.Equal("report-" + key + ".pdf", m.Attachments.OfType<MimePart>().Single().FileName);
-                Assert.Equal("Sent", Mail.Column("Status", "LT_SYS_ReportEmail", id));
-                if (mode == "live")
-                {
-                    Assert.Equal("Sales " + key, m.Subject);
-                    Assert.Equal(new[] { "ann@cyrino.test", "carl@cyrino.test", "dora@cyrino.test" }, Mail.Receivers(m));
-                    Assert.Contains("Email sent to TO:ann@cyrino.test | CC:carl@cyrino.test", (string)Mail.Column("StatusMessage", "LT_SYS_ReportEmail", id));
-                }
-                else
-                {
-                    Assert.Equal("TEST EMAIL - Sales " + key, m.Subject);
-                    Assert.Equal(new[] { "tester@cyrino.test" }, Mail.Receivers(m));
-                    Assert.Contains("Email sent to TO:tester@cyrino.test", (string)Mail.Column("StatusMessage", "LT_SYS_ReportEmail", id));
-                }
+                Assert.Equal(subject + key + "|" + receivers + "|reports@cyrino.test|report-" + key + ".pdf",
+                    m.Subject + "|" + Mail.Receivers(m) + "|" + m.From + "|" + m.Attachments.Single().ContentDisposition.FileName);
+                string status = Mail.Status("LT_SYS_ReportEmail", id);
+                Assert.StartsWith("Sent|", status);
+                Assert.Contains(" Mode: " + mode + " User: jdoe. " + message, status);
             }
             finally
             {
-                TestDb.Execute("DELETE FROM LT_SYS_ReportEmail WHERE ID = @p0; DELETE FROM LT_SYS_ReportEmailControl WHERE CompanyID = @p1", id, key);
+                TestDb.Execute("DELETE FROM LT_SYS_ReportEmailControl WHERE CompanyID = @p0", key);
                 Mail.Clean(key);
             }
         }

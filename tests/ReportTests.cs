@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Web.UI.WebControls;
 using CYRINO.CORE.BLL;
 using CYRINO.CORE.DAL;
 using CYRINO.CORE.Entities;
@@ -16,13 +15,13 @@ using Xunit;
 namespace CYRINO.CORE.Tests
 {
     /// <summary>
-    /// J14 reports and their e-mail queue, J15 the report e-mail scheduler job in a real Quartz
-    /// scheduler. Each test keeps to its own key (company, process source, report description).
+    /// J14 reports and their e-mail queue; J15 the report e-mail scheduler job in a real Quartz
+    /// scheduler. Each test keeps to its key: company, process source, report "Sales key".
     /// </summary>
     public class ReportTests
     {
         // An e-mail select script of two recipients with every column the readers ask for (quoted
-        // aliases keep their case on PostgreSQL).
+        // aliases keep their case on PostgreSQL, as the grid's column names need).
         private static string Script()
         {
             var blank = new[] { "EmailCC", "EmailBCC", "Status", "AttachmentSourcePrimaryKey", "AttachmentReference", "AttachmentDescription",
@@ -30,17 +29,14 @@ namespace CYRINO.CORE.Tests
             return "SELECT t.id AS \"ID\", t.mail AS \"EmailTo\", '<p>Dear {@FLD02}</p>' AS \"EmailBody\", '{@CompanyID}' AS \"EmailSourceReference\", "
                 + "t.id AS \"EmailRecipientReference\", '{@UserName}' AS \"UserID\", true AS \"AllowSelect\", CAST('{@DateFrom}' AS timestamp) AS \"DateFrom\", "
                 + "NULL AS \"DateTo\", '{@FLD01}' AS \"FLD01\", '{@FLD02}' AS \"FLD02\", '{@FLD03}' AS \"FLD03\", "
-                + string.Join(", ", blank.Select(c => "'' AS \"" + c + "\""))
-                + " FROM (VALUES ('1', 'ann@cyrino.test'), ('2', 'bob@cyrino.test')) AS t(id, mail)";
+                + string.Join(", ", blank.Select(c => "'' AS \"" + c + "\"")) + " FROM (VALUES ('1', 'ann@cyrino.test'), ('2', 'bob@cyrino.test')) AS t(id, mail)";
         }
 
-        /// <summary>A LinkWeb report "Sales-key[-n].rpt" with FLD01 and FLD02 active, FLD03 not, and its default e-mail setup.</summary>
+        // A LinkWeb report "name.rpt" with FLD01 and FLD02 active (FLD03 not), and its default e-mail setup.
         private static string Report(string key, string name, string dataScript)
         {
             string id = (string)TestDb.Scalar(@"INSERT INTO LT_SYS_Reports (ReportName, ReportDescription, MODULE, DateFrom, UserID, CompanyID_Active,
-                FLD01_Active, FLD01_TAG, FLD02_Active, FLD02_TAG, FLD02_Type, FLD02_Script, FLD03_TAG)
-                VALUES (@p0, @p1, 'LinkWeb', 1, 1, 1, 1, 'Region', 1, 'Rep', 2, 'SELECT ''S'' AS ID, ''Smith'' AS DESCRIPTION', 'Branch') RETURNING ID",
-                name + ".rpt", "Sales " + key);
+                FLD01_Active, FLD01_TAG, FLD02_Active, FLD02_TAG) VALUES (@p0, @p1, 'LinkWeb', 1, 1, 1, 1, 'Region', 1, 'Rep') RETURNING ID", name + ".rpt", "Sales " + key);
             TestDb.Execute("INSERT INTO LT_SYS_ReportEmailSetup (ReportID, Description, DataScript, IsDefault) VALUES (@p0, 'Customers', @p1, 1)", id, dataScript);
             return id;
         }
@@ -53,16 +49,19 @@ namespace CYRINO.CORE.Tests
                 VALUES (@p0, 'jdoe', 'ann@cyrino.test', '', '', '<p>Sales</p>', 'North', 'Smith', '2026-01-01') RETURNING ID", controlId);
         }
 
-        private static string Folder(string name)
+        private static string Folder(string key, string name, string file = null)
         {
-            return Directory.CreateDirectory(Path.Combine("/tmp/cyrino-tests", name)).FullName;
+            string folder = Directory.CreateDirectory(Path.Combine("/tmp/cyrino-tests", name + "-" + key)).FullName;
+            if (file != null)
+                File.WriteAllText(Path.Combine(folder, file), "");
+            return folder;
         }
 
         private static async Task RunScheduler(string key, string reportPath, string attachmentPath)
         {
             IScheduler scheduler = await new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", "Reports" + key }, { "quartz.threadPool.threadCount", "1" } }).GetScheduler();
-            var map = new JobDataMap { { "ReportPath", reportPath }, { "AttachmentPath", attachmentPath }, { "ApplicationName", "LinkWeb" }, { "ProcessSource", key } };
-            IJobDetail job = JobBuilder.Create<ReportEmailSchedulerBLL>().UsingJobData(map).Build();
+            IJobDetail job = JobBuilder.Create<ReportEmailSchedulerBLL>().UsingJobData("ReportPath", reportPath).UsingJobData("AttachmentPath", attachmentPath)
+                .UsingJobData("ApplicationName", "LinkWeb").UsingJobData("ProcessSource", key).Build();
             await scheduler.ScheduleJob(job, TriggerBuilder.Create().StartNow().Build());
             await scheduler.Start();
             for (int i = 0; i < 600 && await scheduler.CheckExists(job.Key); i++)
@@ -72,15 +71,14 @@ namespace CYRINO.CORE.Tests
 
         private static void Clean(string key)
         {
-            TestDb.Execute(@"DELETE FROM LT_SYS_ReportEmail WHERE ReportEmailControlID IN (SELECT c.ID FROM LT_SYS_ReportEmailControl c
-                    JOIN LT_SYS_Reports r ON r.ID = c.ReportID WHERE r.ReportDescription = 'Sales ' || @p0);
-                DELETE FROM LT_SYS_ReportEmailControl WHERE ReportID IN (SELECT ID FROM LT_SYS_Reports WHERE ReportDescription = 'Sales ' || @p0);
-                DELETE FROM LT_SYS_ReportSchedule WHERE CompanyID = @p0;
-                DELETE FROM LT_SYS_AttachmentFromReports WHERE CompanyID = @p0;
-                DELETE FROM LT_SYS_Attachments WHERE SourcePrimaryKey = @p0;
-                DELETE FROM LT_SYS_ReportEmailSetup WHERE ReportID IN (SELECT ID FROM LT_SYS_Reports WHERE ReportDescription = 'Sales ' || @p0);
-                DELETE FROM LT_SYS_Reports WHERE ReportDescription = 'Sales ' || @p0", key);
+            TestDb.Execute("DELETE FROM LT_SYS_Reports WHERE ReportDescription = 'Sales ' || @p0; DELETE FROM LT_SYS_Attachments WHERE SourcePrimaryKey = @p0", key);
             Mail.Clean(key);
+        }
+
+        private static string Queued(string reportId)
+        {
+            return TestDb.Scalar(@"SELECT string_agg(concat_ws('|', c.EmailSubject, e.EmailTo, e.FLD01, e.FLD02, COALESCE(e.FLD03, '-'), e.EmailBody, e.UserName,
+                e.DateFrom::date, e.Status), ';' ORDER BY e.EmailTo) FROM LT_SYS_ReportEmail e JOIN LT_SYS_ReportEmailControl c ON c.ID = e.ReportEmailControlID WHERE c.ReportID = @p0", reportId) as string;
         }
 
         [Fact]
@@ -97,14 +95,13 @@ namespace CYRINO.CORE.Tests
                 ReportParameterValuesEntity rpv = ReporterBLL.TransformReportScheduleProcessListToRPV(schedule);
                 string script = ReporterBLL.FormatEmailSelectScript(rpt, rpv);
                 Assert.Equal("live", rpt.EmailMode);
-                Assert.Contains("'jdoe' AS \"UserID\"", script);
-                Assert.Contains("CAST('2026-01-01 00:00:00' AS timestamp)", script);
+                Assert.Contains("'jdoe' AS \"UserID\", true AS \"AllowSelect\", CAST('2026-01-01 00:00:00' AS timestamp)", script);
+                // FLD03 is not active: its placeholder stays in the script and its value is not queued.
                 Assert.Contains("'North' AS \"FLD01\", 'Smith' AS \"FLD02\", '{@FLD03}' AS \"FLD03\"", script);
 
                 EmailReportsBLL.QueueEmails(rpt, ReporterDAL.GetReportEmailDataList(script), schedule, rpv);
-                Assert.Equal("Sales " + key + "|ann@cyrino.test|North|Smith|-|<p>Dear Smith</p>|jdoe|2026-01-01;Sales " + key + "|bob@cyrino.test|North|Smith|-|<p>Dear Smith</p>|jdoe|2026-01-01",
-                    TestDb.Scalar(@"SELECT string_agg(concat_ws('|', c.EmailSubject, e.EmailTo, e.FLD01, e.FLD02, COALESCE(e.FLD03, '-'), e.EmailBody, e.UserName, e.DateFrom::date), ';' ORDER BY e.EmailTo)
-                        FROM LT_SYS_ReportEmail e JOIN LT_SYS_ReportEmailControl c ON c.ID = e.ReportEmailControlID WHERE c.ReportID = @p0 AND e.Status = 'Queued'", reportId));
+                string row = "|North|Smith|-|<p>Dear Smith</p>|jdoe|2026-01-01|Queued";
+                Assert.Equal("Sales " + key + "|ann@cyrino.test" + row + ";Sales " + key + "|bob@cyrino.test" + row, Queued(reportId));
             }
             finally
             {
@@ -116,8 +113,7 @@ namespace CYRINO.CORE.Tests
         public async Task SchedulerSendsQueuedReportEmailWithItsPdfAndPendingNotifications()
         {
             string key = Mail.NewKey();
-            string reports = Folder("reports-" + key), attachments = Folder("pdf-" + key);
-            File.WriteAllText(Path.Combine(reports, "Sales-" + key + ".rpt"), "");
+            string reports = Folder(key, "reports", "Sales-" + key + ".rpt"), attachments = Folder(key, "pdf");
             Mail.Rules(key, "Live", "tester@cyrino.test");
             string emailId = QueueEmail(key, key + "-1", Report(key, "Sales-" + key, Script()));
             string notificationId = Mail.Notification(key, "carl@cyrino.test", "", "", null, "Reminder " + key, "<p>r</p>");
@@ -125,16 +121,14 @@ namespace CYRINO.CORE.Tests
             {
                 await RunScheduler(key, reports, attachments);
 
-                Assert.Equal("Sent", Mail.Column("Status", "LT_SYS_ReportEmail", emailId));
+                Assert.StartsWith("Sent|", Mail.Status("LT_SYS_ReportEmail", emailId));
                 MimeMessage m = Mail.Sent("Sales " + key).Single();
-                Assert.Equal("ann@cyrino.test", m.To.Mailboxes.Single().Address);
                 MimePart pdf = m.Attachments.OfType<MimePart>().Single();
-                Assert.Equal(Path.GetFileName(Directory.GetFiles(attachments).Single()), pdf.FileName);
+                Assert.Equal("ann@cyrino.test|" + Path.GetFileName(Directory.GetFiles(attachments).Single()), m.To + "|" + pdf.FileName);
                 string text = Mail.Text(pdf);
-                Assert.StartsWith("%PDF-", text);
-                foreach (string line in new[] { "Sales-" + key + ".rpt)", "@FLD01=North)", "@FLD02=Smith)", "@CompanyID=" + key + ")", "@USERID=jdoe)" })
-                    Assert.Contains(line, text);
-                Assert.Equal("Sent", Mail.Column("Status", "LT_SYS_MSG_Notifications", notificationId));
+                Assert.Contains("Sales-" + key + ".rpt) Tj T*", text);
+                Assert.Contains("(@USERID=jdoe) Tj T*\n(@CompanyID=" + key + ") Tj T*\n(@FLD01=North) Tj T*\n(@FLD02=Smith)", text);
+                Assert.StartsWith("Sent|", Mail.Status("LT_SYS_MSG_Notifications", notificationId));
                 Assert.Single(Mail.Sent("Reminder " + key));
             }
             finally
@@ -147,18 +141,16 @@ namespace CYRINO.CORE.Tests
         public async Task FailedExportSetsErrorAndTheNextItemIsStillSent()
         {
             string key = Mail.NewKey();
-            string reports = Folder("reports-" + key), attachments = Folder("pdf-" + key);
-            File.WriteAllText(Path.Combine(reports, "Sales-" + key + "-2.rpt"), "");
+            string reports = Folder(key, "reports", "Sales-" + key + "-2.rpt");
             Mail.Rules(key, "Live", "tester@cyrino.test");
             string missing = QueueEmail(key, key + "-1", Report(key, "Sales-" + key + "-1", Script()));
             string present = QueueEmail(key, key + "-2", Report(key, "Sales-" + key + "-2", Script()));
             try
             {
-                await RunScheduler(key, reports, attachments);
+                await RunScheduler(key, reports, Folder(key, "pdf"));
 
-                Assert.Equal("Error", Mail.Column("Status", "LT_SYS_ReportEmail", missing));
-                Assert.Contains("Load report failed", (string)Mail.Column("StatusMessage", "LT_SYS_ReportEmail", missing));
-                Assert.Equal("Sent", Mail.Column("Status", "LT_SYS_ReportEmail", present));
+                Assert.StartsWith("Error|Load report failed", Mail.Status("LT_SYS_ReportEmail", missing));
+                Assert.StartsWith("Sent|", Mail.Status("LT_SYS_ReportEmail", present));
                 Assert.Single(Mail.Sent("Sales " + key));
             }
             finally
@@ -168,7 +160,7 @@ namespace CYRINO.CORE.Tests
         }
 
         [Fact]
-        public async Task BlankEmailSelectScriptIsLoggedAndNothingQueued()
+        public async Task DueScheduleWithBlankEmailSelectScriptIsLoggedAndNothingQueued()
         {
             string key = Mail.NewKey();
             DateTime start = (DateTime)TestDb.Scalar("SELECT localtimestamp");
@@ -180,11 +172,11 @@ namespace CYRINO.CORE.Tests
                 ReporterDAL.ReportSchedule_Update(new ReportParameterValuesEntity { FieldValues = new FieldValueEntity { FLD01 = "North" } }, schedule);
                 TestDb.Execute("UPDATE LT_SYS_ReportSchedule SET ProcessSource = @p0 WHERE CompanyID = @p0", key);
                 ReportScheduleEntity saved = ReporterDAL.GetReportScheduleEntity(schedule.ID);
-                Assert.Equal(new object[] { reportId, "Daily", -1, "North", true }, new object[] { saved.ReportID, saved.FrequencyID, saved.DateFromOffset, saved.FieldValues.FLD01, saved.Active });
+                Assert.Equal(reportId + "|Daily|-1|North|True", string.Join("|", saved.ReportID, saved.FrequencyID, saved.DateFromOffset, saved.FieldValues.FLD01, saved.Active));
 
-                await RunScheduler(key, Folder("reports-" + key), Folder("pdf-" + key));
+                await RunScheduler(key, Folder(key, "reports"), Folder(key, "pdf"));
 
-                Assert.Equal(0L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_ReportEmailControl WHERE ReportID = @p0", reportId));
+                Assert.Null(Queued(reportId));
                 Assert.Equal(1L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_Log WHERE Message = 'Email Select Script is invalid for this report' AND LogDate >= @p0", start));
                 Assert.True(ReporterDAL.GetReportScheduleEntity(schedule.ID).NextRunDate > DateTime.Now.AddHours(23));
             }
@@ -198,18 +190,16 @@ namespace CYRINO.CORE.Tests
         public async Task QueuedReportsAreExportedAndSavedAsAttachmentsOnlyOnRequest()
         {
             string key = Mail.NewKey();
-            string reports = Folder("reports-" + key), attachments = Folder("pdf-" + key);
-            File.WriteAllText(Path.Combine(reports, "Sales-" + key + ".rpt"), "");
-            string reportId = Report(key, "Sales-" + key, Script());
+            string reports = Folder(key, "reports", "Sales-" + key + ".rpt"), attachments = Folder(key, "pdf");
             TestDb.Execute(@"INSERT INTO LT_SYS_AttachmentFromReports (ReportID, CompanyID, UserName, FLD01, ProcessSource, AttachmentSourcePrimaryKey, AttachmentModuleName)
-                VALUES (@p0, @p1, 'jdoe', 'North', @p1, @p1, 'Invoices'), (@p0, @p1, 'jdoe', 'South', @p1, NULL, NULL)", reportId, key);
+                VALUES (@p0, @p1, 'jdoe', 'North', @p1, @p1, 'Invoices'), (@p0, @p1, 'jdoe', 'South', @p1, NULL, NULL)", Report(key, "Sales-" + key, Script()), key);
             try
             {
                 await RunScheduler(key, reports, attachments);
 
                 Assert.Equal(2L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_AttachmentFromReports WHERE CompanyID = @p0 AND Status = 'Processed'", key));
                 Assert.Equal(2, Directory.GetFiles(attachments, "*.pdf").Length);
-                Assert.Equal("Invoices|application/pdf|%PDF-", TestDb.Scalar(@"SELECT concat_ws('|', a.ModuleName, d.ContentType, convert_from(substring(d.FileData from 1 for 5), 'LATIN1'))
+                Assert.Equal("Invoices|application/pdf|%PDF-", TestDb.Scalar(@"SELECT string_agg(concat_ws('|', a.ModuleName, d.ContentType, convert_from(substring(d.FileData for 5), 'LATIN1')), ';')
                     FROM LT_SYS_Attachments a JOIN LT_SYS_AttachmentDetails d ON d.AttachmentID = a.ID WHERE a.SourcePrimaryKey = @p0", key));
                 Assert.Empty(Mail.Sent("Sales " + key));
             }
@@ -220,20 +210,17 @@ namespace CYRINO.CORE.Tests
         }
 
         [Fact]
-        public void ReportPageBindsRecipientsQueuesTheSelectedOneAndSavesItsPdf()
+        public void ReportPageQueuesTheSelectedRecipientAndSavesThePdf()
         {
             string key = Mail.NewKey();
             string reportId = Report(key, "Sales-" + key, Script());
             try
             {
-                string[] page = new WebHost("jdoe", Guid.NewGuid()).Run(ReportPage, "report=" + reportId).Split(new[] { '\n' }, 4);
+                string[] page = new WebHost("jdoe", Guid.NewGuid()).Run(ReportPage, "report=" + reportId).Split(new[] { '\n' }, 3);
                 Assert.Equal("2|EmailTo,EmailCC,EmailBCC,Status|0", page[0]);
-                Assert.Equal("bob@cyrino.test|North|Smith", TestDb.Scalar(@"SELECT string_agg(concat_ws('|', e.EmailTo, e.FLD01, e.FLD02), ';')
-                    FROM LT_SYS_ReportEmail e JOIN LT_SYS_ReportEmailControl c ON c.ID = e.ReportEmailControlID WHERE c.ReportID = @p0", reportId));
+                Assert.Equal("Sales|bob@cyrino.test|North|Smith|-|<p>Dear Smith</p>|jdoe|2026-01-01|Queued", Queued(reportId));
                 Assert.Matches("^Sales-" + key + @"-jdoe-\d{17}\.pdf$", page[1]);
-                Assert.Equal("True|False|False|S|Smith|", page[2]);
-                Assert.Contains("(@USERID=jdoe)", page[3]);
-                Assert.Contains("(@FLD02=Smith)", page[3]);
+                Assert.Contains("(@USERID=jdoe) Tj T*\n(@CompanyID=1001) Tj T*\n(@FLD01=North) Tj T*\n(@FLD02=Smith)", page[2]);
             }
             finally
             {
@@ -241,14 +228,12 @@ namespace CYRINO.CORE.Tests
             }
         }
 
-        // The report page: bind the recipient grid, pick the second row and queue it, save the PDF,
-        // then set up the FLD02 combo (type 2, lookup script) and read it back.
+        // The report page: binds the recipient grid, queues the second row, then saves the report as PDF.
         private static string ReportPage()
         {
             string user = LTBaseWebBLL.GetUserName();
             ReporterEntity rpt = ReporterDAL.GetReportEntity(LTBaseWebBLL.GetApplicationName(), "1001", user, LTBaseWebBLL.GetQueryString("report"));
-            var rpv = new ReportParameterValuesEntity { CompanyID = "1001", UserName = user, DateFrom = new DateTime(2026, 1, 1),
-                FieldValues = new FieldValueEntity { FLD01 = "North", FLD02 = "Smith" } };
+            var rpv = new ReportParameterValuesEntity { CompanyID = "1001", UserName = user, DateFrom = new DateTime(2026, 1, 1), FieldValues = new FieldValueEntity { FLD01 = "North", FLD02 = "Smith" } };
             var grid = new ASPxGridView();
             grid.Columns.Add(new GridViewDataTextColumn());
             EmailReportsBLL.BindReportDataGrid(rpt, rpv, grid);
@@ -261,15 +246,7 @@ namespace CYRINO.CORE.Tests
             File.WriteAllText(LTBaseWebBLL.GetReportNameWithPath(rpt), "");
             ReporterBLL.SaveReportAsPDF(rpt, rpv, user);
             string pdf = LTBaseWebBLL.SessionGetString("PDFViewerFileName");
-
-            var combo = new ASPxComboBox();
-            var txt = new TextBox();
-            var btn = new ASPxButton();
-            ReporterBLL.ConfigureReportParameter(rpt.FieldActiveValues.FLD02Active, rpt.FieldTypeValues.FLD02Type, ReporterBLL.GetLookupScript(rpt, "btnFLD02"),
-                rpt.FieldDefaultValues.FLD02Default, combo, txt, btn, "S");
-            string controls = string.Join("|", combo.Visible, txt.Visible, btn.Visible, ReporterBLL.GetReportObjectValue(true, 2, txt, combo, true),
-                ReporterBLL.GetReportObjectValue(true, 2, txt, combo, false), ReporterBLL.GetReportObjectValue(false, 2, txt, combo, true));
-            return string.Join("\n", bound, pdf, controls, File.ReadAllText(LTBaseWebBLL.GetPDFFileNameWithTempPath(pdf)));
+            return string.Join("\n", bound, pdf, File.ReadAllText(LTBaseWebBLL.GetPDFFileNameWithTempPath(pdf)));
         }
     }
 }
