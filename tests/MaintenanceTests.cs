@@ -4,7 +4,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security;
 using System.Threading;
 using CYRINO.CORE.BLL;
 using CYRINO.CORE.Entities;
@@ -12,38 +11,8 @@ using Quartz;
 using Quartz.Impl;
 using Xunit;
 
-namespace System.Runtime.CompilerServices
-{
-    [AttributeUsage(AttributeTargets.Method)]
-    internal sealed class ModuleInitializerAttribute : Attribute { }
-}
-
 namespace CYRINO.CORE.Tests
 {
-    /// <summary>
-    /// Done once when the test assembly loads, for two things Mono does unlike .NET on Windows:
-    /// * the first touch of System.Web outside ASP.NET hosting (BaseDAL.LogMessageFile calls
-    ///   HostingEnvironment.MapPath) swaps the configuration system for System.Web's, which does not read
-    ///   the test assembly's config, so every setting read after the first log line would be lost: let
-    ///   System.Web make its swap now, then put the client one back (not inside the ASP.NET host);
-    /// * Application.DoEvents (FTPManagerBLL.PublishFile) needs an X display: the one .ci/ftp.sh starts.
-    /// </summary>
-    internal static class MonoHost
-    {
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Prepare()
-        {
-            FieldInfo field = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-            ConfigurationManager.AppSettings.Get("DefaultConnection");
-            object client = field?.GetValue(null);
-            System.Web.Hosting.HostingEnvironment.MapPath("~/");
-            if (client != null && System.Web.HttpRuntime.AppDomainAppVirtualPath == null)
-                field.SetValue(null, client);
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-                Environment.SetEnvironmentVariable("DISPLAY", ":99");
-        }
-    }
-
     /// <summary>
     /// The scheduled maintenance job and the backup FTP uploads (J16), against the FTP server that
     /// .ci/ftp.sh starts and the refusing licence service stand-in.
@@ -51,10 +20,10 @@ namespace CYRINO.CORE.Tests
     [Collection("Files")]
     public class MaintenanceTests : IDisposable
     {
-        public const string FtpAddress = "ftp://127.0.0.1:2121";
-        public const string FtpUser = "ftpuser";
-        public const string FtpPassword = "ftppass";
-        public const string FtpFolder = "/tmp/cyrino-ftp";
+        private const string FtpAddress = "ftp://127.0.0.1:2121";
+        private const string FtpUser = "ftpuser";
+        private const string FtpPassword = "ftppass";
+        private const string FtpFolder = "/tmp/cyrino-ftp";
         private static readonly string[] Folders = { "App_Data/Attachments", "App_Data/UploadTemp", "Content/Attachments", "Content/Temp", "Content/Logs" };
 
         private readonly string key = Guid.NewGuid().ToString("N").Substring(0, 10);
@@ -172,30 +141,28 @@ namespace CYRINO.CORE.Tests
             // AllowCustomFTP not "yes" in the host's settings: every custom flag is cleared.
             TestDb.Execute("UPDATE LT_SYS_ModuleConfiguration SET Value = @p1 WHERE Flag = 'CustomFTP.Password' AND SourceID IN (SELECT ID FROM LT_SYS_Configuration_vw WHERE CompanyID = @p0)", company, FtpPassword);
             Guid disabled = BackupRow(BackupFile("d_" + key + ".bak", 10), 0, 1);
-            string config = Path.Combine(dir, "off.config");
-            File.WriteAllText(config, "<configuration><connectionStrings><add name=\"LinkConnection\" connectionString=\""
-                + SecurityElement.Escape(ConfigurationManager.ConnectionStrings["LinkConnection"].ConnectionString) + "\" /></connectionStrings>"
-                + "<appSettings><add key=\"DefaultConnection\" value=\"LinkConnection\" /><add key=\"AllowCustomFTP\" value=\"no\" /></appSettings></configuration>");
-            AppDomain domain = AppDomain.CreateDomain("CustomFTPOff", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            AllowCustomFTP("no");
             try
             {
-                domain.SetData("ProcessSource", key);
-                domain.DoCallBack(RunBackupJob);
+                FTPManagerBLL.ProcessDatabaseBackupFTPJob(key);
             }
             finally
             {
-                AppDomain.Unload(domain);
+                AllowCustomFTP("yes");
             }
             Assert.Equal("Completed|0|0|false", Row(disabled));
             Assert.Empty(Directory.GetFiles(FtpFolder, "*" + key + "*"));
         }
 
-        private static void RunBackupJob()
+        // The setting as this process holds it (Mono keeps the parsed config file: RefreshSection does not re-read it).
+        private static void AllowCustomFTP(string value)
         {
-            FTPManagerBLL.ProcessDatabaseBackupFTPJob((string)AppDomain.CurrentDomain.GetData("ProcessSource"));
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var config = (System.Configuration.Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+            config.AppSettings.Settings["AllowCustomFTP"].Value = value;
         }
 
-        private FileManagerEntity Item(Guid id, string path, string command, string password = FtpPassword)
+        private static FileManagerEntity Item(Guid id, string path, string command, string password = FtpPassword)
         {
             return new FileManagerEntity { ID = id.ToString(), FTPAddress = FtpAddress, FTPUsername = FtpUser, FTPPassword = password, UsePassiveMode = true,
                 UploadLimitPerCustomer = int.MaxValue, UploadLimitPerFile = 10, FileNameAndPath = path, FileName = "LIC_SRV_" + Path.GetFileName(path), Command = command, SourceReference = "J16" };
