@@ -3,7 +3,9 @@
 -- (less the licence reads and station configuration), MenuDAL, OrganisationDAL, CommonDAL,
 -- WorkflowDAL and LTBaseWebBLL call. Bit columns are integer 0/1. User, role and application IDs
 -- are uuid; IDs that come in as text are compared as lower-case text, so a malformed ID matches
--- nothing. Functions reading tables of later files (licence, e-mail) are plpgsql (late-bound).
+-- nothing. Functions reading tables of later files (e-mail) are plpgsql (late-bound).
+SET search_path = dbo, public;
+SET client_min_messages = warning;
 
 CREATE TABLE IF NOT EXISTS aspnet_Applications
 (
@@ -128,17 +130,13 @@ CREATE TABLE IF NOT EXISTS LT_SYS_UserWorkflow
     DateModified timestamp NOT NULL DEFAULT now()
 );
 
-CREATE OR REPLACE FUNCTION LT_SYS_LicencedCompanyName_fx() RETURNS text LANGUAGE plpgsql STABLE AS $$
-BEGIN
-    RETURN (SELECT CompanyName FROM LT_SYS_ApplicationLicence WHERE LicenceGroup = 'SYS' LIMIT 1);
-END $$;
-
 DROP VIEW IF EXISTS LT_SYS_User_vw CASCADE;
 CREATE VIEW LT_SYS_User_vw AS
 SELECT u.ID, au.UserName, a.ApplicationName, u.Name, u.OrganisationID, m.Email, u.Phone, u.Mobile,
        u.Reference, u.DefaultCompanyID, u.PrimaryCompanyID, u.Notes, m.IsApproved, m.IsLockedOut,
        u.ForcePasswordChange, u.EnableEmailTFA, u.EnableAppTFA, u.LoginFromIdentity,
-       au.LastActivityDate, m.PasswordFormat, LT_SYS_LicencedCompanyName_fx() AS LicenceCompanyName
+       au.LastActivityDate, m.PasswordFormat,
+       (SELECT l.CompanyName FROM LT_SYS_ApplicationLicence l WHERE l.LicenceGroup = 'SYS') AS LicenceCompanyName
 FROM LT_SYS_User u
 JOIN aspnet_Users au ON au.UserId = u.ID
 JOIN aspnet_Applications a ON a.ApplicationId = au.ApplicationId
@@ -257,18 +255,23 @@ RETURNS void LANGUAGE sql AS $$
     DELETE FROM aspnet_UsersInRoles WHERE UserId::text = lower($1) AND RoleId::text = lower($3)
 $$;
 
--- Queues an e-mail to the user's company contacts telling that the account is locked out.
+-- Queues an e-mail to the user telling that the account is locked out (the account itself is left
+-- as it is); nothing is queued for a user with no e-mail address.
 CREATE OR REPLACE FUNCTION LT_SYS_Alert_UserAccountLockedOut(UserID text, CompanyID text DEFAULT NULL)
 RETURNS void LANGUAGE plpgsql AS $$
 BEGIN
-    -- filled in below
+    INSERT INTO LT_SYS_MSG_Notifications (ApplicationName, CompanyID, ToAddress, EmailSubject, Body, Reference, EmailType)
+    SELECT v.ApplicationName, $2, v.Email, 'User account locked out',
+           'The account <b>' || v.UserName || '</b> has been locked out. Please contact your systems administrator.<br/><br/>'
+           || (SELECT EmailBody FROM LT_SYS_ALERT_EmailIdentifier($2)), v.ID::text, 'UserAccountLockedOut'
+    FROM LT_SYS_User_vw v WHERE v.ID::text = lower($1) AND coalesce(v.Email, '') <> '';
 END $$;
 
 CREATE OR REPLACE FUNCTION LT_SYS_Company_SELECT(UserName text, ApplicationName text)
 RETURNS TABLE (CompanyID text, CompanyName text) LANGUAGE sql STABLE AS $$
-    SELECT c.CompanyID::text, c.CompanyName::text FROM LT_SYS_User_vw v
+    SELECT c.CompanyID, c.CompanyName FROM LT_SYS_User_vw v
     JOIN LT_SYS_UserCompany uc ON uc.UserID = v.ID
-    JOIN LT_SYS_Company c ON c.CompanyID::text = uc.CompanyID AND c.Deleted = 0
+    JOIN LT_SYS_Company c ON c.CompanyID = uc.CompanyID AND c.Deleted = 0
     WHERE lower(v.UserName) = lower($1) AND v.ApplicationName = $2
     ORDER BY c.CompanyName
 $$;
@@ -317,7 +320,7 @@ $$;
 -- Names the company, database and server in alert e-mails.
 CREATE OR REPLACE FUNCTION LT_SYS_ALERT_EmailIdentifier(CompanyID text) RETURNS TABLE (EmailBody text)
 LANGUAGE sql STABLE AS $$
-    SELECT concat('Company: ', (SELECT c.CompanyName FROM LT_SYS_Company c WHERE c.CompanyID::text = $1),
+    SELECT concat('Company: ', (SELECT c.CompanyName FROM LT_SYS_Company c WHERE c.CompanyID = $1),
                   ' (', $1, '), Database: ', current_database(), ', Server: ', coalesce(host(inet_server_addr()), 'local'))
 $$;
 

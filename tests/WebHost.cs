@@ -3,21 +3,23 @@
 // a folder holding this test output in bin/ and a web.config made of the test App.config
 // (connection strings, app settings, mail settings, ...) plus the web part: LinkMembershipProvider
 // as the membership provider, InProc session state, WebHandler for every path, and the app settings
-// ServerMapPathMethod and ReportPath. Each Run is one SimpleWorkerRequest through
-// HttpRuntime.ProcessRequest, so session, cache, MapPath, query string, cookies and redirects are
-// the runtime's own.
+// ServerMapPathMethod and ReportPath (httpRuntime's free-thread minimums are 0, or Mono queues a
+// request for later when few pool threads are free). Each Run is one SimpleWorkerRequest through
+// HttpRuntime.ProcessRequest on a thread of that domain, so session, cache, MapPath, query string,
+// cookies and redirects are the runtime's own.
 //
 //   var web = new WebHost("jdoe", userId);      // one browser; new WebHost() = nobody logged in
 //   string s = web.Run(() => LTBaseWebBLL.GetUserName(), "menu=AB1");   // page "Default.aspx"
 //   web.Status, web.Location                    // of the last response, e.g. 302, "/Account/login.aspx"
 //
 // The action runs inside the request, in the ASP.NET AppDomain, so it is a lambda that captures
-// nothing: values go in by the query string (LTBaseWebBLL.GetQueryString reads them) and come back
-// as the string it returns. Run returns null when the response ended first (Response.Redirect), and
-// throws when the action threw. Cookies a response sets, the session cookie among them, go with
-// the browser's next request. With a user name, the browser's first request puts a MembershipUser
-// of the configured provider (that name, provider user key userId) in session "UserInfo", as the
-// login page does.
+// nothing (or a static method): values go in by the query string (LTBaseWebBLL.GetQueryString reads
+// them) and come back as the string it returns. Run returns null when the response ended first
+// (Response.Redirect ends it), and throws when the action threw. Cookies a response sets, the
+// session cookie among them, go with the browser's next request. The cache is the application's,
+// shared by every browser of the test run (WebTests calls ClearAllCache, which empties it). With a
+// user name, the browser's first request puts a MembershipUser of the configured provider (that
+// name, provider user key userId) in session "UserInfo", as the login page does.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -35,7 +37,7 @@ namespace CYRINO.CORE.Tests
     public class WebHost
     {
         private const string WebPart =
-            "<system.web><sessionState mode='InProc' />" +
+            "<system.web><sessionState mode='InProc' /><httpRuntime minFreeThreads='0' minLocalRequestFreeThreads='0' />" +
             "<membership defaultProvider='LinkMembershipProvider'><providers><clear />" +
             "<add name='LinkMembershipProvider' type='CYRINO.CORE.BLL.LinkMembershipProvider, CYRINO.CORE' connectionStringName='LinkConnection' applicationName='{0}' />" +
             "</providers></membership>" +
@@ -78,6 +80,9 @@ namespace CYRINO.CORE.Tests
             string dir = Path.Combine(Path.GetTempPath(), "cyrino-web-" + Process.GetCurrentProcess().Id);
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             Directory.CreateDirectory(Path.Combine(dir, "bin"));
+            EventHandler remove = (s, e) => { try { Directory.Delete(dir, true); } catch (Exception) { } };
+            AppDomain.CurrentDomain.DomainUnload += remove;
+            AppDomain.CurrentDomain.ProcessExit += remove;
             foreach (string f in Directory.GetFiles(bin, "*.dll"))
                 File.Copy(f, Path.Combine(dir, "bin", Path.GetFileName(f)), true);
 
@@ -107,8 +112,10 @@ namespace CYRINO.CORE.Tests
         public string[] Run(string page, string query, string cookie, string userName, Guid userId, Func<string> action)
         {
             var wr = new WebWorkerRequest(page, query) { Cookie = cookie, UserName = userName, UserId = userId, Action = action };
-            HttpRuntime.ProcessRequest(wr);
-            wr.Done.WaitOne();
+            // A thread of this domain: Response.End may abort it, which must not reach the caller's.
+            new Thread(() => HttpRuntime.ProcessRequest(wr)).Start();
+            if (!wr.Done.WaitOne(TimeSpan.FromMinutes(2)))
+                throw new TimeoutException("The ASP.NET runtime did not end the request for " + page);
             return new[] { wr.Status.ToString(), wr.Location, wr.SetCookie, wr.Value, wr.Error };
         }
     }
