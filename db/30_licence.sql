@@ -193,7 +193,3 @@ BEGIN
     RETURN QUERY SELECT CASE WHEN EXISTS (SELECT 1 FROM LT_SYS_Company c WHERE c.Deleted = 0
         AND lower(trim(c.CompanyName)) = lower(trim($1)) AND trim($1) <> '') THEN 1 ELSE 0 END;
 END $$;
-
--- needed by licence: ProcessLicenceRequest2018 notes a refused request under its SYS licence's ID,
--- which a request that was refused does not have; owner: 10_core.sql
-ALTER TABLE LT_SYS_Notes ALTER COLUMN SourcePrimaryKey DROP NOT NULL;

@@ -29,37 +29,51 @@ namespace CYRINO.CORE.Tests
         [Fact]
         public void WrittenSettingAndConnectionStringWorkAtTheNextStart()
         {
-            // Under the test runner the "exe" configuration is the test assembly's own .dll.config. Mono's
-            // RefreshSection does not reload it in this process, so a new application domain reads what was written.
-            string file = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath;
-            string saved = File.ReadAllText(file);
-            string written = Path.Combine(Path.GetTempPath(), "core-" + Core.Key() + ".config");
+            // Each start of the program is an application domain whose "exe" configuration is a copy of the test
+            // configuration: the settings of this process stay as they are (Mono's RefreshSection does not re-read).
+            string file = Path.Combine(Path.GetTempPath(), "core-" + Core.Key() + ".config");
+            File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, file);
             try
             {
-                AppConfig.WriteConfig("DataViewCommandTimeout", "1");
-                Assert.Throws<NullReferenceException>(() => AppConfig.WriteConfig("NoSuchKey", "1"));
-                BaseDAL.UpdateConnectionString("127.0.0.1,5432", "cyrino", "POS");
-                File.Copy(file, written);
+                Assert.Equal("NullReferenceException", RunWith(file, WriteConfiguration));
+                Assert.Contains("password=" + BaseDAL.GetEncryptedSqlPassKey() + ";", File.ReadAllText(file));
+                Assert.Equal("1|30|Contoso Systems - Point of Sales|Contoso Systems - Point of Sales", RunWith(file, ReadConfiguration));
             }
             finally
             {
-                File.WriteAllText(file, saved);
+                File.Delete(file);
             }
-            AppDomain domain = AppDomain.CreateDomain("core-config", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = written });
+        }
+
+        private static object RunWith(string configFile, CrossAppDomainDelegate action)
+        {
+            AppDomain domain = AppDomain.CreateDomain("core-config", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configFile });
             try
             {
-                Assert.Contains("password=" + BaseDAL.GetEncryptedSqlPassKey() + ";", File.ReadAllText(written));
-                domain.DoCallBack(ReadWrittenConfiguration);
-                Assert.Equal("1|30|Contoso Systems - Point of Sales|Contoso Systems - Point of Sales", domain.GetData("result"));
+                domain.DoCallBack(action);
+                return domain.GetData("result");
             }
             finally
             {
                 AppDomain.Unload(domain);
-                File.Delete(written);
             }
         }
 
-        private static void ReadWrittenConfiguration()
+        private static void WriteConfiguration()
+        {
+            AppConfig.WriteConfig("DataViewCommandTimeout", "1");
+            BaseDAL.UpdateConnectionString("127.0.0.1,5432", "cyrino", "POS");
+            try
+            {
+                AppConfig.WriteConfig("NoSuchKey", "1");
+            }
+            catch (Exception ex)
+            {
+                AppDomain.CurrentDomain.SetData("result", ex.GetType().Name);
+            }
+        }
+
+        private static void ReadConfiguration()
         {
             AppDomain.CurrentDomain.SetData("result", string.Join("|", AppConfig.ReadConfig("DataViewCommandTimeout"), BaseDAL.GetDataViewCommandTimeout(),
                 BaseDAL.GetConnectionStringValues("application"), UtilityDAL.ExecuteSQLStringCommand("SELECT current_setting('application_name') AS result")));
@@ -70,8 +84,8 @@ namespace CYRINO.CORE.Tests
         {
             string message = "core log " + Core.Key();
             // Outside ASP.NET the file is Application.StartupPath\Content\Logs\LinkPOS_yyyyMMdd.txt (the folder must exist).
-            string folder = Path.Combine(Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]), "Content", "Logs");
-            bool made = !Directory.Exists(folder);
+            string content = Path.Combine(Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]), "Content"), folder = Path.Combine(content, "Logs");
+            bool made = !Directory.Exists(content);
             Directory.CreateDirectory(folder);
             try
             {
@@ -94,7 +108,7 @@ namespace CYRINO.CORE.Tests
             {
                 TestDb.Execute("DELETE FROM LT_SYS_Log WHERE Message LIKE '%' || @p0 || '%'", message);
                 if (made)
-                    Directory.Delete(Path.GetDirectoryName(folder), true);
+                    Directory.Delete(content, true);
             }
         }
 

@@ -27,7 +27,9 @@ namespace CYRINO.CORE.Tests
         }
     }
 
-    // J1: version and application info, from the module code and from the database.
+    // J1: version and application info, from the module code and from the database. The licence tests change
+    // LT_SYS_ApplicationLicence rows, whose first row is read here: they do not run at the same time.
+    [Collection("ApplicationKey")]
     public class CoreVersionTests
     {
         [Theory]
