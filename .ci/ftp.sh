@@ -12,7 +12,10 @@ if [ -n "$need" ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need
 fi
-[ -e /tmp/.X11-unix/X99 ] || nohup Xvfb :99 -nolisten tcp -screen 0 640x480x24 >/tmp/cyrino-xvfb.log 2>&1 &
+if ! { [ -f /tmp/.X99-lock ] && kill -0 $(cat /tmp/.X99-lock) 2>/dev/null; }; then
+    rm -f /tmp/.X99-lock /tmp/.X11-unix/X99
+    nohup Xvfb :99 -nolisten tcp -screen 0 640x480x24 >/tmp/cyrino-xvfb.log 2>&1 &
+fi
 mkdir -p "$dir"
 
 # A rename of a missing file is answered with RFC 959's text for 550: the .NET FTP client's error
