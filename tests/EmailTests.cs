@@ -44,10 +44,8 @@ namespace CYRINO.CORE.Tests
 
         public static void Rules(string company, string mode, string testAddress)
         {
-            TestDb.Execute(@"WITH m AS (INSERT INTO LT_SYS_ConfigurationMaster (ApplicationName, CompanyID) VALUES ('LinkWeb', @p0) RETURNING ID),
-                d AS (INSERT INTO LT_SYS_ConfigurationDetail (ConfigurationMasterID, ModuleID) SELECT ID, 'System' FROM m RETURNING ID)
-                INSERT INTO LT_SYS_ConfigurationRule (ConfigurationDetailID, RuleCode, Value)
-                SELECT ID, 'System.Operating.Mode', @p1 FROM d UNION ALL SELECT ID, 'System.Test.EmailAddress', @p2 FROM d", company, mode, testAddress);
+            Core.AddRule("LinkWeb", company, "System.Operating.Mode", mode, "System");
+            Core.AddRule("LinkWeb", company, "System.Test.EmailAddress", testAddress, "System");
         }
 
         public static string Notification(string key, string to, string cc, string bcc, string from, string subject, string body, string attachmentFilePath = null)

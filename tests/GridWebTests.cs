@@ -22,9 +22,7 @@ namespace CYRINO.CORE.Tests
 
         private static void AddRule(string company, string ruleCode, string value)
         {
-            TestDb.Execute("WITH m AS (INSERT INTO dbo.LT_SYS_ConfigurationMaster (ApplicationName, CompanyID) VALUES ('LinkWeb', @p0) RETURNING ID), " +
-                "d AS (INSERT INTO dbo.LT_SYS_ConfigurationDetail (ConfigurationMasterID, ModuleID) SELECT ID, 'GRID' FROM m RETURNING ID) " +
-                "INSERT INTO dbo.LT_SYS_ConfigurationRule (ConfigurationDetailID, RuleCode, Value) SELECT ID, @p1, @p2 FROM d", company, ruleCode, value);
+            Core.AddRule("LinkWeb", company, ruleCode, value, "GRID");
         }
 
         private static void DropRules(params string[] companies)

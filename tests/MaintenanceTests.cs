@@ -71,12 +71,10 @@ namespace CYRINO.CORE.Tests
         // The company's "System.DatabaseBackup.FTPUploadCustom" rule and its module settings.
         private void CustomFTPRule(string value, string password)
         {
-            TestDb.Execute("WITH m AS (INSERT INTO LT_SYS_ConfigurationMaster (ApplicationName, CompanyID) VALUES ('LinkWeb', @p0) RETURNING ID), "
-                + "d AS (INSERT INTO LT_SYS_ConfigurationDetail (ConfigurationMasterID, ModuleID) SELECT ID, 'System' FROM m RETURNING ID), "
-                + "r AS (INSERT INTO LT_SYS_ConfigurationRule (ConfigurationDetailID, RuleCode, Value) SELECT ID, 'System.DatabaseBackup.FTPUploadCustom', @p1 FROM d RETURNING ID) "
-                + "INSERT INTO LT_SYS_ModuleConfiguration (ApplicationName, ModuleName, SourceID, Flag, Value) SELECT 'LinkWeb', 'System.DatabaseBackup', r.ID, v.f, v.v FROM r, "
-                + "(VALUES ('CustomFTP.Address', @p2), ('CustomFTP.Username', @p3), ('CustomFTP.Password', @p4), ('CustomFTP.UsePassiveMode', 'true')) v(f, v)",
-                company, value, FtpAddress, FtpUser, password);
+            Guid rule = Core.AddRule("LinkWeb", company, "System.DatabaseBackup.FTPUploadCustom", value, "System");
+            TestDb.Execute("INSERT INTO LT_SYS_ModuleConfiguration (ApplicationName, ModuleName, SourceID, Flag, Value) SELECT 'LinkWeb', 'System.DatabaseBackup', @p0, v.f, v.v FROM "
+                + "(VALUES ('CustomFTP.Address', @p1), ('CustomFTP.Username', @p2), ('CustomFTP.Password', @p3), ('CustomFTP.UsePassiveMode', 'true')) v(f, v)",
+                rule, FtpAddress, FtpUser, password);
         }
 
         private static string Remote(string fileName)
