@@ -1,14 +1,12 @@
 using System;
-using System.Collections.Specialized;
 using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
+using System.Threading.Tasks;
 using CYRINO.CORE.BLL;
 using CYRINO.CORE.Entities;
 using Quartz;
-using Quartz.Impl;
 using Xunit;
 
 namespace CYRINO.CORE.Tests
@@ -83,7 +81,7 @@ namespace CYRINO.CORE.Tests
         }
 
         [Fact]
-        public void ScheduledMaintenanceJobCleansFoldersAndUploadsCustomBackups()
+        public async Task ScheduledMaintenanceJobCleansFoldersAndUploadsCustomBackups()
         {
             DateTime start = DateTime.Now.AddSeconds(-1);
             foreach (string folder in Folders)
@@ -98,14 +96,8 @@ namespace CYRINO.CORE.Tests
             Guid custom = BackupRow(backup, 0, 1);
             Guid central = BackupRow(BackupFile("central_" + key + ".bak", 10), 1, 0);
 
-            IScheduler scheduler = new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", "Maintenance" + key }, { "quartz.threadPool.threadCount", "1" } }).GetScheduler().Result;
-            IJobDetail job = JobBuilder.Create<ScheduledMaintenanceJob>().WithIdentity("maintenance", key)
-                .UsingJobData("ApplicationStartupPath", dir).UsingJobData("ProcessSource", key).UsingJobData("ApplicationName", "LinkWeb").Build();
-            scheduler.ScheduleJob(job, TriggerBuilder.Create().StartNow().Build()).Wait();
-            scheduler.Start().Wait();
-            for (int i = 0; i < 600 && scheduler.CheckExists(job.Key).Result; i++)
-                Thread.Sleep(100);
-            scheduler.Shutdown(true).Wait();
+            await ReportTests.RunOnce(JobBuilder.Create<ScheduledMaintenanceJob>().WithIdentity("maintenance", key)
+                .UsingJobData("ApplicationStartupPath", dir).UsingJobData("ProcessSource", key).UsingJobData("ApplicationName", "LinkWeb").Build());
 
             foreach (string folder in Folders)
             {

@@ -57,11 +57,16 @@ namespace CYRINO.CORE.Tests
             return folder;
         }
 
-        private static async Task RunScheduler(string key, string reportPath, string attachmentPath)
+        private static Task RunScheduler(string key, string reportPath, string attachmentPath)
         {
-            IScheduler scheduler = await new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", "Reports" + key }, { "quartz.threadPool.threadCount", "1" } }).GetScheduler();
-            IJobDetail job = JobBuilder.Create<ReportEmailSchedulerBLL>().UsingJobData("ReportPath", reportPath).UsingJobData("AttachmentPath", attachmentPath)
-                .UsingJobData("ApplicationName", "LinkWeb").UsingJobData("ProcessSource", key).Build();
+            return RunOnce(JobBuilder.Create<ReportEmailSchedulerBLL>().UsingJobData("ReportPath", reportPath).UsingJobData("AttachmentPath", attachmentPath)
+                .UsingJobData("ApplicationName", "LinkWeb").UsingJobData("ProcessSource", key).Build());
+        }
+
+        // Runs the job once in a real Quartz scheduler of its own and waits until it has finished.
+        internal static async Task RunOnce(IJobDetail job)
+        {
+            IScheduler scheduler = await new StdSchedulerFactory(new NameValueCollection { { "quartz.scheduler.instanceName", "Run" + Guid.NewGuid().ToString("N") }, { "quartz.threadPool.threadCount", "1" } }).GetScheduler();
             await scheduler.ScheduleJob(job, TriggerBuilder.Create().StartNow().Build());
             await scheduler.Start();
             for (int i = 0; i < 600 && await scheduler.CheckExists(job.Key); i++)
