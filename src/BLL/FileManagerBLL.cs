@@ -53,10 +53,11 @@ namespace CYRINO.CORE.BLL
             if (!Directory.Exists(folder))
                 return;
 
+            DateTime cutoff = DateTime.Now.AddMinutes(-minutes);
             int count = 0;
             foreach (string fileName in Directory.GetFiles(folder))
             {
-                if (File.GetLastWriteTime(fileName) < DateTime.Now.AddMinutes(-minutes))
+                if (File.GetLastWriteTime(fileName) < cutoff)
                 {
                     File.Delete(fileName);
                     count++;
