@@ -12,6 +12,8 @@
 --   T-SQL bit columns are integer 0/1 here so the given "= 1" / "= 0" work), Int32 -> integer,
 --   DateTime -> timestamp (without time zone), Guid -> uuid, Binary -> bytea, Xml -> text,
 --   Double/Decimal -> numeric. Do not overload a function name: an untyped value cannot choose.
+-- * A bit column that a view or function hands out is boolean, so it reaches the code as Boolean as from
+--   SQL Server (the T-SQL adapter casts to BIT as boolean too); the given "flag = 1" works on it below.
 -- * T-SQL compares text without regard to case; here it is case-sensitive.
 
 CREATE SCHEMA IF NOT EXISTS dbo;
@@ -48,6 +50,10 @@ CREATE FUNCTION dbo.is_srvrolemember(role text, login text DEFAULT session_user)
     END::integer
     FROM pg_roles r WHERE r.rolname = login
 $$;
+
+-- T-SQL compares a bit with 1 or 0.
+CREATE FUNCTION dbo.bit_equals(a boolean, b integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT a = (b <> 0)';
+CREATE OPERATOR dbo.= (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = dbo.bit_equals);
 
 -- LEN leaves out trailing spaces.
 CREATE FUNCTION dbo.len(value text) RETURNS integer LANGUAGE sql IMMUTABLE AS $$ SELECT length(rtrim(value, ' ')) $$;

@@ -133,8 +133,8 @@ CREATE TABLE IF NOT EXISTS LT_SYS_UserWorkflow
 DROP VIEW IF EXISTS LT_SYS_User_vw CASCADE;
 CREATE VIEW LT_SYS_User_vw AS
 SELECT u.ID, au.UserName, a.ApplicationName, u.Name, u.OrganisationID, m.Email, u.Phone, u.Mobile,
-       u.Reference, u.DefaultCompanyID, u.PrimaryCompanyID, u.Notes, m.IsApproved, m.IsLockedOut,
-       u.ForcePasswordChange, u.EnableEmailTFA, u.EnableAppTFA, u.LoginFromIdentity,
+       u.Reference, u.DefaultCompanyID, u.PrimaryCompanyID, u.Notes, m.IsApproved::boolean, m.IsLockedOut::boolean,
+       u.ForcePasswordChange, u.EnableEmailTFA::boolean, u.EnableAppTFA::boolean, u.LoginFromIdentity,
        au.LastActivityDate, m.PasswordFormat,
        (SELECT l.CompanyName FROM LT_SYS_ApplicationLicence l WHERE l.LicenceGroup = 'SYS') AS LicenceCompanyName
 FROM LT_SYS_User u
@@ -142,15 +142,15 @@ JOIN aspnet_Users au ON au.UserId = u.ID
 JOIN aspnet_Applications a ON a.ApplicationId = au.ApplicationId
 LEFT JOIN aspnet_Membership m ON m.UserId = u.ID;
 
--- SecurityDAL.RemoveForcePasswordChange updates the view.
+-- SecurityDAL.RemoveForcePasswordChange updates the view (SET ForcePasswordChange = 0, so it stays integer).
 CREATE RULE LT_SYS_User_vw_UPDATE AS ON UPDATE TO LT_SYS_User_vw DO INSTEAD
     UPDATE LT_SYS_User SET ForcePasswordChange = NEW.ForcePasswordChange WHERE ID = OLD.ID;
 
 -- Each menu the user's roles reach, with the rights of all those roles together.
 CREATE OR REPLACE FUNCTION LT_SYS_RoleMenuAccessList_fx5(UserID text)
-RETURNS TABLE (MenuCode text, MenuDescription text, Active integer, AllowAdd integer, AllowEdit integer, AllowDelete integer)
+RETURNS TABLE (MenuCode text, MenuDescription text, Active boolean, AllowAdd boolean, AllowEdit boolean, AllowDelete boolean)
 LANGUAGE sql STABLE AS $$
-    SELECT m.MenuCode, max(m.MenuName), max(ac.Active), max(ac.AllowAdd), max(ac.AllowEdit), max(ac.AllowDelete)
+    SELECT m.MenuCode, max(m.MenuName), max(ac.Active)::boolean, max(ac.AllowAdd)::boolean, max(ac.AllowEdit)::boolean, max(ac.AllowDelete)::boolean
     FROM aspnet_UsersInRoles ur
     JOIN aspnet_Roles r ON r.RoleId = ur.RoleId
     JOIN aspnet_Applications a ON a.ApplicationId = r.ApplicationId
@@ -161,14 +161,14 @@ LANGUAGE sql STABLE AS $$
 $$;
 
 CREATE OR REPLACE FUNCTION LT_SYS_RoleMenuAccessList_fx2(UserID text, MenuCode text)
-RETURNS TABLE (MenuDescription text, Active integer, AllowAdd integer, AllowEdit integer, AllowDelete integer)
+RETURNS TABLE (MenuDescription text, Active boolean, AllowAdd boolean, AllowEdit boolean, AllowDelete boolean)
 LANGUAGE sql STABLE AS $$
     SELECT f.MenuDescription, f.Active, f.AllowAdd, f.AllowEdit, f.AllowDelete
     FROM LT_SYS_RoleMenuAccessList_fx5($1) f WHERE f.MenuCode = $2
 $$;
 
 CREATE OR REPLACE FUNCTION LT_SYS_RoleMenuAccess_SELECT(ApplicationName text, UserName text, MenuCode text)
-RETURNS TABLE (MenuDescription text, Active integer, AllowAdd integer, AllowEdit integer, AllowDelete integer)
+RETURNS TABLE (MenuDescription text, Active boolean, AllowAdd boolean, AllowEdit boolean, AllowDelete boolean)
 LANGUAGE sql STABLE AS $$
     SELECT f.* FROM aspnet_Users u
     JOIN aspnet_Applications a ON a.ApplicationId = u.ApplicationId
@@ -326,8 +326,8 @@ $$;
 
 CREATE OR REPLACE FUNCTION LT_SYS_DropDown_LIST(CompanyID text DEFAULT NULL, UserID text DEFAULT NULL,
     DropdownName text DEFAULT NULL, ShowActiveOnly integer DEFAULT 0)
-RETURNS TABLE (ID text, Description text, Active integer) LANGUAGE sql STABLE AS $$
-    SELECT l.ID, l.Description, l.Active FROM LT_SYS_Lookup l
+RETURNS TABLE (ID text, Description text, Active boolean) LANGUAGE sql STABLE AS $$
+    SELECT l.ID, l.Description, l.Active::boolean FROM LT_SYS_Lookup l
     WHERE l.LookupType = $3 AND (coalesce(l.CompanyID, '') = '' OR l.CompanyID = $1)
       AND (coalesce($4, 0) = 0 OR l.Active = 1)
     ORDER BY l.DisplayOrder, l.Description

@@ -20,9 +20,9 @@ CREATE TABLE IF NOT EXISTS LT_SYS_ProcessMaintenance
 
 -- Enabled processes of the source that are not running and whose window has not ended.
 CREATE OR REPLACE FUNCTION LT_SYS_ProcessMaintenance_GetProcessesToStart(ProcessSource text)
-RETURNS TABLE (Code text, FrequencyInSeconds integer, StartingAt timestamp, EndingAt timestamp, Enabled integer)
+RETURNS TABLE (Code text, FrequencyInSeconds integer, StartingAt timestamp, EndingAt timestamp, Enabled boolean)
 LANGUAGE sql STABLE AS $$
-    SELECT p.Code, p.FrequencyInSeconds, p.StartingAt, p.EndingAt, p.Enabled
+    SELECT p.Code, p.FrequencyInSeconds, p.StartingAt, p.EndingAt, p.Enabled::boolean
     FROM LT_SYS_ProcessMaintenance p
     WHERE p.ProcessSource = $1 AND p.Enabled = 1 AND p.Status IS DISTINCT FROM 'Start'
       AND (p.EndingAt IS NULL OR p.EndingAt > localtimestamp)

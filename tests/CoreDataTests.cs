@@ -130,7 +130,8 @@ namespace CYRINO.CORE.Tests
                 + "(@p0 || 'Off', @p1, @p0, NULL, 0), (@p0 || 'Gone', @p2, 'Daily', NULL, 0)", key, live, gone);
             try
             {
-                Assert.Equal(new[] { key + "Due", key + "Late" }, UtilityDAL.GetScheduleJobNames().Select(p => p.ProcessCode).Where(c => c.StartsWith(key)).OrderBy(c => c));
+                // Most overdue first: a process never run (no NextRunDate) before one due yesterday.
+                Assert.Equal(new[] { key + "Due", key + "Late" }, UtilityDAL.GetScheduleJobNames().Select(p => p.ProcessCode).Where(c => c.StartsWith(key)));
             }
             finally
             {

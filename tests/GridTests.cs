@@ -138,6 +138,19 @@ namespace CYRINO.CORE.Tests
         }
 
         [Fact]
+        public void ComboBoxShowsTheRowsItsDataSourceFilterLeaves()
+        {
+            var page = new System.Web.UI.Page();
+            var source = new SqlDataSource { ID = "dsStatus", ProviderName = "Npgsql", ConnectionString = TestDb.ConnectionString,
+                SelectCommand = "SELECT 'A' AS ID, 'Open' AS Description, 1 AS Active UNION ALL SELECT 'B', 'Void', 0" };
+            var combo = new ASPxComboBox { DataSourceID = "dsStatus", TextField = "Description", ValueField = "ID" };
+            page.Controls.Add(source);
+            page.Controls.Add(combo);
+            LTDevExpressBLL.FilterComboBox(combo, source);
+            Assert.Equal("A:Open", string.Join(",", combo.Items.Select(i => i.Value + ":" + i.Text)));
+        }
+
+        [Fact]
         public void AnInvalidAddressInASelectedRowFailsValidation()
         {
             ASPxGridView grid = Grid(Table("ID,AllowSelect,EmailTo,EmailCC,EmailBCC",

@@ -107,6 +107,38 @@ namespace CYRINO.CORE.Tests
             }
         }
 
+        // The report page's grid, filled by its e-mail script as SQL Server users write it: unquoted aliases, bits by CAST.
+        private static string ReportEmailPage()
+        {
+            ReporterEntity rpt = CYRINO.CORE.DAL.ReporterDAL.GetReportEntity("LinkWeb", "1001", LTBaseWebBLL.GetUserName(), LTBaseWebBLL.GetQueryString("report"));
+            var grid = new ASPxGridView();
+            grid.Columns.Add(new GridViewDataTextColumn());
+            EmailReportsBLL.BindReportDataGrid(rpt, new ReportParameterValuesEntity { CompanyID = "1001" }, grid);
+            string captions = string.Join(",", grid.Columns.OfType<GridViewDataColumn>().Where(c => c.Visible).Select(c => c.Caption));
+            var buttons = Enumerable.Range(0, 3).Select(i => new ASPxGridViewCommandButtonEventArgs(ColumnCommandButtonType.Edit, i)).ToList();
+            buttons.ForEach(b => LTBaseWebBLL.GridView_CommandButtonInitialize(grid, b));
+            foreach (int i in new[] { 0, 1, 2 })
+                grid.Selection.SelectRow(i);
+            return Join(captions, string.Concat(buttons.Select(b => b.Visible ? "e" : "-")), EmailReportsBLL.ValidateEmailAddresses(grid), EmailReportsBLL.GetSelectedRowCount(grid));
+        }
+
+        [Fact]
+        public void ReportGridFromTheDatabaseShowsItsColumnsAndTakesBitRights()
+        {
+            string script = "SELECT t.id AS ID, t.mail AS EmailTo, '' AS EmailCC, NULL AS EmailBCC, '{@UserName}' AS UserID, CAST(t.sel AS BIT) AS AllowSelect, CONVERT(BIT, t.edit) AS AllowEdit "
+                + "FROM (VALUES ('d1', 'a@x.test', 1, 1), ('d2', 'bad@@x', 1, 0), ('d3', 'c@x.test', 0, 1)) AS t(id, mail, sel, edit)";
+            string report = (string)TestDb.Scalar("INSERT INTO LT_SYS_Reports (ReportName, ReportDescription, MODULE) VALUES ('Grid.rpt', 'Grid report', 'LinkWeb') RETURNING ID");
+            TestDb.Execute("INSERT INTO LT_SYS_ReportEmailSetup (ReportID, Description, DataScript, IsDefault) VALUES (@p0, 'Grid', @p1, 1)", report, script);
+            try
+            {
+                Assert.Equal("EmailTo,EmailCC,EmailBCC,AllowEdit|e-e|False|2", new WebHost("jdoe", Guid.NewGuid()).Run(ReportEmailPage, "report=" + report));
+            }
+            finally
+            {
+                TestDb.Execute("DELETE FROM LT_SYS_Reports WHERE ID = @p0", report);
+            }
+        }
+
         // A grid whose rows are ID, AllowSelect: r1 yes, r2 no, (no ID) yes, r4 yes, r5 yes.
         private static string ProcessRows()
         {

@@ -2,6 +2,7 @@
 // ASPxUploadControl and ASPxHtmlEditor: hold their values and settings only, no rendering.
 using System;
 using System.Collections.ObjectModel;
+using System.Web.UI;
 using System.Web.UI.WebControls;
 
 namespace DevExpress.Web
@@ -101,15 +102,28 @@ namespace DevExpress.Web
             }
         }
 
-        // Rebuilds Items from DataSource; without a DataSource the items stay as they are.
+        public string DataSourceID { get; set; } = "";
+
+        // Rebuilds Items from DataSource, or from the rows the data source control named by DataSourceID (or set
+        // as DataSource) selects; without either the items stay as they are.
         public override void DataBind()
         {
-            if (DataSource == null)
+            object source = DataSource;
+            for (Control container = NamingContainer; source == null && container != null && DataSourceID != ""; container = container.NamingContainer)
+            {
+                source = container.FindControl(DataSourceID);
+            }
+            var dataSource = source as IDataSource;
+            if (dataSource != null)
+            {
+                dataSource.GetView("").Select(DataSourceSelectArguments.Empty, rows => source = rows);
+            }
+            if (source == null)
             {
                 return;
             }
             Items.Clear();
-            foreach (object row in DataRows.Of(DataSource))
+            foreach (object row in DataRows.Of(source))
             {
                 object value = string.IsNullOrEmpty(ValueField) ? row : DataRows.Field(row, ValueField);
                 object text = string.IsNullOrEmpty(TextField) ? value : DataRows.Field(row, TextField);

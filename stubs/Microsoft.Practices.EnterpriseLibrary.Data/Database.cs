@@ -1,10 +1,11 @@
 // Stand-in for Enterprise Library Data (Database): runs the commands on PostgreSQL through Npgsql.
 // A stored-procedure command runs as SELECT * FROM name(param => @param, ...) against the function of that
 // name; only input parameters are passed, and output parameters are filled from the same-named columns
-// (case-insensitive) of the first row it returns. A text command goes through TSqlAdapter first.
+// (case-insensitive) of the first row it returns. A text command goes through TSqlAdapter first, and its
+// result columns take the spelling their names have in the command text, as SQL Server gives them.
 // Every parameter value is sent untyped, like a quoted literal, so PostgreSQL gives it the type the function
-// or column declares; booleans are sent as 1/0 (T-SQL bit columns are integer 0/1 in db/). Results are read
-// whole into DataTables and the connection is closed before the caller gets a reader.
+// or column declares; booleans are sent as 1/0 (T-SQL bit columns are integer 0/1 in db/ tables). Results are
+// read whole into DataTables and the connection is closed before the caller gets a reader.
 using System;
 using System.Data;
 using System.Data.Common;
@@ -107,6 +108,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
                 ? "SELECT * FROM " + QuoteName(command.CommandText) + "(" + string.Join(", ", inputs.Select(p => "\"" + p.ParameterName.ToLowerInvariant() + "\" => @" + p.ParameterName)) + ")"
                 : TSqlAdapter.Translate(command.CommandText);
 
+            var spellings = command.CommandType == CommandType.Text ? TSqlAdapter.Spellings(command.CommandText) : null;
             var ds = new DataSet();
             using (var conn = new NpgsqlConnection(GetNpgsqlConnectionString()))
             using (var cmd = new NpgsqlCommand(sql, conn))
@@ -120,7 +122,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
                     do
                     {
                         if (reader.FieldCount > 0)
-                            ds.Tables.Add(LoadTable(reader, ds.Tables.Count == 0 ? "Table" : "Table" + ds.Tables.Count));
+                            ds.Tables.Add(LoadTable(reader, ds.Tables.Count == 0 ? "Table" : "Table" + ds.Tables.Count, spellings));
                     }
                     while (reader.NextResult());
                     affected = reader.RecordsAffected;
@@ -139,12 +141,14 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
             return ds;
         }
 
-        private static DataTable LoadTable(NpgsqlDataReader reader, string tableName)
+        private static DataTable LoadTable(NpgsqlDataReader reader, string tableName, System.Collections.Generic.Dictionary<string, string> spellings)
         {
             var table = new DataTable(tableName);
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 string name = reader.GetName(i);
+                if (spellings != null && spellings.TryGetValue(name, out string spelt))
+                    name = spelt;
                 string unique = name;
                 for (int n = 1; table.Columns.Contains(unique); n++)
                     unique = name + n;

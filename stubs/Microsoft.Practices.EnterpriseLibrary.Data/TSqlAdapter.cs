@@ -1,7 +1,8 @@
 // Stand-in helper for Enterprise Library Data: turns the T-SQL forms the project's own SQL uses into
 // PostgreSQL with generic rules: [name] quoting, N'..' literals, a..b and db.schema.x names, @@NAME,
 // ISNULL, CONVERT(type, x[, style]), CAST(x AS tsqltype), EXEC proc @a = v, IF [NOT] EXISTS (..) SELECT ..
-// ELSE SELECT .., and TOP n / TOP(n). String literals and quoted names are left untouched; comments go.
+// ELSE SELECT .., and TOP n / TOP(n). BIT is boolean; ORDER BY puts NULLs first ascending and last descending,
+// as SQL Server does. String literals and quoted names are left untouched; comments go.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -35,6 +36,24 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
             text = ReplaceCalls(text, "CAST", args => "CAST(" + Regex.Replace(args[0], @"\bAS\s+(" + TypeNames + @")\b(\s*\(\s*MAX\s*\)|\s*\([^)]*\))?\s*$", m => "AS " + MapType(m.Value.Substring(2).Trim()), Opt) + ")");
             text = string.Join(";", text.Split(';').Select(Statement));
             return Unmask(text, saved);
+        }
+
+        // The spelling each name has in the command text, by its lower-case form: an alias (after AS) first,
+        // else where the name first appears. PostgreSQL folds unquoted result column names; SQL Server keeps them.
+        public static Dictionary<string, string> Spellings(string sql)
+        {
+            string text = Mask(sql, new List<string>());
+            var spellings = new Dictionary<string, string>();
+            foreach (string pattern in new[] { @"\bAS\s+\[?([A-Za-z_]\w*)", @"\b([A-Za-z_]\w*)" })
+            {
+                foreach (Match m in Regex.Matches(text, pattern, Opt))
+                {
+                    string key = m.Groups[1].Value.ToLowerInvariant();
+                    if (!spellings.ContainsKey(key))
+                        spellings.Add(key, m.Groups[1].Value);
+                }
+            }
+            return spellings;
         }
 
         // Hides literals and quoted names behind \u0001index\u0002 so the rules cannot touch them; drops comments.
@@ -131,7 +150,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
                 case "DATETIME2":
                 case "DATETIME":
                 case "SMALLDATETIME": return "timestamp";
-                case "BIT":
+                case "BIT": return "boolean";
                 case "INT": return "integer";
                 case "TINYINT": return "smallint";
                 case "MONEY": return "numeric(19,4)";
@@ -185,6 +204,21 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
                 string count = m.Groups[3].Success ? m.Groups[3].Value : m.Groups[4].Value;
                 string body = statement.Substring(m.Index + m.Length, end - m.Index - m.Length);
                 statement = statement.Substring(0, m.Index) + "SELECT" + m.Groups[1].Value + body.TrimEnd() + " LIMIT " + count + statement.Substring(end);
+            }
+
+            var orderBy = new Regex(@"\bORDER\s+BY\b", Opt);
+            var clauseEnd = new Regex(@"\G(?<!\w)(LIMIT|OFFSET|FETCH|FOR|UNION|EXCEPT|INTERSECT|ROWS|RANGE|GROUPS)\b", Opt);
+            for (Match m = orderBy.Match(statement); m.Success; m = orderBy.Match(statement, m.Index + m.Length))
+            {
+                int depth = 0, end = m.Index + m.Length;
+                for (; end < statement.Length && depth >= 0 && !(depth == 0 && clauseEnd.IsMatch(statement, end)); end++)
+                    depth += statement[end] == '(' ? 1 : statement[end] == ')' ? -1 : 0;
+                if (depth < 0)
+                    end--;
+                var items = Split(statement.Substring(m.Index + m.Length, end - m.Index - m.Length), ",").Select(item =>
+                    Regex.IsMatch(item, @"\bNULLS\s+(FIRST|LAST)\s*$", Opt) ? item
+                    : item.TrimEnd() + (Regex.IsMatch(item, @"\bDESC\s*$", Opt) ? " NULLS LAST " : " NULLS FIRST "));
+                statement = statement.Substring(0, m.Index + m.Length) + string.Join(",", items) + statement.Substring(end);
             }
             return statement;
         }
