@@ -103,6 +103,12 @@ namespace CYRINO.CORE.Tests
 
                 LTBaseWebBLL.LogMessage(message + " web", "CoreWeb", "Information");
                 Assert.Equal("CoreWeb", TestDb.Scalar("SELECT Module FROM LT_SYS_Log WHERE Message = @p0", message + " web"));
+
+                // Three positional texts are message, module and status; the named report call keeps its JSON as the log data.
+                BaseDAL.LogMessage(message + " three", "CoreTests", "Error");
+                Assert.Equal("CoreTests|Error", TestDb.Scalar("SELECT concat_ws('|', Module, Status, LogData) FROM LT_SYS_Log WHERE Message = @p0", message + " three"));
+                BaseDAL.LogMessage(message + " report", logCategory: "Report Log", rptContents: "{\"ID\":1}");
+                Assert.Equal("Report Log|Information|{\"ID\":1}", TestDb.Scalar("SELECT concat_ws('|', Module, Status, LogData) FROM LT_SYS_Log WHERE Message = @p0", message + " report"));
             }
             finally
             {

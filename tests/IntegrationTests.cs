@@ -61,6 +61,18 @@ namespace CYRINO.CORE.Tests
         }
 
         [Fact]
+        public void OAuthSignatureEncodesDecodedParametersInByteOrder()
+        {
+            // RFC 5849 3.4.1.3: query names and values are decoded (a value may hold "="), then every
+            // name, value and secret is encoded from its first character and sorted in byte order.
+            string signature = OAuthHelper.GenerateSignature(new Uri("https://api.test/v1/people?Region=EU&page=2&fields=id,name&email=ann@x.test&q=a=b+c!&limit=10"), "GET",
+                "ck", "/Qx8+secret=", "n0nce", "1700000000");
+            string baseString = "GET&" + Encode("https://api.test/v1/people") + "&" + Encode("Region=EU&email=ann%40x.test&fields=id%2Cname&limit=10&oauth_consumer_key=ck"
+                + "&oauth_nonce=n0nce&oauth_signature_method=HMAC-SHA256&oauth_timestamp=1700000000&page=2&q=a%3Db%20c%21");
+            Assert.Equal(Encode(Digest(baseString, "/Qx8+secret=", "")), signature);
+        }
+
+        [Fact]
         public void ProcessesStartOnceUntilStopped()
         {
             TestDb.Execute("INSERT INTO LT_SYS_ProcessMaintenance (ProcessSource, Code, FrequencyInSeconds, EndingAt, Enabled) VALUES "

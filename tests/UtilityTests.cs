@@ -37,6 +37,15 @@ namespace CYRINO.CORE.Tests
         }
 
         [Fact]
+        public void JpegHelpersEncodeJpegWithTheirQuality()
+        {
+            byte[] low = ImageProcessingBLL.ConvertBase64StringJPEG(PngBase64(200, 100), 80, 80, 10), high = ImageProcessingBLL.ConvertBase64StringJPEG(PngBase64(200, 100), 80, 80, 90);
+            byte[] full = ImageProcessingBLL.ConvertBase64StringJPEG(PngBase64(20, 10));
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xD8, 0xFF, 0xD8 }, new[] { low[0], low[1], high[0], high[1], full[0], full[1] });
+            Assert.NotEqual(low, high);
+        }
+
+        [Fact]
         public void UnreadableImagesGiveNullOrThrow()
         {
             Assert.Null(ImageProcessingBLL.byteArrayToImage(new byte[] { 1, 2, 3 }));
@@ -64,6 +73,15 @@ namespace CYRINO.CORE.Tests
             Assert.Equal("<r>", XMLHelper.FormatXmlToHumanRead("<r>"));
             Assert.Null(XMLHelper.MakeXDocument("<r>").Root);
             Assert.Contains(Environment.NewLine + "  b=", XMLHelper.FormatXmlToHumanRead("<r a='1' b='2'/>"));
+        }
+
+        [Fact]
+        public void ResponseHelpersTakeOutTheRecordDelimiter()
+        {
+            const string response = "<result><record><id>1</id></record>|<record><id>2</id></record></result>";
+            string expected = string.Join(Environment.NewLine, "<result>", "  <record>", "    <id>1</id>", "  </record>", "  <record>", "    <id>2</id>", "  </record>", "</result>");
+            Assert.Equal(expected, XMLHelper.GetRespondedResultToXML(response, "|"));
+            Assert.Equal(expected, XMLHelper.GetRespondedResultToTEXT(response, "|"));
         }
 
         [Theory]

@@ -105,14 +105,15 @@ namespace CYRINO.CORE.BLL
                 // In this case, there is only one EncoderParameter object in the array.
                 EncoderParameters encoderParameters = new EncoderParameters(1);
 
-                // Builds an encoder parameter that is not passed to the conversion below.
+                // The Quality parameter passed to Save below is a Byte value of 1.
                 EncoderParameter encoderParameter = new EncoderParameter(encoder, (byte)1);
                 encoderParameters.Param[0] = encoderParameter;
 
-                ImageConverter converter = new ImageConverter();
-                // ImageConverter produces the bytes without the codec or quality settings built
-                // above.
-                return (byte[])converter.ConvertTo(bitmap, typeof(byte[]));
+                using (MemoryStream output = new MemoryStream())
+                {
+                    bitmap.Save(output, imageCodecInfo, encoderParameters);
+                    return output.ToArray();
+                }
             }
             catch (Exception ex)
             {
@@ -161,13 +162,14 @@ namespace CYRINO.CORE.BLL
                 ImageCodecInfo imageCodecInfo = GetEncoderInfo(ImageFormat.Jpeg);
                 Encoder encoder = Encoder.Quality;
                 EncoderParameters encoderParameters = new EncoderParameters(1);
-                // The quality value is attached to parameters that the conversion below does not
-                // receive.
                 EncoderParameter encoderParameter = new EncoderParameter(encoder, quality);
                 encoderParameters.Param[0] = encoderParameter;
 
-                ImageConverter converter = new ImageConverter();
-                return (byte[])converter.ConvertTo(bitmap, typeof(byte[]));
+                using (MemoryStream output = new MemoryStream())
+                {
+                    bitmap.Save(output, imageCodecInfo, encoderParameters);
+                    return output.ToArray();
+                }
             }
             catch (Exception ex)
             {

@@ -969,14 +969,12 @@ namespace CYRINO.CORE.BLL
         {
             var query = HttpUtility.ParseQueryString(url.Query);
             query[paramName] = value;
-            // The fragment is lost, because everything after the first "?" is rebuilt from the
-            // query.
-            return new Uri(url.AbsoluteUriExcludingQuery() + "?" + query.ToString());
+            return new Uri(url.AbsoluteUriExcludingQuery() + "?" + query.ToString() + url.Fragment);
         }
 
         public static string AbsoluteUriExcludingQuery(this Uri url)
         {
-            return url.AbsoluteUri.Split('?').FirstOrDefault() ?? String.Empty;
+            return url.GetLeftPart(UriPartial.Path);
         }
     }
 }

@@ -54,12 +54,11 @@ namespace CYRINO.CORE.BLL
             if (!string.IsNullOrEmpty(token)) AddParameter(parameters, OAuthToken, token);
             if (!string.IsNullOrWhiteSpace(version)) AddParameter(parameters, OAuthVersion, version);
 
-            // OAuth 1.0 requires parameters sorted by key, then by value. string.Compare is
-            // culture-sensitive, not a byte-order comparison.
-            parameters.Sort((x, y) => x.Key == y.Key ? string.Compare(x.Value, y.Value) : string.Compare(x.Key, y.Key));
+            // OAuth 1.0 requires the encoded parameters sorted by key, then by value, in byte order.
+            parameters = parameters.Select(x => new KeyValuePair<string, string>(UrlEncode(x.Key), UrlEncode(x.Value))).ToList();
+            parameters.Sort((x, y) => x.Key == y.Key ? string.CompareOrdinal(x.Value, y.Value) : string.CompareOrdinal(x.Key, y.Key));
 
             var url = string.Format("{0}://{1}{2}{3}", uri.Scheme, uri.Host, ((uri.Scheme == "http" && uri.Port == 80) || (uri.Scheme == "https" && uri.Port == 443)) ? null : ":" + uri.Port, uri.AbsolutePath);
-            // Query values go in exactly as they appear in the URL, without being encoded again.
             var s = string.Join(null, parameters.Select(x => string.Concat("&", x.Key, "=", x.Value))).TrimStart('&');
             var data = $"{httpMethod.ToUpper()}&{UrlEncode(url)}&{UrlEncode(s)}";
 
@@ -80,12 +79,12 @@ namespace CYRINO.CORE.BLL
 
         private static List<KeyValuePair<string, string>> ConvertQueryStringToListOfKvp(string queryString)
         {
-            // Only parameters with a word-character name and an "=" are kept. A value that
-            // contains "=" is cut at its first "=".
-            return Regex.Matches(queryString, @"(\w+)=.*?(?:&|$)")
+            // Only parameters with an "=" are kept. Names and values are URL-decoded; a value may
+            // contain "=".
+            return Regex.Matches(queryString, @"([^?&=]+)=.*?(?:&|$)")
                         .Cast<Match>()
-                        .Select(x => x.Value.TrimEnd('&').Split('='))
-                        .Select(x => new KeyValuePair<string, string>(x[0], x[1]))
+                        .Select(x => x.Value.TrimEnd('&').Split(new[] { '=' }, 2))
+                        .Select(x => new KeyValuePair<string, string>(HttpUtility.UrlDecode(x[0]), HttpUtility.UrlDecode(x[1])))
                         .ToList();
         }
 
@@ -113,18 +112,16 @@ namespace CYRINO.CORE.BLL
         
         private static string UrlEncode(string value)
         {
-            // Empty or whitespace input gives an empty string. This affects the empty token secret
-            // above.
-            if (string.IsNullOrWhiteSpace(value))
+            // Empty input gives an empty string. This affects the empty token secret above.
+            if (string.IsNullOrEmpty(value))
             {
                 return string.Empty;
             }
 
-            // Unreserved characters stay as they are and all others are percent-encoded in upper
-            // case, for example "/" becomes "%2F". Aggregate keeps the first character without
-            // checking it.
-            return value.Select(x => x.ToString())
-                        .Aggregate((x, y) => x + ("abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789-_.~".Contains(y.ToString()) ? y : HttpUtility.UrlEncode(y).ToUpper()));
+            // RFC 5849 3.6: unreserved characters stay as they are and every other UTF-8 byte is
+            // percent-encoded in upper case, for example "/" becomes "%2F" and " " becomes "%20".
+            return string.Concat(Encoding.UTF8.GetBytes(value)
+                        .Select(b => "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789-_.~".IndexOf((char)b) >= 0 ? ((char)b).ToString() : "%" + b.ToString("X2")));
         }
 
     }

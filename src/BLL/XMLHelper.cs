@@ -160,7 +160,7 @@ namespace CYRINO.CORE.BLL
         {
             try
             {
-                return FormatXmlToHumanRead(result.Replace(result, recordDelimiter));
+                return FormatXmlToHumanRead(result.Replace(recordDelimiter, string.Empty));
             }
             catch (Exception ex)
             {
@@ -172,7 +172,7 @@ namespace CYRINO.CORE.BLL
         {
             try
             {
-                return FormatXml(result.Replace(result, recordDelimiter));
+                return FormatXml(result.Replace(recordDelimiter, string.Empty));
             }
             catch (Exception ex)
             {

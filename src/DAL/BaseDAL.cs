@@ -398,9 +398,11 @@ namespace CYRINO.CORE.DAL
             LogMessage(ex.Message, ex.Source, "Error", logData, StringFunction.GetStringFromJSON(ex), CFD: "T1=Exception");
         }
 
-        public static void LogMessage(string sMsg, string logCategory, string rptContents)
+        // rptContents is typed object so that three positional texts (message, module, status) reach
+        // the main overload below; only a call naming rptContents comes here.
+        public static void LogMessage(string sMsg, string logCategory, object rptContents)
         {
-            LogMessage(sMsg, logCategory, "Information", rptContents);
+            LogMessage(sMsg, logCategory, "Information", rptContents?.ToString());
         }
 
         public static void LogMessage(string sMsg, string sModule, string sStatus, object logData, object T1 = null, object T2 = null, object T3 = null, string CFD = null)
