@@ -1,6 +1,7 @@
--- Licence (J9, J10): the HR employees the HRM licence counts, the licence portal's records (LT_LIC_*),
--- the licence company-name check and the application licence update. The LT_SYS_ApplicationLicence and
--- LT_SYS_Company tables are in 10_core.sql; functions reading them are plpgsql (late-bound).
+-- Licence (J9, J10): the HR employees the HRM licence counts, the employee mapping the TNA licence counts,
+-- the licence portal's records (LT_LIC_*), the licence company-name check and the application licence update.
+-- The LT_SYS_ApplicationLicence and LT_SYS_Company tables are in 10_core.sql; functions reading them are plpgsql
+-- (late-bound).
 -- No function here makes or checks a licence key. Conventions: see the top of 00_compat.sql. Re-runnable.
 SET search_path = dbo, public;
 
@@ -10,6 +11,13 @@ CREATE TABLE IF NOT EXISTS HR_EMPLOYEE
     EMP_ID text PRIMARY KEY,
     EMP_NAME text,
     EMP_STATUS text NOT NULL DEFAULT 'A'
+);
+
+-- Employees mapped for the timesheet import; the TNA licence is in use when there is one.
+CREATE TABLE IF NOT EXISTS LT_ESS_TimesheetImport_EmployeeMapping
+(
+    EMP_ID text PRIMARY KEY,
+    ImportEmployeeCode text
 );
 
 -- Licences the portal issued, one row each time one is generated.
@@ -93,14 +101,14 @@ RETURNS TABLE (NewRequestID text) LANGUAGE sql AS $$
     RETURNING RequestID
 $$;
 
--- Names compare without regard to case, as on SQL Server.
+-- Names compare without regard to case or trailing spaces, as on SQL Server.
 DROP FUNCTION IF EXISTS LT_LIC_ModuleLicence_SELECT;
 CREATE FUNCTION LT_LIC_ModuleLicence_SELECT(RequestID text, ClientName text, DatabaseName text,
     ServerName text, MajorVersion integer, RequestedBy text DEFAULT NULL)
 RETURNS SETOF LT_LIC_ModuleLicence LANGUAGE sql STABLE AS $$
     SELECT * FROM LT_LIC_ModuleLicence m
-    WHERE m.RequestID = $1 AND lower(m.ClientName) = lower($2) AND lower(m.DatabaseName) = lower($3)
-      AND lower(m.ServerName) = lower($4) AND m.MajorVersion = $5
+    WHERE m.RequestID = $1 AND lower(rtrim(m.ClientName)) = lower(rtrim($2)) AND lower(rtrim(m.DatabaseName)) = lower(rtrim($3))
+      AND lower(rtrim(m.ServerName)) = lower(rtrim($4)) AND m.MajorVersion = $5
     ORDER BY m.LicenceGroup
 $$;
 
@@ -114,7 +122,7 @@ RETURNS void LANGUAGE sql AS $$
     SELECT DISTINCT ON (m.LicenceGroup) $1, $2, $3, $4, $5, m.LicenceGroup, m.MaxUsers, m.MaxEmployees, m.ExpiryDate,
         m.DetailHTML, $6
     FROM LT_LIC_ModuleLicence m
-    WHERE lower(m.ClientName) = lower($2) AND lower(m.DatabaseName) = lower($3) AND lower(m.ServerName) = lower($4)
+    WHERE lower(rtrim(m.ClientName)) = lower(rtrim($2)) AND lower(rtrim(m.DatabaseName)) = lower(rtrim($3)) AND lower(rtrim(m.ServerName)) = lower(rtrim($4))
       AND (m.RequestID <> $1 OR m.MajorVersion <> $5) AND m.ExpiryDate >= current_date
     ORDER BY m.LicenceGroup, m.DateModified DESC
     ON CONFLICT DO NOTHING
@@ -124,8 +132,8 @@ $$;
 CREATE OR REPLACE FUNCTION LT_LIC_CanIssueDemoLicence(RequestID text, ClientName text, DatabaseName text,
     ServerName text, MajorVersion integer, RequestedBy text DEFAULT NULL)
 RETURNS TABLE (Result integer) LANGUAGE sql STABLE AS $$
-    SELECT CASE WHEN EXISTS (SELECT 1 FROM LT_LIC_ModuleLicence m WHERE lower(m.ClientName) = lower($2)
-        AND lower(m.DatabaseName) = lower($3) AND lower(m.ServerName) = lower($4)) THEN 0 ELSE 1 END
+    SELECT CASE WHEN EXISTS (SELECT 1 FROM LT_LIC_ModuleLicence m WHERE lower(rtrim(m.ClientName)) = lower(rtrim($2))
+        AND lower(rtrim(m.DatabaseName)) = lower(rtrim($3)) AND lower(rtrim(m.ServerName)) = lower(rtrim($4))) THEN 0 ELSE 1 END
 $$;
 
 CREATE OR REPLACE FUNCTION LT_LIC_ModuleLicence_UPDATE(ClientName text, ServerName text, DatabaseName text,

@@ -103,12 +103,12 @@ CREATE VIEW LT_SYS_ReportEmail_vw AS
     LEFT JOIN LT_SYS_ReportEmailSetup s ON s.ID = c.ReportEmailSetupID;
 
 -- DateFromType/DateToType is a date_trunc unit (day, week, month, year); the offset counts such
--- units from the start of the current one. The e-mail select script is the chosen setup's, else
+-- units from the start of the current one; with no unit the date is open (NULL). The e-mail select script is the chosen setup's, else
 -- the report's default.
 CREATE VIEW LT_SYS_ReportSchedule_vw AS
     SELECT s.*, r.MODULE AS ApplicationName, s.ReportUserName AS UserName,
-           date_trunc(s.DateFromType, localtimestamp) + s.DateFromOffset * ('1 ' || s.DateFromType)::interval AS DateFrom,
-           date_trunc(s.DateToType, localtimestamp) + s.DateToOffset * ('1 ' || s.DateToType)::interval AS DateTo,
+           date_trunc(NULLIF(s.DateFromType, ''), localtimestamp) + s.DateFromOffset * ('1 ' || NULLIF(s.DateFromType, ''))::interval AS DateFrom,
+           date_trunc(NULLIF(s.DateToType, ''), localtimestamp) + s.DateToOffset * ('1 ' || NULLIF(s.DateToType, ''))::interval AS DateTo,
            es.DataScript, es.DataExistsScript
     FROM LT_SYS_ReportSchedule s
     JOIN LT_SYS_Reports r ON r.ID = s.ReportID
@@ -219,7 +219,7 @@ RETURNS void LANGUAGE sql AS $$
         DateFromOffset, DateToType, DateToOffset, NextRunDate, Active, UserID, CreatedByUserName, EmailSendMode, ReportUserName,
         ReportEmailSetupID, EmailTo, FLD01, FLD02, FLD03, FLD04, FLD05, FLD06, FLD07, FLD08, FLD09, FLD10, FLD11, FLD12, FLD13,
         FLD14, FLD15, DateModified)
-    VALUES (COALESCE(NULLIF($1, ''), gen_random_uuid()::text), $2, $3, $4, $5, $6, $7, $8, $9, $10, $11, $12, $13, $13, $14,
+    VALUES (COALESCE(NULLIF($1, ''), gen_random_uuid()::text), $2, $3, $4, $5, $6, NULLIF($7, ''), $8, NULLIF($9, ''), $10, $11, $12, $13, $13, $14,
         $15, NULLIF($16, ''), $17, $18, $19, $20, $21, $22, $23, $24, $25, $26, $27, $28, $29, $30, $31, $32, localtimestamp)
     ON CONFLICT (ID) DO UPDATE SET CompanyID = EXCLUDED.CompanyID, Description = EXCLUDED.Description,
         ReportID = EXCLUDED.ReportID, FrequencyID = EXCLUDED.FrequencyID, EmailSubject = EXCLUDED.EmailSubject,

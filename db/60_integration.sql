@@ -160,13 +160,19 @@ BEGIN
     END IF;
 END $$;
 
+-- Percent-encodes a value for a URL query: every UTF-8 byte but A-Z a-z 0-9 - . _ ~ (RFC 3986).
+CREATE OR REPLACE FUNCTION url_encode(value text) RETURNS text LANGUAGE sql IMMUTABLE STRICT AS $$
+    SELECT coalesce(string_agg(CASE WHEN chr(b) ~ '^[A-Za-z0-9._~-]$' THEN chr(b) ELSE '%' || upper(lpad(to_hex(b), 2, '0')) END, '' ORDER BY i), '')
+    FROM (SELECT i, get_byte(convert_to($1, 'UTF8'), i) AS b FROM generate_series(0, octet_length(convert_to($1, 'UTF8')) - 1) AS i) AS bytes
+$$;
+
 -- OAuth 2 authorisation address from the integration's rules AuthorisationURL, ClientID and RedirectURL;
 -- NULL when one is missing.
 CREATE OR REPLACE FUNCTION LT_SYS_GetIntegrationAuthorisationURL_fx(CompanyID text, IntegrationCode text)
 RETURNS text LANGUAGE sql STABLE AS $$
     SELECT max(r.Value) FILTER (WHERE r.RuleCode = 'AuthorisationURL') || '?response_type=code&client_id='
-        || max(r.Value) FILTER (WHERE r.RuleCode = 'ClientID') || '&redirect_uri='
-        || max(r.Value) FILTER (WHERE r.RuleCode = 'RedirectURL')
+        || url_encode(max(r.Value) FILTER (WHERE r.RuleCode = 'ClientID')) || '&redirect_uri='
+        || url_encode(max(r.Value) FILTER (WHERE r.RuleCode = 'RedirectURL'))
     FROM LT_SYS_IntegrationRules r WHERE r.CompanyID = $1 AND r.IntegrationCode = $2
 $$;
 
@@ -371,16 +377,17 @@ CREATE TABLE IF NOT EXISTS LT_REPL_DATA_ImportFile
     DateCreated timestamp NOT NULL DEFAULT localtimestamp
 );
 
--- xmlData is an exported DataSet's XML (NewDataSet/Table rows).
+-- xmlData is an exported DataSet's XML (NewDataSet/Table rows); of a row changed more than once, its last data counts.
 CREATE OR REPLACE FUNCTION LT_REPL_DATA_Import_PROCESS(xmlData text, userID text, fileName text DEFAULT NULL)
 RETURNS TABLE (retValue text) LANGUAGE plpgsql AS $$
 DECLARE
     n integer;
 BEGIN
     INSERT INTO LT_REPL_DATA_Import AS i (TableName, RecordID, RecordData, FileName, ImportedBy)
-    SELECT x.TableName, x.RecordID, x.RecordData, $3, $2
-    FROM XMLTABLE('/*/Table' PASSING CAST($1 AS xml) COLUMNS TableName text PATH 'TableName', RecordID text PATH 'RecordID',
-        RecordData text PATH 'RecordData') AS x
+    SELECT DISTINCT ON (x.TableName, x.RecordID) x.TableName, x.RecordID, x.RecordData, $3, $2
+    FROM XMLTABLE('/*/Table' PASSING CAST($1 AS xml) COLUMNS Seq FOR ORDINALITY, TableName text PATH 'TableName',
+        RecordID text PATH 'RecordID', RecordData text PATH 'RecordData') AS x
+    ORDER BY x.TableName, x.RecordID, x.Seq DESC
     ON CONFLICT (TableName, RecordID) DO UPDATE SET RecordData = EXCLUDED.RecordData, FileName = EXCLUDED.FileName,
         ImportedBy = EXCLUDED.ImportedBy, DateImported = localtimestamp;
     GET DIAGNOSTICS n = ROW_COUNT;

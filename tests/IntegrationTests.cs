@@ -193,8 +193,9 @@ namespace CYRINO.CORE.Tests
             string id = TestDb.Scalar("INSERT INTO LT_SYS_Integration (CompanyID, ApplicationName, IntegrationCode) VALUES (@p0, 'LinkWeb', 'MYOB') RETURNING ID::text", company).ToString();
             TestDb.Execute("INSERT INTO LT_SYS_Company (CompanyID, CompanyName) VALUES (@p0, 'Acme')", company);
             TestDb.Execute("INSERT INTO LT_SYS_IntegrationRules (CompanyID, IntegrationCode, RuleCode, Value) VALUES "
-                + "(@p0, 'MYOB', 'AuthorisationURL', 'https://auth.test/authorize'), (@p0, 'MYOB', 'ClientID', 'abc'), (@p0, 'MYOB', 'RedirectURL', 'https://app.test/cb')", company);
-            Assert.Equal("https://auth.test/authorize?response_type=code&client_id=abc&redirect_uri=https://app.test/cb", IntegrationDAL.GetAPIAuthorisationUrl(company, "MYOB"));
+                + "(@p0, 'MYOB', 'AuthorisationURL', 'https://auth.test/authorize'), (@p0, 'MYOB', 'ClientID', 'abc'), (@p0, 'MYOB', 'RedirectURL', 'https://app.test/cb?company=1001&integration=MYOB')", company);
+            Assert.Equal("https://auth.test/authorize?response_type=code&client_id=abc&redirect_uri=https%3A%2F%2Fapp.test%2Fcb%3Fcompany%3D1001%26integration%3DMYOB",
+                IntegrationDAL.GetAPIAuthorisationUrl(company, "MYOB"));
             Assert.Equal("", IntegrationDAL.GetAPIAuthorisationUrl(company, "XERO"));
 
             IntegrationDAL.UpdateAPIAuthorisationCode(company, id, "code-1", "admin");
@@ -203,7 +204,7 @@ namespace CYRINO.CORE.Tests
             Assert.ThrowsAny<Exception>(() => IntegrationDAL.UpdateAPIAuthorisationCode("1001", id, "code-3", "admin"));
 
             List<IntegrationRulesListEntity> rules = IntegrationDAL.FTPUploadIntegrationRuleList(company, "Acme", "MYOB");
-            Assert.Equal(new[] { "AccessCode=code-2", "AuthorisationURL=https://auth.test/authorize", "ClientID=abc", "RedirectURL=https://app.test/cb" }, rules.Select(r => r.RuleCode + "=" + r.Value));
+            Assert.Equal(new[] { "AccessCode=code-2", "AuthorisationURL=https://auth.test/authorize", "ClientID=abc", "RedirectURL=https://app.test/cb?company=1001&integration=MYOB" }, rules.Select(r => r.RuleCode + "=" + r.Value));
             Assert.Empty(IntegrationDAL.FTPUploadIntegrationRuleList(company, "Other name", "MYOB"));
             TestDb.Execute("DELETE FROM LT_SYS_IntegrationRules WHERE CompanyID = @p0", company);
             TestDb.Execute("DELETE FROM LT_SYS_Company WHERE CompanyID = @p0", company);

@@ -177,6 +177,9 @@ namespace CYRINO.CORE.Tests
             Assert.Equal(stations + 2, SecurityDAL.GetApplicationLicenceUsageCount("HRM", conn));
             // SYS always counts as used; an unknown group has no usage query.
             Assert.Equal(1, SecurityDAL.GetApplicationLicenceUsageCount("SYS", conn));
+            // TNA is in use once an employee is mapped for the timesheet import.
+            TestDb.Execute("INSERT INTO LT_ESS_TimesheetImport_EmployeeMapping (EMP_ID) VALUES (@p0)", "E1" + key);
+            Assert.Equal(1, SecurityDAL.GetApplicationLicenceUsageCount("TNA", conn));
             Assert.ThrowsAny<Exception>(() => SecurityDAL.GetApplicationLicenceUsageCount("NONE", conn));
 
             // POS users: the hosts with a point-of-sale session open on this database.
@@ -228,6 +231,10 @@ namespace CYRINO.CORE.Tests
             System2018DAL.ModuleLicence_UPDATE(row("SYS", 14, "old" + key, 30));
             System2018DAL.ModuleLicence_UPDATE(row("HRM", 14, "old" + key, -1));
             Assert.False(System2018DAL.CanIssueDemoLicence(sys));
+            // Trailing spaces do not make another client database, as on SQL Server.
+            sys.CompanyName = client + " ";
+            Assert.False(System2018DAL.CanIssueDemoLicence(sys));
+            sys.CompanyName = client;
 
             Assert.Equal("new" + key, System2018DAL.LT_LIC_ModuleLicence_PrepareRequest(sys));
             Assert.NotEqual("", System2018DAL.LT_LIC_ModuleLicence_PrepareRequest(row("SYS", 15, "", 0)));

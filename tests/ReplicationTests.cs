@@ -52,6 +52,18 @@ namespace CYRINO.CORE.Tests
         }
 
         [Fact]
+        public void ARowChangedTwiceInOneBatchIsImportedWithItsLastData()
+        {
+            AddConnection(1);
+            TestDb.Execute("INSERT INTO LT_REPL_DATA_Export (ServerConnectionID, TableName, RecordID, RecordData) VALUES "
+                + "(@p0, 'HR_EMPLOYEE', @p0 || '-E1', 'v2'), (@p0, 'HR_EMPLOYEE', @p0 || '-E1', 'v3'), (@p0, 'HR_EMPLOYEE', @p0 || '-I2', 'i')", key);
+            string xml = ReplicationDAL.LT_REPL_DATA_Export_Select("repl-svc", key).GetXml();
+            Assert.Equal("2 record(s) imported from batch-2.xml", ReplicationDAL.LT_REPL_DATA_Import_PROCESS(xml, "repl-svc", "batch-2.xml"));
+            Assert.Equal("v3,i", TestDb.Scalar("SELECT string_agg(RecordData, ',' ORDER BY RecordID) FROM LT_REPL_DATA_Import WHERE RecordID LIKE @p0 || '%'", key));
+            Clean();
+        }
+
+        [Fact]
         public void MissingOrInactiveReplicationAndBadInputAreReportedNotThrown()
         {
             Assert.Equal("Not Configured", ReplicationDAL.GetReplicationStatus(key));

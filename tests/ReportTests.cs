@@ -192,6 +192,33 @@ namespace CYRINO.CORE.Tests
         }
 
         [Fact]
+        public async Task ScheduleReadAndSavedAgainKeepsItsUserAndOpenEndAndIsQueued()
+        {
+            string key = Mail.NewKey();
+            Mail.Rules(key, "Live", "tester@cyrino.test");
+            string reportId = Report(key, "Sales-" + key, Script());
+            var rpv = new ReportParameterValuesEntity { FieldValues = new FieldValueEntity { FLD01 = "North" } };
+            var schedule = new ReportScheduleEntity { ID = Guid.NewGuid().ToString(), CompanyID = key, ReportID = reportId, FrequencyID = "Daily", Active = true, UserID = "u1",
+                ReportUserName = "jdoe", EmailSubject = "Sales " + key, DateFromType = "month", DateFromOffset = -1, NextRunDate = DateTime.Now.AddMinutes(-1) };
+            try
+            {
+                // What "run now" does: save, read back, save again. No DateToType: the report runs up to now.
+                ReporterDAL.ReportSchedule_Update(rpv, schedule);
+                ReporterDAL.ReportSchedule_Update(rpv, ReporterDAL.GetReportScheduleEntity(schedule.ID));
+                TestDb.Execute("UPDATE LT_SYS_ReportSchedule SET ProcessSource = @p0 WHERE CompanyID = @p0", key);
+
+                await RunScheduler(key, Folder(key, "reports"), Folder(key, "pdf"));
+
+                Assert.Equal("u1|2", TestDb.Scalar("SELECT concat_ws('|', min(c.UserID), count(*)) FROM LT_SYS_ReportEmailControl c "
+                    + "JOIN LT_SYS_ReportEmail e ON e.ReportEmailControlID = c.ID WHERE c.ReportID = @p0", reportId));
+            }
+            finally
+            {
+                Clean(key);
+            }
+        }
+
+        [Fact]
         public async Task QueuedReportsAreExportedAndSavedAsAttachmentsOnlyOnRequest()
         {
             string key = Mail.NewKey();

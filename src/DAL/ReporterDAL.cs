@@ -342,6 +342,7 @@ namespace CYRINO.CORE.DAL
                         rse.FrequencyID = DataReaderString(dr, "FrequencyID");
                         rse.EmailSubject = DataReaderString(dr, "EmailSubject");
                         rse.EmailTo = DataReaderString(dr, "EmailTo");
+                        rse.UserID = DataReaderString(dr, "UserID");
                         rse.DateFromType = DataReaderString(dr, "DateFromType");
                         rse.DateFromOffset = DataReaderInt(dr, "DateFromOffset");
                         rse.DateToType = DataReaderString(dr, "DateToType");
