@@ -11,8 +11,8 @@ using Xunit;
 namespace CYRINO.CORE.Tests
 {
     /// <summary>
-    /// J12 without an HTTP context or configuration: the grid, editor, layout and tab helpers on the
-    /// DevExpress stand-in.
+    /// J12 without an HTTP context: the grid, editor, layout and tab helpers on the DevExpress stand-in
+    /// (a combo's SqlDataSource reads the test database through the provider tests/App.config names).
     /// </summary>
     public class GridTests
     {

@@ -20,8 +20,7 @@ namespace CYRINO.CORE.Tests
     /// </summary>
     public class ReportTests
     {
-        // An e-mail select script of two recipients with every column the readers ask for (quoted
-        // aliases keep their case on PostgreSQL, as the grid's column names need).
+        // An e-mail select script of two recipients with every column the readers ask for.
         private static string Script()
         {
             var blank = new[] { "EmailCC", "EmailBCC", "Status", "AttachmentSourcePrimaryKey", "AttachmentReference", "AttachmentDescription",
