@@ -9,7 +9,7 @@
 --   same name; the first row returned fills them. Rows a procedure returns are its RETURNS TABLE rows.
 -- * Every parameter value is sent untyped, like a quoted literal, so PostgreSQL gives it the declared type:
 --   DbType.String -> text (or uuid, integer, ... where the column is one), Boolean -> integer (sent as 1/0;
---   T-SQL bit columns are integer 0/1 here so the given "= 1" / "= 0" work), Int32 -> integer,
+--   T-SQL bit columns of tables are integer 0/1 here so the given "= 1" / "= 0" work), Int32 -> integer,
 --   DateTime -> timestamp (without time zone), Guid -> uuid, Binary -> bytea, Xml -> text,
 --   Double/Decimal -> numeric. Do not overload a function name: an untyped value cannot choose.
 -- * A bit column that a view or function hands out is boolean, so it reaches the code as Boolean as from

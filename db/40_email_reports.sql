@@ -103,8 +103,8 @@ CREATE VIEW LT_SYS_ReportEmail_vw AS
     LEFT JOIN LT_SYS_ReportEmailSetup s ON s.ID = c.ReportEmailSetupID;
 
 -- DateFromType/DateToType is a date_trunc unit (day, week, month, year); the offset counts such
--- units from the start of the current one; with no unit the date is open (NULL). The e-mail select script is the chosen setup's, else
--- the report's default.
+-- units from the start of the current one; with no unit the date is open (NULL). The e-mail select
+-- script is the chosen setup's, else the report's default.
 CREATE VIEW LT_SYS_ReportSchedule_vw AS
     SELECT s.*, r.MODULE AS ApplicationName, s.ReportUserName AS UserName,
            date_trunc(NULLIF(s.DateFromType, ''), localtimestamp) + s.DateFromOffset * ('1 ' || NULLIF(s.DateFromType, ''))::interval AS DateFrom,

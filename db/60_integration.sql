@@ -163,7 +163,7 @@ END $$;
 -- Percent-encodes a value for a URL query: every UTF-8 byte but A-Z a-z 0-9 - . _ ~ (RFC 3986).
 CREATE OR REPLACE FUNCTION url_encode(value text) RETURNS text LANGUAGE sql IMMUTABLE STRICT AS $$
     SELECT coalesce(string_agg(CASE WHEN chr(b) ~ '^[A-Za-z0-9._~-]$' THEN chr(b) ELSE '%' || upper(lpad(to_hex(b), 2, '0')) END, '' ORDER BY i), '')
-    FROM (SELECT i, get_byte(convert_to($1, 'UTF8'), i) AS b FROM generate_series(0, octet_length(convert_to($1, 'UTF8')) - 1) AS i) AS bytes
+    FROM convert_to($1, 'UTF8') AS v, generate_series(0, octet_length(v) - 1) AS i, get_byte(v, i) AS b
 $$;
 
 -- OAuth 2 authorisation address from the integration's rules AuthorisationURL, ClientID and RedirectURL;

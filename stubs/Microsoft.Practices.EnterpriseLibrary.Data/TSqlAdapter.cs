@@ -196,11 +196,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
             var top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*(\(\s*(\d+)\s*\)|(\d+))", Opt);
             for (Match m = top.Match(statement); m.Success; m = top.Match(statement))
             {
-                int depth = 0, end = m.Index + m.Length;
-                for (; end < statement.Length && depth >= 0; end++)
-                    depth += statement[end] == '(' ? 1 : statement[end] == ')' ? -1 : 0;
-                if (depth < 0)
-                    end--;
+                int end = ClauseEnd(statement, m.Index + m.Length, null);
                 string count = m.Groups[3].Success ? m.Groups[3].Value : m.Groups[4].Value;
                 string body = statement.Substring(m.Index + m.Length, end - m.Index - m.Length);
                 statement = statement.Substring(0, m.Index) + "SELECT" + m.Groups[1].Value + body.TrimEnd() + " LIMIT " + count + statement.Substring(end);
@@ -210,17 +206,23 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
             var clauseEnd = new Regex(@"\G(?<!\w)(LIMIT|OFFSET|FETCH|FOR|UNION|EXCEPT|INTERSECT|ROWS|RANGE|GROUPS)\b", Opt);
             for (Match m = orderBy.Match(statement); m.Success; m = orderBy.Match(statement, m.Index + m.Length))
             {
-                int depth = 0, end = m.Index + m.Length;
-                for (; end < statement.Length && depth >= 0 && !(depth == 0 && clauseEnd.IsMatch(statement, end)); end++)
-                    depth += statement[end] == '(' ? 1 : statement[end] == ')' ? -1 : 0;
-                if (depth < 0)
-                    end--;
+                int end = ClauseEnd(statement, m.Index + m.Length, clauseEnd);
                 var items = Split(statement.Substring(m.Index + m.Length, end - m.Index - m.Length), ",").Select(item =>
                     Regex.IsMatch(item, @"\bNULLS\s+(FIRST|LAST)\s*$", Opt) ? item
                     : item.TrimEnd() + (Regex.IsMatch(item, @"\bDESC\s*$", Opt) ? " NULLS LAST " : " NULLS FIRST "));
                 statement = statement.Substring(0, m.Index + m.Length) + string.Join(",", items) + statement.Substring(end);
             }
             return statement;
+        }
+
+        // Where the clause starting at start ends: at the parenthesis closing the one it stands in, at a top-level
+        // match of stop (when given), or at the end of the text.
+        private static int ClauseEnd(string text, int start, Regex stop)
+        {
+            int depth = 0, end = start;
+            for (; end < text.Length && depth >= 0 && !(depth == 0 && stop != null && stop.IsMatch(text, end)); end++)
+                depth += text[end] == '(' ? 1 : text[end] == ')' ? -1 : 0;
+            return depth < 0 ? end - 1 : end;
         }
 
         // Index of the parenthesis closing the one at open, or -1.
