@@ -92,9 +92,8 @@ namespace CYRINO.CORE
         public static string GetApplicationNameByModule(string module)
         {
 
-            // This match is case sensitive and has no ToUpper, so "pos" returns "Invalid Module"
-            // even though GetUIVersion accepts it.
-            switch (module)
+            // Module codes are matched upper case, as in GetUIVersion.
+            switch (module?.ToUpper())
             {
                 case "LBO":
                     return "Contoso Systems - NorvoTix";

@@ -35,9 +35,9 @@ namespace CYRINO.CORE.Tests
             File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, file);
             try
             {
-                Assert.Equal("NullReferenceException", RunWith(file, WriteConfiguration));
+                RunWith(file, WriteConfiguration);
                 Assert.Contains("password=" + BaseDAL.GetEncryptedSqlPassKey() + ";", File.ReadAllText(file));
-                Assert.Equal("1|30|Contoso Systems - Point of Sales|Contoso Systems - Point of Sales", RunWith(file, ReadConfiguration));
+                Assert.Equal("1|1|30|Contoso Systems - Point of Sales|Contoso Systems - Point of Sales", RunWith(file, ReadConfiguration));
             }
             finally
             {
@@ -63,19 +63,12 @@ namespace CYRINO.CORE.Tests
         {
             AppConfig.WriteConfig("DataViewCommandTimeout", "1");
             BaseDAL.UpdateConnectionString("127.0.0.1,5432", "cyrino", "POS");
-            try
-            {
-                AppConfig.WriteConfig("NoSuchKey", "1");
-            }
-            catch (Exception ex)
-            {
-                AppDomain.CurrentDomain.SetData("result", ex.GetType().Name);
-            }
+            AppConfig.WriteConfig("NoSuchKey", "1");
         }
 
         private static void ReadConfiguration()
         {
-            AppDomain.CurrentDomain.SetData("result", string.Join("|", AppConfig.ReadConfig("DataViewCommandTimeout"), BaseDAL.GetDataViewCommandTimeout(),
+            AppDomain.CurrentDomain.SetData("result", string.Join("|", AppConfig.ReadConfig("DataViewCommandTimeout"), AppConfig.ReadConfig("NoSuchKey"), BaseDAL.GetDataViewCommandTimeout(),
                 BaseDAL.GetConnectionStringValues("application"), UtilityDAL.ExecuteSQLStringCommand("SELECT current_setting('application_name') AS result")));
         }
 

@@ -33,7 +33,7 @@ namespace CYRINO.CORE.Tests
     public class CoreVersionTests
     {
         [Theory]
-        [InlineData("pos", "GA", "15.00", "15", "Invalid Module")]
+        [InlineData("pos", "GA", "15.00", "15", "Contoso Systems - Point of Sales")]
         [InlineData("LIC", "GA ", "15.00", "15", "Contoso Systems - Licence Portal")]
         [InlineData("ARV", "GA", "15.00", "15", "Branelin Portal")]
         [InlineData("AYW", "GA", "0.0.0.0", "0", "Invalid Module")]

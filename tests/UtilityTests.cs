@@ -130,6 +130,7 @@ namespace CYRINO.CORE.Tests
         public void DateAndNumberHelpers()
         {
             Assert.Equal(new DateTime(2024, 2, 29), LTDateTime.LastDayOfMonth(new DateTime(2024, 2, 10)));
+            Assert.Equal(LTDateTime.LastDayOfMonth(DateTime.Now).AddDays(1).AddSeconds(-1), LTDateTime.LastDayOfMonth());
             Assert.Equal(new DateTime(2023, 12, 31), LTDateTime.LastDayOfYear(2023));
             Assert.Equal(6, (LTDateTime.LastDayOfWeek() - LTDateTime.FirstDayOfWeek()).Days);
             Assert.Equal("< 1 min", LTDateTime.GetTimeElapsedInMinutes(DateTime.Now));

@@ -73,9 +73,11 @@ namespace CYRINO.CORE.Utilities
             try
             {
                 Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                // Throws NullReferenceException when the key is not already present. This method
-                // only updates keys, it never adds them.
-                config.AppSettings.Settings[key].Value = value;
+                // A key not yet present is added.
+                if (config.AppSettings.Settings[key] == null)
+                    config.AppSettings.Settings.Add(key, value);
+                else
+                    config.AppSettings.Settings[key].Value = value;
                 // This opens the executable's config file, which differs from the web.config a web
                 // application reads through ConfigurationManager.
                 config.Save(ConfigurationSaveMode.Modified, false);

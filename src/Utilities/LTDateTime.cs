@@ -118,9 +118,9 @@ namespace CYRINO.CORE.Utilities
         /// <returns></returns>
         public static DateTime LastDayOfMonth()
         {
-            // This sets 11:59:59 in the morning, unlike the midnight of the overload that takes a
-            // date.
-            return new DateTime(DateTime.Now.Year, DateTime.Now.Month, DaysInMonth(DateTime.Now),11,59,59);
+            // This sets 23:59:59, the end of the day, unlike the midnight of the overload that takes
+            // a date.
+            return new DateTime(DateTime.Now.Year, DateTime.Now.Month, DaysInMonth(DateTime.Now),23,59,59);
         }
         
         /// <summary>

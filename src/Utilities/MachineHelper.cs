@@ -18,10 +18,10 @@ namespace CYRINO.CORE.Utilities
             string cpuid = string.Empty;
 
             // Only the first processor's ID is used. The result is empty when WMI returns no rows.
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(
-                "Select ProcessorId From Win32_processor");
-
-            foreach (ManagementObject mo in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(
+                "Select ProcessorId From Win32_processor"))
+            using (ManagementObjectCollection results = searcher.Get())
+            foreach (ManagementObject mo in results)
             {
                 // Throws if ProcessorId is null on the first row.
                 cpuid = mo["ProcessorId"].ToString();
@@ -39,13 +39,13 @@ namespace CYRINO.CORE.Utilities
         {
             try
             {
-                // The string is the file to run. Because UseShellExecute is false, it must name an
-                // executable and not a document or shell command.
-                ProcessStartInfo cmdsi = new ProcessStartInfo(sCMD);
+                // The command line runs through the command interpreter, so it may carry arguments
+                // or be a shell built-in command.
+                ProcessStartInfo cmdsi = new ProcessStartInfo("cmd.exe", "/c " + sCMD);
                 cmdsi.WindowStyle = ProcessWindowStyle.Hidden;
                 cmdsi.UseShellExecute = false;
 
-                Process.Start(cmdsi);
+                Process.Start(cmdsi).Dispose();
             }
             catch (Exception ex)
             {                
