@@ -197,6 +197,7 @@ namespace CYRINO.CORE.Tests
 
         [Theory]
         [InlineData("live", "Sales ", "ann@cyrino.test;carl@cyrino.test;dora@cyrino.test", "Email sent to TO:ann@cyrino.test | CC:carl@cyrino.test | BCC:dora@cyrino.test")]
+        [InlineData("Live", "Sales ", "ann@cyrino.test;carl@cyrino.test;dora@cyrino.test", "Email sent to TO:ann@cyrino.test | CC:carl@cyrino.test | BCC:dora@cyrino.test")]
         [InlineData("test", "TEST EMAIL - Sales ", "tester@cyrino.test", "Email sent to TO:tester@cyrino.test.")]
         public void PdfReportMailGoesToItsRecipientsOrTheTestAddress(string mode, string subject, string receivers, string message)
         {

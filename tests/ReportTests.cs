@@ -106,6 +106,10 @@ namespace CYRINO.CORE.Tests
                 EmailReportsBLL.QueueEmails(rpt, ReporterDAL.GetReportEmailDataList(script), schedule, rpv);
                 string row = "|North|Smith|-|<p>Dear Smith</p>|jdoe|2026-01-01|Queued";
                 Assert.Equal("Sales " + key + "|ann@cyrino.test" + row + ";Sales " + key + "|bob@cyrino.test" + row, Queued(reportId));
+
+                // A typed value with a quote stays one value in the script.
+                rpv.FieldValues.FLD02 = "O'Neil";
+                Assert.Equal("O'Neil", ReporterDAL.GetReportEmailDataList(ReporterBLL.FormatEmailSelectScript(rpt, rpv))[0].FieldValues.FLD02);
             }
             finally
             {
@@ -252,6 +256,11 @@ namespace CYRINO.CORE.Tests
                 Assert.Equal("Sales|bob@cyrino.test|North|Smith|-|<p>Dear Smith</p>|jdoe|2026-01-01|Queued", Queued(reportId));
                 Assert.Matches("^Sales-" + key + @"-jdoe-\d{17}\.pdf$", page[1]);
                 Assert.Contains("(@USERID=jdoe) Tj T*\n(@CompanyID=1001) Tj T*\n(@FLD01=North) Tj T*\n(@FLD02=Smith)", page[2]);
+
+                // A script without the active FLD02 column: queuing fails, and the page is told so.
+                string broken = Report(key, "Sales-" + key + "-2", Script().Replace("'{@FLD02}' AS \"FLD02\", ", ""));
+                Assert.Contains("'FLD02' was not found", Assert.Throws<Exception>(() => new WebHost("jdoe", Guid.NewGuid()).Run(ReportPage, "report=" + broken)).Message);
+                Assert.Null(Queued(broken));
             }
             finally
             {

@@ -248,8 +248,8 @@ namespace CYRINO.CORE.BLL
 			{
 
 				// EmailBody, EmailSubject, EmailTo, EmailCopy and EmailBCC are dereferenced
-				// directly here. A null field throws into the catch, which only logs and leaves
-				// bOk as it stood.
+				// directly here. A null field throws into the catch, which logs it and returns
+				// false.
 				if (emailEntity.EmailBody.Length == 0 || emailEntity.EmailSubject.Length == 0)
 				{
 					EmailDAL.LT_SYS_MSG_Notifications_UPDATE(emailEntity.ID, "Failed", "Email not sent. Invalid Subject or Body");
@@ -301,6 +301,7 @@ namespace CYRINO.CORE.BLL
 			catch (Exception ex)
 			{
 				LogMessage(ex);
+				bOk = false;
 			}
 			finally
 			{
@@ -337,7 +338,7 @@ namespace CYRINO.CORE.BLL
                     }
 
                     // 2. cc - OPTIONAL
-                    if ((rpv.EmailValues.EmailCC != null) && (rpv.EmailValues.EmailCC != string.Empty) && (rpt.EmailMode == "live"))
+                    if ((rpv.EmailValues.EmailCC != null) && (rpv.EmailValues.EmailCC != string.Empty) && (rpt.EmailMode.ToLower() == "live"))
                     {
                         foreach (string thisEmail in StringFunction.Split(rpv.EmailValues.EmailCC))
                         {
@@ -346,7 +347,7 @@ namespace CYRINO.CORE.BLL
                     }
 
                     // 3 BCC - OPTIONAL
-                    if ((rpv.EmailValues.EmailBCC != null) && (rpv.EmailValues.EmailBCC != string.Empty) && (rpt.EmailMode == "live"))
+                    if ((rpv.EmailValues.EmailBCC != null) && (rpv.EmailValues.EmailBCC != string.Empty) && (rpt.EmailMode.ToLower() == "live"))
                     {
                         foreach (string thisEmail in StringFunction.Split(rpv.EmailValues.EmailBCC))
                         {
@@ -453,7 +454,7 @@ namespace CYRINO.CORE.BLL
                     }
                 }
 
-                if ((rpv.EmailValues.EmailCC != null) && (rpv.EmailValues.EmailCC != string.Empty) && (rpt.EmailMode == "live"))
+                if ((rpv.EmailValues.EmailCC != null) && (rpv.EmailValues.EmailCC != string.Empty) && (rpt.EmailMode.ToLower() == "live"))
                 {
                     foreach (string thisEmail in StringFunction.Split(rpv.EmailValues.EmailCC))
                     {
@@ -466,7 +467,7 @@ namespace CYRINO.CORE.BLL
                 }
 
 
-                if ((rpv.EmailValues.EmailBCC != null) && (rpv.EmailValues.EmailBCC != string.Empty) && (rpt.EmailMode == "live"))
+                if ((rpv.EmailValues.EmailBCC != null) && (rpv.EmailValues.EmailBCC != string.Empty) && (rpt.EmailMode.ToLower() == "live"))
                 {
                     foreach (string thisEmail in StringFunction.Split(rpv.EmailValues.EmailBCC))
                     {
@@ -493,6 +494,7 @@ namespace CYRINO.CORE.BLL
             {
                 LogMessage(ex, Newtonsoft.Json.JsonConvert.SerializeObject(rpv));
                 EmailDAL.ReportEmail_UpdateStatus(rpv.ReportEmailID, "Error", ex.Message);
+                bOK = false;
             }
 
             return bOK;

@@ -134,11 +134,12 @@ namespace CYRINO.CORE.BLL
             catch (Exception ex)
             {
                 LogMessage(ex);
+                throw;
             }
             finally
             {
-                // Because this is set in finally, the caller gets the same queued message whether
-                // or not queuing succeeded. A failure shows only in the log.
+                // A failure is logged and passed on to the caller, so the caller gets this queued
+                // message only when queuing succeeded.
                 statusMsg = string.Format("Email(s) have been queued for processing. Please review menu 'Email Log -> PDF Report Email Log' for progress status.");
             }
 
@@ -170,15 +171,14 @@ namespace CYRINO.CORE.BLL
                 emailEntity.ID = ReporterDAL.ReportEmailControl_Insert(emailEntity);
                 emailEntity.ReportEmails = ReporterBLL.GetReportEmailList(redl, rpt, rpv, rsl);
                 ReporterDAL.ReportEmail_Insert(emailEntity);
+                // Set only when queuing succeeded. A failure is logged and an empty message
+                // returned, so the scheduler goes on with its other schedules.
+                statusMsg = string.Format("Email(s) have been queued for processing. Please review the 'Report Email Log' menu for progress status.");
 
             }
             catch (Exception ex)
             {
                 LogMessage(ex);
-            }
-            finally
-            {
-                statusMsg = string.Format("Email(s) have been queued for processing. Please review the 'Report Email Log' menu for progress status.");
             }
 
             return statusMsg;
