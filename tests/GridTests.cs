@@ -212,6 +212,7 @@ namespace CYRINO.CORE.Tests
         [InlineData("numeric", "12.5", "12.5")]
         [InlineData("html", "<b>x</b>", "<b>x</b>")]
         [InlineData("yesno", "Maybe", "No")]
+        [InlineData("yn", null, null)] // a new row: nothing picked yet
         [InlineData("date", "2024-03-01", "2024-03-01 00:00:00")]
         [InlineData("datetime", "", null)]
         [InlineData("checkbox", "True", "true")]
@@ -221,7 +222,7 @@ namespace CYRINO.CORE.Tests
             ASPxFormLayout layout = LTDevExpressBLL.CreateLayoutForm();
             LayoutGroup group = LTDevExpressBLL.CreateLayoutGroup("Main");
             layout.Items.Add(group);
-            group.Items.Add(LTDevExpressBLL.CreateLayoutItem("F", "Field", controlType, value, false, true, Color.Beige));
+            group.Items.Add(LTDevExpressBLL.CreateLayoutItem("F", "Field", controlType, value, value == null, true, Color.Beige));
             group.Items.Add(LTDevExpressBLL.CreateLayoutCommands());
             Assert.Equal(expected, LTDevExpressBLL.GetRowUpdatingParameters(layout, "F"));
             Assert.Equal(expected == "true", LTDevExpressBLL.GetRowUpdatingParametersBoolean(layout, "F"));

@@ -2,6 +2,8 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using CYRINO.CORE.BLL;
@@ -198,6 +200,88 @@ namespace CYRINO.CORE.Tests
             FTPManagerBLL.ProcessFTPItems(item);
             Assert.Equal(status + "|0|0|false", Row(id));
             Assert.False(File.Exists(Path.Combine(FtpFolder, item.FileName)));
+        }
+
+        // One FTP session on the listener: takes one upload and answers its end with the given reply.
+        // Without passive it refuses PASV, as a server that needs active mode does.
+        private static Task<byte[]> OneUpload(TcpListener control, bool passive, string final)
+        {
+            return Task.Run(() =>
+            {
+                using (TcpClient client = control.AcceptTcpClient())
+                using (var reader = new StreamReader(client.GetStream()))
+                using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
+                {
+                    client.ReceiveTimeout = 10000;
+                    var data = new TcpListener(IPAddress.Loopback, 0);
+                    TcpClient dataClient = null;
+                    writer.WriteLine("220 Ready");
+                    for (string line; (line = reader.ReadLine()) != null; )
+                    {
+                        string[] cmd = line.Split(' ');
+                        if (cmd[0] == "USER")
+                            writer.WriteLine("331 Password");
+                        else if (cmd[0] == "PASS")
+                            writer.WriteLine("230 Logged in");
+                        else if (cmd[0] == "PWD")
+                            writer.WriteLine("257 \"/\"");
+                        else if (cmd[0] == "PASV" && !passive)
+                            writer.WriteLine("502 Active mode only");
+                        else if (cmd[0] == "PASV")
+                        {
+                            data.Start();
+                            int port = ((IPEndPoint)data.LocalEndpoint).Port;
+                            writer.WriteLine("227 Entering Passive Mode (127,0,0,1," + port / 256 + "," + port % 256 + ")");
+                        }
+                        else if (cmd[0] == "PORT")
+                        {
+                            int[] p = cmd[1].Split(',').Select(int.Parse).ToArray();
+                            dataClient = new TcpClient("127.0.0.1", p[4] * 256 + p[5]);
+                            writer.WriteLine("200 PORT");
+                        }
+                        else if (cmd[0] == "STOR")
+                        {
+                            writer.WriteLine("150 Sending");
+                            using (TcpClient stream = dataClient ?? data.AcceptTcpClient())
+                            using (var received = new MemoryStream())
+                            {
+                                stream.GetStream().CopyTo(received);
+                                data.Stop();
+                                writer.WriteLine(final);
+                                return received.ToArray();
+                            }
+                        }
+                        else
+                            writer.WriteLine("200 OK");
+                    }
+                    return null;
+                }
+            });
+        }
+
+        [Theory]
+        [InlineData(false, "226 Transfer complete.", "Completed")]            // active mode, as set up
+        [InlineData(true, "452 Insufficient storage.", "FTP Upload Failed")]  // refused when the transfer ends
+        public void ProcessFTPItemsUploadsInTheSetModeAndTakesTheServerReply(bool passive, string final, string status)
+        {
+            var control = new TcpListener(IPAddress.Loopback, 0);
+            control.Start();
+            try
+            {
+                string path = BackupFile("m_" + key + ".bak", 30000);
+                Guid id = BackupRow(path, 1, 0);
+                FileManagerEntity item = Item(id, path, "Upload");
+                item.FTPAddress = "ftp://127.0.0.1:" + ((IPEndPoint)control.LocalEndpoint).Port;
+                item.UsePassiveMode = passive;
+                Task<byte[]> upload = OneUpload(control, passive, final);
+                FTPManagerBLL.ProcessFTPItems(item);
+                Assert.Equal(status + "|0|0|false", Row(id));
+                Assert.Equal(File.ReadAllBytes(path), upload.Result);
+            }
+            finally
+            {
+                control.Stop();
+            }
         }
     }
 }

@@ -34,7 +34,7 @@ namespace CYRINO.CORE.Tests
 
             string[] second = web.Run(() => SessionGetString("Basket") + "|" + GetCookie("Theme")).Split('|');
             Assert.Equal("b42", second[0]);
-            Assert.Contains("\"Value\":\"dark\"", CryptorEngineBLL.Decrypt(second[1]));
+            Assert.Equal("dark", second[1]);
             Assert.Equal("https://h.test/p?a=2&b=x#top", "https://h.test/p?a=1#top".SetUrlParameter("a", "2").SetUrlParameter("b", "x"));
             Assert.Equal("https://shop.test/cart?page=2#top", "https://shop.test/cart#top".SetUrlParameter("page", "2"));
         }

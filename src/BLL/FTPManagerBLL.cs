@@ -289,6 +289,7 @@ namespace CYRINO.CORE.BLL
                 var ftpRequest = WebRequest.Create(string.Format("{0}/{1}", file.FTPAddress, file.FileName)) as FtpWebRequest;
                 ftpRequest.Method = WebRequestMethods.Ftp.UploadFile;
                 ftpRequest.Credentials = new NetworkCredential(file.FTPUsername, file.FTPPassword);
+                ftpRequest.UsePassive = file.UsePassiveMode;
                 // The request stream is opened before any data is read, so connection and
                 // credential errors occur before a byte is sent.
                 writer = ftpRequest.GetRequestStream();
@@ -306,28 +307,25 @@ namespace CYRINO.CORE.BLL
                     Application.DoEvents();
                 }
 
-                // The streams are closed only on the success path. Errors while closing are
-                // ignored.
                 writer.Flush();
-
-                try
-                {
-                    if (fileStreamIn != null)
-                    {
-                        fileStreamIn.Close();
-                    }
-
-                    if (writer != null)
-                    {
-                        writer.Close();
-                    }
-                }
-                catch (Exception)
-                { }
             }
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                // The streams are closed on every path. Closing the request stream reads the
+                // server's final reply, so a transfer it refuses at the end throws here.
+                if (fileStreamIn != null)
+                {
+                    fileStreamIn.Close();
+                }
+
+                if (writer != null)
+                {
+                    writer.Close();
+                }
             }
         }
 

@@ -21,13 +21,10 @@ namespace CYRINO.CORE.BLL
         {
             try
             {
-                using (var memstream = new MemoryStream(bytesArr))
-                {
-                    // GDI+ can need the source stream for the image's lifetime, and this stream is
-                    // disposed on return.
-                    var img = Image.FromStream(memstream);
-                    return img;
-                }
+                // GDI+ can need the source stream for the image's lifetime, so the stream is left
+                // open; it holds only the bytes and goes with the image.
+                var img = Image.FromStream(new MemoryStream(bytesArr));
+                return img;
             }
             catch (Exception )
             {
@@ -46,7 +43,7 @@ namespace CYRINO.CORE.BLL
                 byte[] bytes;
                 using (var stream = new MemoryStream(Convert.FromBase64String(base64String)))
                 {
-                    Image returnImage = (Image.FromStream(stream));
+                    using (Image returnImage = (Image.FromStream(stream)))
                     using (var output = new MemoryStream())
                     {
                         returnImage.Save(output, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -73,12 +70,8 @@ namespace CYRINO.CORE.BLL
         {
             try
             {
-                Image image;
-                using (MemoryStream byteArray = new MemoryStream(Convert.FromBase64String(base64String)))
-                {
-                    // The image is used after its stream is disposed.
-                    image = System.Drawing.Image.FromStream(byteArray);
-                }
+                // The stream is left open, as GDI+ can read it again while drawing the image.
+                Image image = System.Drawing.Image.FromStream(new MemoryStream(Convert.FromBase64String(base64String)));
                 var width = image.Width;
                 var height = image.Height;
                 var positionX = 0;
@@ -93,6 +86,7 @@ namespace CYRINO.CORE.BLL
                     graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                     graphics.DrawImage(image, positionX, positionY, width,height); //draw this image
                 }
+                image.Dispose();
 
                 // Get an ImageCodecInfo object that represents the JPEG codec.
                 ImageCodecInfo imageCodecInfo = GetEncoderInfo(ImageFormat.Jpeg);
@@ -109,6 +103,7 @@ namespace CYRINO.CORE.BLL
                 EncoderParameter encoderParameter = new EncoderParameter(encoder, (byte)1);
                 encoderParameters.Param[0] = encoderParameter;
 
+                using (bitmap)
                 using (MemoryStream output = new MemoryStream())
                 {
                     bitmap.Save(output, imageCodecInfo, encoderParameters);
@@ -130,11 +125,7 @@ namespace CYRINO.CORE.BLL
         {
             try
             {
-                Image image;
-                using (MemoryStream byteArray = new MemoryStream(Convert.FromBase64String(base64String)))
-                {
-                    image = System.Drawing.Image.FromStream(byteArray);
-                }
+                Image image = System.Drawing.Image.FromStream(new MemoryStream(Convert.FromBase64String(base64String)));
 
                 var originalWidth = image.Width;
                 var originalHeight = image.Height;
@@ -145,9 +136,10 @@ namespace CYRINO.CORE.BLL
                 // enlarged too, because the ratio can exceed 1.
                 float ratio = Math.Min(ratioX, ratioY);
 
-                // Truncation can give 0 for a very thin image, and a zero-size Bitmap throws.
-                var width = (int)(originalWidth * ratio);
-                var height = (int)(originalHeight * ratio);
+                // Truncation can give 0 for a very thin image, and a zero-size Bitmap throws, so
+                // each side keeps at least one pixel.
+                var width = Math.Max(1, (int)(originalWidth * ratio));
+                var height = Math.Max(1, (int)(originalHeight * ratio));
 
                 Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 
@@ -158,6 +150,7 @@ namespace CYRINO.CORE.BLL
                     graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                     graphics.DrawImage(image, 0, 0, width, height); //draw this image
                 }
+                image.Dispose();
 
                 ImageCodecInfo imageCodecInfo = GetEncoderInfo(ImageFormat.Jpeg);
                 Encoder encoder = Encoder.Quality;
@@ -165,6 +158,7 @@ namespace CYRINO.CORE.BLL
                 EncoderParameter encoderParameter = new EncoderParameter(encoder, quality);
                 encoderParameters.Param[0] = encoderParameter;
 
+                using (bitmap)
                 using (MemoryStream output = new MemoryStream())
                 {
                     bitmap.Save(output, imageCodecInfo, encoderParameters);

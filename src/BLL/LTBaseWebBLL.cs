@@ -513,7 +513,7 @@ namespace CYRINO.CORE.BLL
             if (sValue.Length > 3 && sValue.Substring(0, 3) == "***")
                 return;
 
-            // sKey could be like CompanyID-Flag
+            // sKey could be like CompanyID-UserID-Flag
             HttpContext.Current.Cache.Insert(sKey, sValue, null, Cache.NoAbsoluteExpiration, Cache.NoSlidingExpiration);
         }
         #endregion
@@ -572,7 +572,7 @@ namespace CYRINO.CORE.BLL
                 };
 
                 // The cookie holds an encrypted JSON CookieEntity, not the raw value. GetCookie
-                // returns the stored string as is, without decrypting it.
+                // decrypts it and returns the value.
                 HttpCookie cookie = new HttpCookie(_key, CryptorEngineBLL.Encrypt(JsonConvert.SerializeObject(obj)));
                 cookie.Expires = obj.ExpiryDate;
 
@@ -597,7 +597,7 @@ namespace CYRINO.CORE.BLL
             HttpCookie cookie = HttpContext.Current.Request.Cookies[_key];
 
             if (cookie != null)
-                return cookie.Value;
+                return JsonConvert.DeserializeObject<CookieEntity>(CryptorEngineBLL.Decrypt(cookie.Value)).Value;
 
             return "";
         }
@@ -677,21 +677,19 @@ namespace CYRINO.CORE.BLL
         }
 
 		/// <summary>
-		/// Cached per company and key, for example "ACME-Flag", in the application cache without
-		/// expiry. Changes in the database show only after ClearAllCache.
+		/// Cached per company, user and key, for example "ACME-{user ID}-Flag", in the application
+		/// cache without expiry. Changes in the database show only after ClearAllCache.
 		/// </summary>
 		public static string GetDBConfigurationValue(string skey)
 		{
 			string sResult = string.Empty;
 			string sCompany = GetUserCompany();
-			string sKeyCache = sCompany + "-" + skey;
+			string sKeyCache = sCompany + "-" + GetUserID() + "-" + skey;
 
 			Object objChequeApprovalFullListEnabled = HttpContext.Current.Cache[sKeyCache];
 
 			if (objChequeApprovalFullListEnabled == null)
 			{
-				// The user ID goes to the rule lookup, but the cache key has no user part. The
-				// first user's value is therefore shared by the whole company.
 				sResult = GetDBConfigurationValue(sCompany, skey, GetApplicationName(), GetUserID());
 				SaveToCache(sKeyCache, sResult);
 			}

@@ -1380,7 +1380,8 @@ namespace CYRINO.CORE.BLL
         /// <summary>
         /// Reads the value back from the editor built by CreateLayoutItem. Dates come back as
         /// "yyyy-MM-dd HH:mm:ss", check boxes as "true" or "false", and empty date or time editors
-        /// as null. An unknown field name throws, and an unrecognised control gives "".
+        /// and radio lists with nothing picked as null. An unknown field name throws, and an
+        /// unrecognised control gives "".
         /// </summary>
         public static string GetRowUpdatingParameters(ASPxFormLayout formLayout, string fieldName)
         {
@@ -1406,8 +1407,7 @@ namespace CYRINO.CORE.BLL
             }
             else if (ctrlValue.GetType().Name == "ASPxRadioButtonList")
             {
-                // A radio list with no selection throws here.
-                retVal = ((ASPxRadioButtonList)ctrlValue).SelectedItem.Value.ToString();
+                retVal = ((ASPxRadioButtonList)ctrlValue).SelectedItem?.Value.ToString();
             }
             else if (ctrlValue.GetType().Name == "ASPxDateEdit")
             {

@@ -75,7 +75,7 @@ namespace CYRINO.CORE.BLL
         {
             XNamespace name = xDoc.Root.Name.Namespace;
             var element = xDoc.Descendants(XName.Get(elementName, name.NamespaceName)).FirstOrDefault();
-            return element.Value;
+            return element?.Value;
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace CYRINO.CORE.BLL
         {
             XNamespace name = xDoc.Root.Name.Namespace;
             var element = xDoc.Descendants(XName.Get(elementName1, name.NamespaceName)).Descendants(XName.Get(elementName2, name.NamespaceName)).FirstOrDefault();
-            return element.Value;
+            return element?.Value;
         }
 
         /// <summary>
