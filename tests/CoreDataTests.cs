@@ -41,6 +41,12 @@ namespace CYRINO.CORE.Tests
                 Assert.ThrowsAny<Exception>(() => BaseDAL.DataReaderString(reader, "missing"));
             }
             Assert.Equal(7, BaseDAL.ExecuteDBCommandInt32(db, db.GetSqlStringCommand("SELECT 'x' AS a, 7 AS b"), 1));
+            using (IDataReader rows = BaseDAL.ExecuteDBCommandReader(db, db.GetSqlStringCommand("SELECT 5 AS result")))
+                Assert.Equal(5, rows.Read() ? BaseDAL.DataReaderInt(rows, "result") : 0);
+            // An explicit connection string is the one the binary read runs on.
+            string other = new System.Data.SqlClient.SqlConnectionStringBuilder(BaseDAL.GetDecryptedConnectionString()) { ApplicationName = "J4 other" }.ToString();
+            Assert.Equal(System.Text.Encoding.UTF8.GetBytes("J4 other"),
+                UtilityDAL.ExecuteSQLStringCommand_Byte("SELECT CAST(current_setting('application_name') AS VARBINARY(MAX)) AS result", "result", 0, other));
             Assert.Equal("'a','b c','d'", BaseDAL.AddQuotes("a,b c,'d'"));
             Assert.Equal("**RemovedDrop**ped; **RemovedDelete** x", BaseDAL.RemoveSQLDropAndDelete("Dropped; DELETE x"));
         }

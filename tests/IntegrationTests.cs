@@ -133,11 +133,16 @@ namespace CYRINO.CORE.Tests
             IntegrationDAL.WebAPI_Finalize(calls[0], 1.25);
             calls[1].Response = "BadRequest";
             calls[1].ResponseContent = "missing field";
+            calls[1].AuthorizationConsumerKey = "ck-shown";
+            calls[1].AuthorizationConsumerSecret = calls[1].AuthorizationAccessToken = calls[1].AuthorizationTokenSecret = "kept-out";
             IntegrationDAL.WebAPI_Error(calls[1]);
             Assert.Empty(IntegrationDAL.GetWebAPIList(setup));
             Assert.Equal("Completed|OK|{\"id\":7}|1.25", TestDb.Scalar("SELECT concat_ws('|', Status, Response, Data, APIProcessingTime) FROM LT_SYS_Integration_WebAPI WHERE CompanyID = @p0 AND RecordID = 'R1'", key));
             Assert.Equal("Error|BadRequest|missing field", TestDb.Scalar("SELECT concat_ws('|', Status, Response, Message) FROM LT_SYS_Integration_WebAPI WHERE CompanyID = @p0 AND RecordID = 'R2'", key));
-            Assert.Contains("\"RecordID\":\"R2\"", (string)TestDb.Scalar("SELECT LogData FROM LT_SYS_Integration_WebAPI WHERE CompanyID = @p0 AND RecordID = 'R2'", key));
+            string logData = (string)TestDb.Scalar("SELECT LogData FROM LT_SYS_Integration_WebAPI WHERE CompanyID = @p0 AND RecordID = 'R2'", key);
+            Assert.Contains("\"RecordID\":\"R2\"", logData);
+            Assert.Contains("ck-shown", logData);
+            Assert.DoesNotContain("kept-out", logData);
             TestDb.Execute("DELETE FROM LT_SYS_Integration_WebAPI WHERE CompanyID = @p0", key);
         }
 
@@ -174,13 +179,13 @@ namespace CYRINO.CORE.Tests
         }
 
         [Fact]
-        public void ARTransactionIsSubmittedOnceAndAFailedSubmitIsLoggedNotThrown()
+        public void ARTransactionIsSubmittedOnceAndAFailedSubmitIsLoggedAndThrown()
         {
             TestDb.Execute("INSERT INTO LT_SYS_AccountsReceivableTransaction (ID, Amount) VALUES (@p0, 99)", key);
             IntegrationDAL.IntegrationARTransactionSubmit(key, "clerk");
             Assert.Equal("Submitted|clerk", TestDb.Scalar("SELECT Status || '|' || SubmittedBy FROM LT_SYS_AccountsReceivableTransaction WHERE ID = @p0", key));
 
-            IntegrationDAL.IntegrationARTransactionSubmit(key, "other");
+            Assert.ThrowsAny<Exception>(() => IntegrationDAL.IntegrationARTransactionSubmit(key, "other"));
             Assert.Equal("clerk", TestDb.Scalar("SELECT SubmittedBy FROM LT_SYS_AccountsReceivableTransaction WHERE ID = @p0", key));
             Assert.Equal(1L, TestDb.Scalar("SELECT count(*) FROM LT_SYS_Log WHERE Message LIKE '%' || @p0 || ' is not a draft%'", key));
             TestDb.Execute("DELETE FROM LT_SYS_AccountsReceivableTransaction WHERE ID = @p0", key);

@@ -106,6 +106,9 @@ namespace CYRINO.CORE.Tests
                 EmailReportsBLL.QueueEmails(rpt, ReporterDAL.GetReportEmailDataList(script), schedule, rpv);
                 string row = "|North|Smith|-|<p>Dear Smith</p>|jdoe|2026-01-01|Queued";
                 Assert.Equal("Sales " + key + "|ann@cyrino.test" + row + ";Sales " + key + "|bob@cyrino.test" + row, Queued(reportId));
+                // Without a control row (its insert gave no ID) the e-mails cannot be queued, and the caller is told.
+                var orphans = new EmailEntity { ID = "", UserID = "u1", ReportEmails = ReporterBLL.GetReportEmailList(ReporterDAL.GetReportEmailDataList(script), rpt, rpv, schedule) };
+                Assert.ThrowsAny<Exception>(() => ReporterDAL.ReportEmail_Insert(orphans));
 
                 // A typed value with a quote stays one value in the script.
                 rpv.FieldValues.FLD02 = "O'Neil";

@@ -232,10 +232,8 @@ namespace CYRINO.CORE.DAL
         /// </summary>
         public static Boolean ExecuteDBCommandBool(Database db, DbCommand dbCmd, string fieldName = "result")
         {
-            using (db.ExecuteReader(dbCmd))
-            {
-                return Convert.ToBoolean(db.GetParameterValue(dbCmd, fieldName));
-            }
+            ExecuteDBCommand(db, dbCmd);
+            return Convert.ToBoolean(db.GetParameterValue(dbCmd, fieldName));
         }
 
         public static Int32 ExecuteDBCommandInt32(Database db, DbCommand dbCmd, string fieldName = "result")
@@ -267,7 +265,7 @@ namespace CYRINO.CORE.DAL
 
         public static void ExecuteDBCommand(Database db, DbCommand dbCmd)
         {
-            db.ExecuteReader(dbCmd);
+            db.ExecuteReader(dbCmd).Close();
         }
 
         public static Int32 ExecuteDBCommandInt32(Database db, DbCommand dbCmd, int columnIndex = 0)
@@ -294,10 +292,7 @@ namespace CYRINO.CORE.DAL
 
         public static IDataReader ExecuteDBCommandReader(Database db, DbCommand dbCmd)
         {
-            using (IDataReader dr = db.ExecuteReader(dbCmd))
-            {
-                return dr;
-            }
+            return db.ExecuteReader(dbCmd);
         }
 
         /// <summary>
@@ -305,26 +300,19 @@ namespace CYRINO.CORE.DAL
         /// </summary>
         public static String ExecuteDBCommandReturnParameterString(Database db, DbCommand dbCmd, string parameterName = "result")
         {
-            using (db.ExecuteReader(dbCmd))
-            {
-                return db.GetParameterValue(dbCmd, parameterName).ToString();
-            }
+            ExecuteDBCommand(db, dbCmd);
+            return db.GetParameterValue(dbCmd, parameterName).ToString();
         }
 
         public static Decimal ExecuteDBCommandReturnParameterDecimal(Database db, DbCommand dbCmd, string parameterName = "result")
         {
-            using (db.ExecuteReader(dbCmd))
-            {
-                return LTConversions.ToDecimal(db.GetParameterValue(dbCmd, parameterName));
-            }
+            ExecuteDBCommand(db, dbCmd);
+            return LTConversions.ToDecimal(db.GetParameterValue(dbCmd, parameterName));
         }
 
         public static IDataReader ExecuteSQLCommandReader(SqlCommand sqlCmd)
         {
-            using (IDataReader dr = sqlCmd.ExecuteReader())
-            {
-                return dr;
-            }
+            return sqlCmd.ExecuteReader();
         }
 
         public static String ExecuteSQLCommand(SqlCommand sqlCmd, string fieldName = "result")
@@ -449,7 +437,7 @@ namespace CYRINO.CORE.DAL
                     db.AddInParameter(dbCmd, "CFD", DbType.String, CFD);
                     db.AddInParameter(dbCmd, "Consolidate", DbType.Boolean, Consolidate);
                     db.AddInParameter(dbCmd, "SourceReference", DbType.String, sourceReference);
-                    ExecuteDBCommandReader(db, dbCmd);
+                    ExecuteDBCommand(db, dbCmd);
                 }
                 catch (Exception)
                 {

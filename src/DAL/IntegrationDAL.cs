@@ -67,7 +67,7 @@ namespace CYRINO.CORE.DAL
                 {
                     database.AddInParameter(storedProcCommand, "Action", DbType.String, action);
                     database.AddInParameter(storedProcCommand, "ProcessSource", DbType.String, processSource);
-                    ExecuteDBCommandReader(database, storedProcCommand);
+                    ExecuteDBCommand(database, storedProcCommand);
                 }
                 catch (Exception exc)
                 {
@@ -200,7 +200,7 @@ namespace CYRINO.CORE.DAL
                     database.AddInParameter(storedProcCommand, "Data", DbType.String, ent.ResponseContent);
                     // The time is sent as measured by the caller, and no rounding is applied here.
                     database.AddInParameter(storedProcCommand, "APIProcessingTime", DbType.Double, apiProcessingTime);
-                    ExecuteDBCommandReader(database, storedProcCommand);
+                    ExecuteDBCommand(database, storedProcCommand);
                 }
                 catch (Exception exc)
                 {
@@ -232,13 +232,17 @@ namespace CYRINO.CORE.DAL
                     database.AddInParameter(storedProcCommand, "IntegrationRuleID", DbType.String, ent.IntegrationRuleID);
                     database.AddInParameter(storedProcCommand, "ModuleConfigurationID", DbType.String, ent.ModuleConfigurationID);
                     database.AddInParameter(storedProcCommand, "Message", DbType.String, ent.ResponseContent);
-                    // LogData is a JSON snapshot of the whole entity, including every
-                    // authorisation and request field populated by GetWebAPIList.
-                    database.AddInParameter(storedProcCommand, "LogData", DbType.String, Newtonsoft.Json.JsonConvert.SerializeObject(ent));
+                    // LogData is a JSON snapshot of the whole entity, including the request fields
+                    // populated by GetWebAPIList, less its OAuth secrets.
+                    var logData = Newtonsoft.Json.Linq.JObject.FromObject(ent);
+                    logData.Remove("AuthorizationConsumerSecret");
+                    logData.Remove("AuthorizationAccessToken");
+                    logData.Remove("AuthorizationTokenSecret");
+                    database.AddInParameter(storedProcCommand, "LogData", DbType.String, logData.ToString(Newtonsoft.Json.Formatting.None));
                     database.AddInParameter(storedProcCommand, "T1", DbType.String, ent.Response);
                     // CFD is always this fixed label, whatever the call or error.
                     database.AddInParameter(storedProcCommand, "CFD", DbType.String, "API Response Object");
-                    ExecuteDBCommandReader(database, storedProcCommand);
+                    ExecuteDBCommand(database, storedProcCommand);
                 }
                 catch (Exception exc)
                 {
@@ -402,7 +406,7 @@ namespace CYRINO.CORE.DAL
                     database.AddInParameter(storedProcCommand, "IntegrationRuleID", DbType.String, ent.IntegrationRuleID);
                     database.AddInParameter(storedProcCommand, "ModuleConfigurationID", DbType.String, ent.ModuleConfigurationID);
                     database.AddInParameter(storedProcCommand, "Data", DbType.String, ent.FileData);
-                    ExecuteDBCommandReader(database, storedProcCommand);
+                    ExecuteDBCommand(database, storedProcCommand);
                 }
                 catch (Exception exc)
                 {
@@ -432,7 +436,7 @@ namespace CYRINO.CORE.DAL
                     database.AddInParameter(storedProcCommand, "IntegrationRuleID", DbType.String, ent.IntegrationRuleID);
                     database.AddInParameter(storedProcCommand, "ModuleConfigurationID", DbType.String, ent.ModuleConfigurationID);
                     database.AddInParameter(storedProcCommand, "Message", DbType.String, exc.Message);
-                    ExecuteDBCommandReader(database, storedProcCommand);
+                    ExecuteDBCommand(database, storedProcCommand);
                 }
                 catch (Exception exc2)
                 {
@@ -461,7 +465,7 @@ namespace CYRINO.CORE.DAL
                     database.AddInParameter(storedProcCommand, "IntegrationRuleID", DbType.String, ent.IntegrationRuleID);
                     database.AddInParameter(storedProcCommand, "FTPCompleted", DbType.Boolean, ent.FTPCompleted);
                     database.AddInParameter(storedProcCommand, "FTPMessage", DbType.String, ent.FTPMessage);
-                    ExecuteDBCommandReader(database, storedProcCommand);
+                    ExecuteDBCommand(database, storedProcCommand);
                 }
                 catch (Exception exc)
                 {
@@ -490,7 +494,7 @@ namespace CYRINO.CORE.DAL
                     database.AddInParameter(storedProcCommand, "IntegrationRuleID", DbType.String, ent.IntegrationRuleID);
                     database.AddInParameter(storedProcCommand, "FileSaveCompleted", DbType.Boolean, ent.FileSaveCompleted);
                     database.AddInParameter(storedProcCommand, "FileSaveMessage", DbType.String, ent.FileSaveMessage);
-                    ExecuteDBCommandReader(database, storedProcCommand);
+                    ExecuteDBCommand(database, storedProcCommand);
                 }
                 catch (Exception exc)
                 {
@@ -508,13 +512,12 @@ namespace CYRINO.CORE.DAL
         #region AccountsReceivableIntegration
 
         /// <summary>
-        /// Errors are logged and swallowed, so the caller cannot tell whether the transaction was
-        /// submitted.
+        /// Errors are logged, then rethrown to the caller.
         /// </summary>
         public static void IntegrationARTransactionSubmit(string transactionID, string userID)
         {
-            // CreateDatabase is outside the try, so a failure to create the database still
-            // propagates to the caller even though execution errors do not.
+            // CreateDatabase is outside the try, so a failure to create the database propagates
+            // to the caller without being logged.
             Database database = CreateDatabase(null);
             try
             {
@@ -522,12 +525,13 @@ namespace CYRINO.CORE.DAL
                 database.AddInParameter(sqlStringCommand, "TransactionID", DbType.String, transactionID);
                 database.AddInParameter(sqlStringCommand, "UserID", DbType.String, userID);
                 // Uses ExecuteNonQuery directly, unlike the other write methods in this class,
-                // which go through ExecuteDBCommandReader.
+                // which go through ExecuteDBCommand.
                 database.ExecuteNonQuery(sqlStringCommand);
             }
             catch (Exception exc1)
             {
                 LogMessage(exc1);
+                throw;
             }
         }
 
@@ -570,7 +574,7 @@ namespace CYRINO.CORE.DAL
                     database.AddInParameter(storedProcCommand, "AccessCode", DbType.String, code);
                     database.AddInParameter(storedProcCommand, "UserID", DbType.String, userID);
 
-                    ExecuteDBCommandReader(database, storedProcCommand);
+                    ExecuteDBCommand(database, storedProcCommand);
                 }
                 catch (Exception exc)
                 {

@@ -57,7 +57,7 @@ namespace CYRINO.CORE.DAL
             dbLinkserver.AddInParameter(dbCommand, "UserID", DbType.String, UserID);
             try
             {
-                ExecuteDBCommandReader(dbLinkserver, dbCommand);
+                ExecuteDBCommand(dbLinkserver, dbCommand);
             }
             catch (Exception ex)
             {
@@ -132,7 +132,7 @@ namespace CYRINO.CORE.DAL
             dbLinkserver.AddInParameter(dbCommand, "ImportControlID", DbType.String, importControlID);
             try
             {
-                ExecuteDBCommandReader(dbLinkserver, dbCommand);
+                ExecuteDBCommand(dbLinkserver, dbCommand);
             }
             catch (Exception ex)
             {
@@ -155,7 +155,7 @@ namespace CYRINO.CORE.DAL
             dbLinkserver.AddInParameter(dbCommand, "xmlData", DbType.String, xmlData);
             try
             {
-                ExecuteDBCommandReader(dbLinkserver, dbCommand);
+                ExecuteDBCommand(dbLinkserver, dbCommand);
             }
             catch (Exception ex)
             {

@@ -232,7 +232,7 @@ namespace CYRINO.CORE.DAL
 
             try
             {
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
 
             catch (Exception ex)
@@ -303,7 +303,7 @@ namespace CYRINO.CORE.DAL
 
             try
             {
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
 
             catch (Exception ex)
@@ -515,9 +515,8 @@ namespace CYRINO.CORE.DAL
             try
             {
                 // Each ReportEmail becomes its own insert under the same ReportEmailControlID
-                // taken from emailEntity.ID. Any exception is logged and not rethrown, so rows
-                // already inserted stay and the remaining emails in the list are skipped without
-                // the caller being told.
+                // taken from emailEntity.ID. Any exception is logged and rethrown, so rows
+                // already inserted stay and the caller is told the remaining emails were skipped.
                 foreach (ReportEmail reportEmail in emailEntity.ReportEmails)
                 {
                     // One command object is reused for every email, so its parameters must be
@@ -566,12 +565,13 @@ namespace CYRINO.CORE.DAL
                     db.AddInParameter(dbCommand, "AttachmentModuleName", DbType.String, reportEmail.AttachmentValues.AttachmentModuleName);
                     db.AddInParameter(dbCommand, "AttachmentApplicationName", DbType.String, reportEmail.AttachmentValues.AttachmentApplicationName);
                     db.AddInParameter(dbCommand, "AttachmentFileDescription", DbType.String, reportEmail.AttachmentValues.AttachmentFileDescription);
-                    ExecuteDBCommandReader(db, dbCommand);
+                    ExecuteDBCommand(db, dbCommand);
                 }
             }
             catch (Exception ex)
             {
                 LogMessage(ex);
+                throw;
             }
         }
         #endregion
@@ -634,7 +634,7 @@ namespace CYRINO.CORE.DAL
 
             try
             {
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
 
             catch (Exception ex)

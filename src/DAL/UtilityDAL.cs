@@ -408,7 +408,7 @@ namespace CYRINO.CORE.DAL
                 db.AddInParameter(dbCommand, "FileName", DbType.String, sFileName);
                 db.AddInParameter(dbCommand, "ContentType", DbType.String, contentType);
                 db.AddInParameter(dbCommand, "UserID", DbType.String, userID);
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
@@ -517,7 +517,7 @@ namespace CYRINO.CORE.DAL
             db.AddInParameter(dbCommand, "IsReadOnly", DbType.Boolean, isReadOnly);
             try
             {
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
@@ -622,7 +622,7 @@ namespace CYRINO.CORE.DAL
 
             try
             {
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
@@ -674,9 +674,7 @@ namespace CYRINO.CORE.DAL
                 connectionString = BaseDAL.GetDecryptedConnectionString();
             }
 
-            // The database is created without connectionString, so the resolved value above is not
-            // used by this query.
-            Database db = BaseDAL.CreateDatabase();
+            Database db = BaseDAL.CreateDatabase(connectionString);
             DbCommand sSQLCommand = db.GetSqlStringCommand(sSQL);
             sSQLCommand.CommandTimeout = commandTimeout;
             byte[] sRetVal = null;

@@ -8,7 +8,7 @@ namespace CYRINO.CORE.DAL
     public class WorkflowDAL : BaseDAL
     {
         /// <summary>
-        /// A failure is only logged, so the caller cannot tell whether the workflow was removed.
+        /// A failure is logged, then rethrown to the caller.
         /// </summary>
         public static void LT_SYS_UserWorkflow_DELETE(string id, string userID)
         {
@@ -18,16 +18,17 @@ namespace CYRINO.CORE.DAL
             db.AddInParameter(dbCommand, "UserID", DbType.String, userID);
             try
             {
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
                 LogMessage(ex);
+                throw;
             }
         }
 
         /// <summary>
-        /// Links workflowID to the record. Like the delete, errors are logged and not rethrown.
+        /// Links workflowID to the record. Like the delete, errors are logged and rethrown.
         /// </summary>
         public static void LT_SYS_UserWorkflow_Update(string id, string userID, string workflowID)
         {
@@ -39,11 +40,12 @@ namespace CYRINO.CORE.DAL
 
             try
             {
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
                 LogMessage(ex);
+                throw;
             }
         }
     }
