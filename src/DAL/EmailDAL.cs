@@ -89,7 +89,7 @@ namespace CYRINO.CORE.DAL
 
             try
             {
-                BaseDAL.ExecuteDBCommandReader(db, dbCommand);
+                BaseDAL.ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
@@ -114,7 +114,7 @@ namespace CYRINO.CORE.DAL
 
             try
             {
-                BaseDAL.ExecuteDBCommandReader(db, dbCommand);
+                BaseDAL.ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
@@ -146,7 +146,7 @@ namespace CYRINO.CORE.DAL
 
             try
             {
-                BaseDAL.ExecuteDBCommandReader(db, dbCommand);
+                BaseDAL.ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
@@ -174,7 +174,7 @@ namespace CYRINO.CORE.DAL
 
             try
             {
-                BaseDAL.ExecuteDBCommandReader(db, dbCommand);
+                BaseDAL.ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {

@@ -33,7 +33,7 @@ namespace CYRINO.CORE.DAL
                 db.AddInParameter(dbCommand, "LineNumber ", DbType.Int32, lineNumber);
                 db.AddInParameter(dbCommand, "TextData ", DbType.String, TextData);
 
-                BaseDAL.ExecuteDBCommandReader(db, dbCommand);
+                BaseDAL.ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
@@ -120,7 +120,7 @@ namespace CYRINO.CORE.DAL
 
                 db.AddInParameter(dbCommand, "Filename ", DbType.String, filename);
 
-                BaseDAL.ExecuteDBCommandReader(db, dbCommand);
+                BaseDAL.ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {

@@ -95,7 +95,7 @@ namespace CYRINO.CORE.DAL
                 dbLinkserver.AddInParameter(dbCommand, "Flag", DbType.String, flag);
                 dbLinkserver.AddInParameter(dbCommand, "ModuleID", DbType.String, moduleID);
                 dbLinkserver.AddInParameter(dbCommand, "Value", DbType.String, value);
-                ExecuteDBCommandReader(dbLinkserver, dbCommand);
+                ExecuteDBCommand(dbLinkserver, dbCommand);
             }
             catch (Exception ex)
             {

@@ -94,7 +94,7 @@ namespace CYRINO.CORE.DAL
                 db.AddInParameter(dbCommand, "UserID", DbType.String, userID);
                 db.AddInParameter(dbCommand, "CompanyID", DbType.String, companyID);
 
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
@@ -113,7 +113,7 @@ namespace CYRINO.CORE.DAL
 
                 db.AddInParameter(dbCommand, "UserID", DbType.String, userID);
 
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
 
             }
             catch (Exception ex)
@@ -135,7 +135,7 @@ namespace CYRINO.CORE.DAL
                 db.AddInParameter(dbCommand, "UserID", DbType.String, userID);
                 db.AddInParameter(dbCommand, "RoleID", DbType.String, roleID);
 
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
 
             }
             catch (Exception ex)
@@ -799,7 +799,7 @@ namespace CYRINO.CORE.DAL
                 db.AddInParameter(dbCommand, "EnableEmailTFA", DbType.Boolean, lu.EnableEmailTFA);
                 db.AddInParameter(dbCommand, "LoginFromIdentity", DbType.String, lu.LoginFromIdentity);
 
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
@@ -817,7 +817,7 @@ namespace CYRINO.CORE.DAL
             {
                 var dbCommand = db.GetStoredProcCommand("LT_SYS_StationConfiguration_Build2");
                 db.AddInParameter(dbCommand, "MachineName ", DbType.String, Environment.MachineName);
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
@@ -922,7 +922,7 @@ namespace CYRINO.CORE.DAL
                 db.AddInParameter(dbCommand, "CompanyID ", DbType.String, CompanyID);
                 db.AddInParameter(dbCommand, "UserName ", DbType.String, UserName);
                 db.AddInParameter(dbCommand, "ApplicationName ", DbType.String, ApplicationName);
-                ExecuteDBCommandReader(db, dbCommand);
+                ExecuteDBCommand(db, dbCommand);
             }
             catch (Exception ex)
             {
