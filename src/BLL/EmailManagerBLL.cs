@@ -338,7 +338,7 @@ namespace CYRINO.CORE.BLL
                     }
 
                     // 2. cc - OPTIONAL
-                    if ((rpv.EmailValues.EmailCC != null) && (rpv.EmailValues.EmailCC != string.Empty) && (rpt.EmailMode.ToLower() == "live"))
+                    if ((rpv.EmailValues.EmailCC != null) && (rpv.EmailValues.EmailCC != string.Empty))
                     {
                         foreach (string thisEmail in StringFunction.Split(rpv.EmailValues.EmailCC))
                         {
@@ -347,7 +347,7 @@ namespace CYRINO.CORE.BLL
                     }
 
                     // 3 BCC - OPTIONAL
-                    if ((rpv.EmailValues.EmailBCC != null) && (rpv.EmailValues.EmailBCC != string.Empty) && (rpt.EmailMode.ToLower() == "live"))
+                    if ((rpv.EmailValues.EmailBCC != null) && (rpv.EmailValues.EmailBCC != string.Empty))
                     {
                         foreach (string thisEmail in StringFunction.Split(rpv.EmailValues.EmailBCC))
                         {
