@@ -130,28 +130,28 @@ namespace CYRINO.CORE
             {
                 // The title is cached per session under one key, whatever the application or
                 // company ID. A later call with a different company gets the first title.
-                object temp = CYRINO.CORE.BLL.LTBaseWebBLL.SessionGet("ApplicationTitle");
-                if (temp == null)
+                object cachedTitle = CYRINO.CORE.BLL.LTBaseWebBLL.SessionGet("ApplicationTitle");
+                if (cachedTitle == null)
                 {
-                    string t = CYRINO.CORE.DAL.ConfigurationDAL.GetConfigurationRuleValue(appliationID, companyID, "Application.Title", useProcedure);
+                    string ruleTitle = CYRINO.CORE.DAL.ConfigurationDAL.GetConfigurationRuleValue(appliationID, companyID, "Application.Title", useProcedure);
                     string tradingName = AssemblyVersion.GetCompanyTradingName(companyID);
 
                     // Falls back to the company trading name when no Application.Title rule value
                     // is found.
-                    if (t.Length == 0)
+                    if (ruleTitle.Length == 0)
                     {
                         title = tradingName;
                     }
                     else
                     {
-                        title = t;
+                        title = ruleTitle;
                     }
 
                     CYRINO.CORE.BLL.LTBaseWebBLL.SessionAdd("ApplicationTitle", title);
                 }
                 else
                 {
-                    title = temp.ToString();
+                    title = cachedTitle.ToString();
                 }
 
             }
@@ -220,8 +220,8 @@ namespace CYRINO.CORE
 
             try
             {
-                object temp = CYRINO.CORE.BLL.LTBaseWebBLL.SessionGet("PatchNumber");
-                if (temp == null)
+                object cachedPatchNumber = CYRINO.CORE.BLL.LTBaseWebBLL.SessionGet("PatchNumber");
+                if (cachedPatchNumber == null)
                 {
                     patchnumber = DAL.UtilityDAL.ExecuteSQLStringCommand("Select top(1) PatchNumber as result from LT_SYS_ApplicationLicence");
                     // An empty result is cached as "000", so the database is not asked again in
@@ -234,7 +234,7 @@ namespace CYRINO.CORE
                 }
                 else
                 {
-                    patchnumber = temp.ToString();
+                    patchnumber = cachedPatchNumber.ToString();
                 }
 
             }
@@ -343,8 +343,8 @@ namespace CYRINO.CORE
         {
             string tradingName = string.Empty;
 
-            object temp = CYRINO.CORE.BLL.LTBaseWebBLL.SessionGet("CompanyTradingName");
-            if (temp == null)
+            object cachedTradingName = CYRINO.CORE.BLL.LTBaseWebBLL.SessionGet("CompanyTradingName");
+            if (cachedTradingName == null)
             {
                 // The result is cached per session under one key, so a later call with a different
                 // companyID still gets the first company's name.
@@ -353,7 +353,7 @@ namespace CYRINO.CORE
             }
             else
             {
-                tradingName = temp.ToString();
+                tradingName = cachedTradingName.ToString();
             }
 
             return tradingName;
