@@ -279,8 +279,7 @@ namespace CYRINO.CORE.Utilities
         {
             System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
             // Characters outside ASCII become '?'.
-            byte[] bytes = encoding.GetBytes(strValue);
-            return bytes;
+            return encoding.GetBytes(strValue);
         }
     }
 }

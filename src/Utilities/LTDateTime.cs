@@ -129,8 +129,7 @@ namespace CYRINO.CORE.Utilities
         /// <returns></returns>
         public static DateTime LastDayOfWeek()
         {
-            DateTime lastDayInWeek = FirstDayOfWeek().AddDays(6);
-            return lastDayInWeek;
+            return FirstDayOfWeek().AddDays(6);
         }
 
         /// <summary>

@@ -61,13 +61,11 @@ namespace CYRINO.CORE.Utilities
         public static string GetEnvironmentDetails(string NorvoTixUserName)
         {
             // The output is HTML markup. The user name is inserted as given, with no encoding.
-            string str = "<b>LinkUser:</b> " + NorvoTixUserName + " " +
+            return "<b>LinkUser:</b> " + NorvoTixUserName + " " +
                          "<b>Domain User:</b>  " + System.Environment.UserDomainName + "/" + System.Environment.UserName + " " +
                          "<b>Machine:</b> " + System.Environment.MachineName + " " +
                          string.Format("<b>OSVersion:</b> {0} ", System.Environment.OSVersion) +
                          string.Format("<b>CLR Version:</b> {0}", System.Environment.Version);
-
-            return str;
         }
 
     }
