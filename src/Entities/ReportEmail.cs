@@ -3,7 +3,7 @@ using System;
 namespace CYRINO.CORE.Entities
 {
     /// <summary>
-    /// One queued or sent report email. Note that the class name differs from its file name.
+    /// One queued or sent report email.
     /// </summary>
     public class ReportEmail
     {
