@@ -1,6 +1,3 @@
- 
- 
-
 namespace CYRINO.CORE.Entities
 {
 	/// <summary>

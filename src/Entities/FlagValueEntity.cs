@@ -1,16 +1,3 @@
- 
- 
- 
- 
- 
- 
- 
- 
- 
- 
- 
- 
-
 namespace CYRINO.CORE.Entities
 {
 	/// <summary>

@@ -1,5 +1,3 @@
- 
-
 namespace CYRINO.CORE.Entities
 {
 	#region ModuleConfigurationEntity

@@ -1,16 +1,4 @@
 using System;
- 
- 
- 
- 
- 
- 
- 
- 
- 
- 
- 
- 
 
 namespace CYRINO.CORE.Entities
 {

@@ -1,12 +1,3 @@
- 
- 
- 
- 
- 
- 
- 
- 
-
 namespace CYRINO.CORE.Entities
 {
 	/// <summary>
