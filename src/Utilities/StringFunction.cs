@@ -152,7 +152,7 @@ namespace CYRINO.CORE.Utilities
         {
             // The Compare argument is ignored, so matching is always ordinal and case sensitive.
             ArrayList aResult = new ArrayList();
-            int nCount;
+            int nIndex;
 
             // Make sure we aren't instructed to split by empty string
             if (sDelimiter == string.Empty)
@@ -160,7 +160,7 @@ namespace CYRINO.CORE.Utilities
                 sDelimiter = " ";
             }
 
-            while ((nCount = s.IndexOf(sDelimiter)) >= 0)
+            while ((nIndex = s.IndexOf(sDelimiter)) >= 0)
             {
                 // With nLimit n, at most n items are returned, and the last one keeps the rest of
                 // the string, delimiters included.
@@ -169,8 +169,8 @@ namespace CYRINO.CORE.Utilities
                     // We are at the limit -- done with splitting
                     break;
                 }
-                aResult.Add(s.Substring(0, nCount));
-                s = s.Substring(nCount + sDelimiter.Length);
+                aResult.Add(s.Substring(0, nIndex));
+                s = s.Substring(nIndex + sDelimiter.Length);
             }
 
             // A trailing delimiter leaves no empty last item, except when the input has no
