@@ -35,11 +35,11 @@ namespace CYRINO.CORE.Utilities
             // Null, DBNull and empty string all give zero.
             if (obj == null || obj == DBNull.Value) return decimal.Zero;
             if (obj.GetType() == Type.GetType("System.Decimal")) return Convert.ToDecimal(obj);
-            string retVal = obj.ToString();
-            if (retVal == string.Empty) return decimal.Zero;
+            string strDecimal = obj.ToString();
+            if (strDecimal == string.Empty) return decimal.Zero;
             // NumberStyles.Any uses the current culture, so currency symbols, thousands separators
             // and parentheses are accepted. Any other text throws FormatException.
-            return decimal.Parse(retVal, NumberStyles.Any);
+            return decimal.Parse(strDecimal, NumberStyles.Any);
         }
 
         /// <summary>
