@@ -62,10 +62,10 @@ namespace CYRINO.CORE.Utilities
         {
             // The output is HTML markup. The user name is inserted as given, with no encoding.
             return "<b>LinkUser:</b> " + NorvoTixUserName + " " +
-                         "<b>Domain User:</b>  " + System.Environment.UserDomainName + "/" + System.Environment.UserName + " " +
-                         "<b>Machine:</b> " + System.Environment.MachineName + " " +
-                         string.Format("<b>OSVersion:</b> {0} ", System.Environment.OSVersion) +
-                         string.Format("<b>CLR Version:</b> {0}", System.Environment.Version);
+                   "<b>Domain User:</b>  " + System.Environment.UserDomainName + "/" + System.Environment.UserName + " " +
+                   "<b>Machine:</b> " + System.Environment.MachineName + " " +
+                   string.Format("<b>OSVersion:</b> {0} ", System.Environment.OSVersion) +
+                   string.Format("<b>CLR Version:</b> {0}", System.Environment.Version);
         }
 
     }
