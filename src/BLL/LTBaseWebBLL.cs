@@ -144,12 +144,11 @@ namespace CYRINO.CORE.BLL
         }
 
         /// <summary>
-        /// Despite the variable name, this returns the membership provider user key as a string,
-        /// cached under "LoggedInUserID".
+        /// Returns the membership provider user key as a string, cached under "LoggedInUserID".
         /// </summary>
         public static string GetUserID(bool redirectToLogin = true) // useful for the asp.net forms authentication
         {
-            string sUserName = string.Empty;
+            string sUserID = string.Empty;
             object objLoggedInUser = SessionGet("UserInfo");
 
             if (objLoggedInUser == null)
@@ -159,15 +158,15 @@ namespace CYRINO.CORE.BLL
             }
             else
             {
-                sUserName = SessionGetString("LoggedInUserID");
+                sUserID = SessionGetString("LoggedInUserID");
 
-                if (sUserName == "")
+                if (sUserID == "")
                 {
-                    sUserName = ((MembershipUser)objLoggedInUser).ProviderUserKey.ToString();
-                    SessionAdd("LoggedInUserID", sUserName);
+                    sUserID = ((MembershipUser)objLoggedInUser).ProviderUserKey.ToString();
+                    SessionAdd("LoggedInUserID", sUserID);
                 }
             }
-            return sUserName;
+            return sUserID;
         }
 
         public static string GetApplicationName()
