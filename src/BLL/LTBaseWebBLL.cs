@@ -685,16 +685,16 @@ namespace CYRINO.CORE.BLL
 			string sCompany = GetUserCompany();
 			string sKeyCache = sCompany + "-" + GetUserID() + "-" + skey;
 
-			Object objChequeApprovalFullListEnabled = HttpContext.Current.Cache[sKeyCache];
+			Object objCachedValue = HttpContext.Current.Cache[sKeyCache];
 
-			if (objChequeApprovalFullListEnabled == null)
+			if (objCachedValue == null)
 			{
 				sResult = GetDBConfigurationValue(sCompany, skey, GetApplicationName(), GetUserID());
 				SaveToCache(sKeyCache, sResult);
 			}
 			else
 			{
-				sResult = objChequeApprovalFullListEnabled.ToString();
+				sResult = objCachedValue.ToString();
 			}
 			return sResult;
 		}
