@@ -475,8 +475,8 @@ namespace CYRINO.CORE.BLL
             {
                 try
                 {
-                    var keyName = grid.GetMasterRowFieldValues(key);
-                    if (keyName != null) return keyName.ToString();
+                    var fieldValue = grid.GetMasterRowFieldValues(key);
+                    if (fieldValue != null) return fieldValue.ToString();
                 }
                 catch (Exception ex)
                 {
@@ -487,8 +487,8 @@ namespace CYRINO.CORE.BLL
             {
                 try
                 {
-                    var key2 = grid.GetMasterRowKeyValue();
-                    if (key2 != null) return key2.ToString();
+                    var keyValue = grid.GetMasterRowKeyValue();
+                    if (keyValue != null) return keyValue.ToString();
                 }
                 catch (Exception ex)
                 {
