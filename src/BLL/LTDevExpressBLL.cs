@@ -821,14 +821,14 @@ namespace CYRINO.CORE.BLL
             if (grid != null)
             {
 
-                bool tabIsVisible = (grid.VisibleRowCount < 10 && grid.FilterExpression.Length == 0) ? false: true;
+                bool showPagerAndFilter = (grid.VisibleRowCount < 10 && grid.FilterExpression.Length == 0) ? false: true;
 
-                grid.SettingsPager.Visible = tabIsVisible;
+                grid.SettingsPager.Visible = showPagerAndFilter;
                 grid.SettingsSearchPanel.Visible = true;
                 grid.Settings.ShowHeaderFilterButton = true;
                 grid.Settings.ShowFilterBar = GridViewStatusBarMode.Auto;
-                grid.Settings.ShowFilterRow = tabIsVisible;
-                grid.Settings.ShowFilterRowMenu = tabIsVisible;
+                grid.Settings.ShowFilterRow = showPagerAndFilter;
+                grid.Settings.ShowFilterRowMenu = showPagerAndFilter;
                 grid.Settings.ShowFilterRowMenuLikeItem = true;
                 grid.Settings.ShowFooter = true;
                 grid.Settings.ShowGroupedColumns = true;
