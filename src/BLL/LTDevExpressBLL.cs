@@ -1101,7 +1101,7 @@ namespace CYRINO.CORE.BLL
 
             if (controlType.ToLower() == "numeric")
             {
-                ASPxSpinEdit spMarkup = new ASPxSpinEdit()
+                ASPxSpinEdit ctrlSpinEdit = new ASPxSpinEdit()
                 {
                     Width = Unit.Percentage(100),
                     ID = fieldName,
@@ -1111,11 +1111,11 @@ namespace CYRINO.CORE.BLL
 
                 if (!isNewRow)
                 {
-                    spMarkup.Text = fieldValue.ToString();
+                    ctrlSpinEdit.Text = fieldValue.ToString();
                 }
                 lyItem.FieldName = fieldName;
                 lyItem.CaptionSettings.Location = LayoutItemCaptionLocation.Left;
-                lyItem.Controls.Add(spMarkup);
+                lyItem.Controls.Add(ctrlSpinEdit);
             }
             else if (controlType.ToLower() == "html")
             {
