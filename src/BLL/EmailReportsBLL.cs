@@ -211,17 +211,17 @@ namespace CYRINO.CORE.BLL
                 commandColumn.SelectAllCheckboxMode = GridViewSelectAllCheckBoxMode.AllPages;
                 gMain.Columns.Add(commandColumn);
 
-                GridViewDataTextColumn dateColumn1 = new GridViewDataTextColumn();
-                dateColumn1.Visible = false;
-                dateColumn1.FieldName = "ID";
-                gMain.Columns.Add(dateColumn1);
+                GridViewDataTextColumn idColumn = new GridViewDataTextColumn();
+                idColumn.Visible = false;
+                idColumn.FieldName = "ID";
+                gMain.Columns.Add(idColumn);
 
                 foreach (DataColumn thisColumn in dt.Columns)
                 {
-                    GridViewDataTextColumn dateColumn = new GridViewDataTextColumn();
-                    dateColumn.FieldName = thisColumn.ColumnName;
+                    GridViewDataTextColumn textColumn = new GridViewDataTextColumn();
+                    textColumn.FieldName = thisColumn.ColumnName;
                     string sColumnName = thisColumn.ColumnName;
-                    dateColumn.Caption = sColumnName;
+                    textColumn.Caption = sColumnName;
                     // These fields are added as hidden columns rather than left out. They stay
                     // part of the grid's column set but are not shown.
                     if ((sColumnName == "DateFrom") ||
@@ -255,10 +255,10 @@ namespace CYRINO.CORE.BLL
                         (sColumnName == "AllowSelect")
                         )
                     {
-                        dateColumn.Visible = false;
+                        textColumn.Visible = false;
                     }
 
-                    gMain.Columns.Add(dateColumn);
+                    gMain.Columns.Add(textColumn);
 
 
                 }
