@@ -551,8 +551,7 @@ namespace CYRINO.CORE.BLL
             string emailOnly = string.Empty;
             try
             {
-                MailAddress email2 = new MailAddress(email.Trim());
-                emailOnly = email2.ToString();
+                emailOnly = new MailAddress(email.Trim()).ToString();
             }
             catch
             {
@@ -565,7 +564,7 @@ namespace CYRINO.CORE.BLL
         {
             try
             {
-                MailAddress email2 = new MailAddress(email);
+                new MailAddress(email);
                 return true;
             }
             catch
