@@ -23,8 +23,7 @@ namespace CYRINO.CORE.BLL
             {
                 // GDI+ can need the source stream for the image's lifetime, so the stream is left
                 // open; it holds only the bytes and goes with the image.
-                var img = Image.FromStream(new MemoryStream(bytesArr));
-                return img;
+                return Image.FromStream(new MemoryStream(bytesArr));
             }
             catch (Exception )
             {
