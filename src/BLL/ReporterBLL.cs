@@ -779,8 +779,7 @@ namespace CYRINO.CORE.BLL
                     if (st.Length > 0)
                     {
                         Byte[] buffer = st.GetBuffer();
-                        long llength = fs.Length;
-                        UtilityDAL.LT_SYS_AttachmentDetails_UPDATE(gAttachmentHeaderID, buffer, llength, rpv.AttachmentValues.AttachmentFileName, "application/pdf", null);
+                        UtilityDAL.LT_SYS_AttachmentDetails_UPDATE(gAttachmentHeaderID, buffer, fs.Length, rpv.AttachmentValues.AttachmentFileName, "application/pdf", null);
                     }
                 }
             }
