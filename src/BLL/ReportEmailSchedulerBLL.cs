@@ -37,7 +37,6 @@ namespace CYRINO.CORE.BLL
             {
                 // Quartz delivers the job settings through the JobDataMap. A key missing from the
                 // map leaves the matching setting null.
-                var jobKey = context.JobDetail.Key;
                 var dataMap = context.JobDetail.JobDataMap;
 
                 _reportPath = dataMap.GetString("ReportPath");

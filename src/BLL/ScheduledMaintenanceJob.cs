@@ -34,7 +34,6 @@ namespace CYRINO.CORE.BLL
         {
             try
             {
-                JobKey jobKey = context.JobDetail.Key;
                 JobDataMap dataMap = context.JobDetail.JobDataMap;
 
                 // All three settings come from the JobDataMap. A missing key yields null and
