@@ -64,8 +64,8 @@ namespace CYRINO.CORE.BLL
         /// </summary>
         public static IEnumerable<XElement> GetElementList(XDocument xDoc, string elementName)
         {
-            XNamespace name = xDoc.Root.Name.Namespace;
-            return xDoc.Descendants(XName.Get(elementName, name.NamespaceName));
+            XNamespace ns = xDoc.Root.Name.Namespace;
+            return xDoc.Descendants(XName.Get(elementName, ns.NamespaceName));
         }
 
         /// <summary>
@@ -73,8 +73,8 @@ namespace CYRINO.CORE.BLL
         /// </summary>
         public static string GetElementValue(XDocument xDoc, string elementName)
         {
-            XNamespace name = xDoc.Root.Name.Namespace;
-            var element = xDoc.Descendants(XName.Get(elementName, name.NamespaceName)).FirstOrDefault();
+            XNamespace ns = xDoc.Root.Name.Namespace;
+            var element = xDoc.Descendants(XName.Get(elementName, ns.NamespaceName)).FirstOrDefault();
             return element?.Value;
         }
 
@@ -84,8 +84,8 @@ namespace CYRINO.CORE.BLL
         /// </summary>
         public static string GetElementValue(XDocument xDoc, string elementName1, string elementName2)
         {
-            XNamespace name = xDoc.Root.Name.Namespace;
-            var element = xDoc.Descendants(XName.Get(elementName1, name.NamespaceName)).Descendants(XName.Get(elementName2, name.NamespaceName)).FirstOrDefault();
+            XNamespace ns = xDoc.Root.Name.Namespace;
+            var element = xDoc.Descendants(XName.Get(elementName1, ns.NamespaceName)).Descendants(XName.Get(elementName2, ns.NamespaceName)).FirstOrDefault();
             return element?.Value;
         }
 
@@ -129,9 +129,9 @@ namespace CYRINO.CORE.BLL
         /// </summary>
         public static void UpdateElement(XDocument xDoc, string elementName, string sValue)
         {
-            XNamespace name = xDoc.Root.Name.Namespace;
+            XNamespace ns = xDoc.Root.Name.Namespace;
 
-            var element = xDoc.Descendants(XName.Get(elementName, name.NamespaceName)).FirstOrDefault();
+            var element = xDoc.Descendants(XName.Get(elementName, ns.NamespaceName)).FirstOrDefault();
             element.Value = sValue;
         }
 
@@ -141,18 +141,18 @@ namespace CYRINO.CORE.BLL
         /// </summary>
         public static void UpdateElement(XDocument xDoc, string elementName1, string elementName2, string sValue)
         {
-            XNamespace name = xDoc.Root.Name.Namespace;
+            XNamespace ns = xDoc.Root.Name.Namespace;
 
-            var element = xDoc.Descendants(XName.Get(elementName1, name.NamespaceName)).Descendants(XName.Get(elementName2, name.NamespaceName)).FirstOrDefault();
+            var element = xDoc.Descendants(XName.Get(elementName1, ns.NamespaceName)).Descendants(XName.Get(elementName2, ns.NamespaceName)).FirstOrDefault();
             element.Value = sValue;
         }
 
         public static void UpdateElement(XDocument xDoc, string elementName1, string elementName2, string elementName3, string sValue)
         {
-            XNamespace name = xDoc.Root.Name.Namespace;
+            XNamespace ns = xDoc.Root.Name.Namespace;
 
-            var element = xDoc.Descendants(XName.Get(elementName1, name.NamespaceName)).Descendants(XName.Get(elementName2, name.NamespaceName))
-                .Descendants(XName.Get(elementName3, name.NamespaceName)).FirstOrDefault();
+            var element = xDoc.Descendants(XName.Get(elementName1, ns.NamespaceName)).Descendants(XName.Get(elementName2, ns.NamespaceName))
+                .Descendants(XName.Get(elementName3, ns.NamespaceName)).FirstOrDefault();
             element.Value = sValue;
         }
 
