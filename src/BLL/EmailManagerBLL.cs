@@ -165,7 +165,7 @@ namespace CYRINO.CORE.BLL
                 emailClient.IsBodyHtml = true;
                 // MailMessage rejects a subject containing CR or LF, so line breaks become spaces.
                 // For example, "Order\r\n42" is sent as "Order  42".
-                emailClient.Subject = emailEntity.EmailSubject.Replace('\r', ' ').Replace('\n', ' '); ;
+                emailClient.Subject = emailEntity.EmailSubject.Replace('\r', ' ').Replace('\n', ' ');
                 emailClient.Body = emailEntity.EmailBody;
                 // This is a process-wide setting, so it changes every later outbound TLS
                 // connection in the app domain, not just this send.
@@ -377,7 +377,7 @@ namespace CYRINO.CORE.BLL
                 // here, so a missing file throws before the send and is recorded as "Error".
                 emailClient.Attachments.Add(new Attachment(rpv.AttachmentValues.AttachmentFilePath));
                 emailClient.IsBodyHtml = true;
-                emailClient.Subject = rpv.EmailValues.EmailSubject.Replace('\r', ' ').Replace('\n', ' '); ;
+                emailClient.Subject = rpv.EmailValues.EmailSubject.Replace('\r', ' ').Replace('\n', ' ');
 
                 if (rpt.EmailMode.ToLower() == "live") 
                 {
