@@ -95,12 +95,12 @@ namespace CYRINO.CORE.BLL
 
         private static string ComputeHash(string consumerSecret, string tokenSecret, string signatureData)
         {
-            var unicodeEncoding = new ASCIIEncoding();
+            var asciiEncoding = new ASCIIEncoding();
 
-            var data = unicodeEncoding.GetBytes(signatureData);
+            var data = asciiEncoding.GetBytes(signatureData);
             // The key is the encoded consumer secret, then "&", then the encoded token secret. The
             // "&" stays even when there is no token secret.
-            var key = unicodeEncoding.GetBytes(UrlEncode(consumerSecret) + "&" + (string.IsNullOrEmpty(tokenSecret) ? string.Empty : UrlEncode(tokenSecret)));
+            var key = asciiEncoding.GetBytes(UrlEncode(consumerSecret) + "&" + (string.IsNullOrEmpty(tokenSecret) ? string.Empty : UrlEncode(tokenSecret)));
             var hmac = new HMACSHA256
             {
                 Key = key
