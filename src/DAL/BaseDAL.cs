@@ -52,8 +52,7 @@ namespace CYRINO.CORE.DAL
 
         public static Database CreateDatabaseWithEncryptedPassword()
         {
-            var db = BaseDAL.GetDecryptedConnectionString();
-            return new SqlDatabase(db);
+            return new SqlDatabase(BaseDAL.GetDecryptedConnectionString());
         }
 
         /// <summary>
@@ -119,7 +118,6 @@ namespace CYRINO.CORE.DAL
 
         public static String GetConnectionStringValues(String property)
         {
-            String result = string.Empty;
             var connectionString = GetDecryptedConnectionString();
             return GetConnectionStringProperties(connectionString, property);
         }
@@ -158,7 +156,6 @@ namespace CYRINO.CORE.DAL
 
         public static String GetConnectionStringValues(String connectionStringName, String property)
         {
-            String result = string.Empty;
             var connectionString = GetDecryptedConnectionString(connectionStringName);
             return GetConnectionStringProperties(connectionString, property);
         }
@@ -192,8 +189,7 @@ namespace CYRINO.CORE.DAL
             try
             {
                 // A missing key gives "" rather than null, so callers can compare against "".
-                String result = System.Configuration.ConfigurationManager.AppSettings[key] ?? "";
-                return result;
+                return System.Configuration.ConfigurationManager.AppSettings[key] ?? "";
             }
             catch (Exception ex)
             {
