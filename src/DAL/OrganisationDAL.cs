@@ -16,7 +16,7 @@ namespace CYRINO.CORE.DAL
         /// </summary>
         public static String LT_SYS_Organisation_GetMessage(string applicationName, string userName)
         {
-            String list = string.Empty;
+            String message = string.Empty;
 
             Database dbLinkserver = CreateDatabase();
             DbCommand dbCommand = dbLinkserver.GetStoredProcCommand("LT_SYS_Organisation_GetMessage");
@@ -28,14 +28,14 @@ namespace CYRINO.CORE.DAL
             {
                 // The output parameter was added as "Result" but is read as "result"; this works
                 // only if the lookup ignores case.
-                list = ExecuteDBCommandReturnParameterString(dbLinkserver, dbCommand, "result");
+                message = ExecuteDBCommandReturnParameterString(dbLinkserver, dbCommand, "result");
             }
             catch (Exception ex)
             {
                 throw ex;
             }
 
-            return list;
+            return message;
         }
     }
 }
