@@ -521,16 +521,16 @@ namespace CYRINO.CORE.DAL
             Database database = CreateDatabase(null);
             try
             {
-                DbCommand sqlStringCommand = database.GetStoredProcCommand("LT_SYS_AccountsReceivableTransaction_SUBMIT");
-                database.AddInParameter(sqlStringCommand, "TransactionID", DbType.String, transactionID);
-                database.AddInParameter(sqlStringCommand, "UserID", DbType.String, userID);
+                DbCommand storedProcCommand = database.GetStoredProcCommand("LT_SYS_AccountsReceivableTransaction_SUBMIT");
+                database.AddInParameter(storedProcCommand, "TransactionID", DbType.String, transactionID);
+                database.AddInParameter(storedProcCommand, "UserID", DbType.String, userID);
                 // Uses ExecuteNonQuery directly, unlike the other write methods in this class,
                 // which go through ExecuteDBCommand.
-                database.ExecuteNonQuery(sqlStringCommand);
+                database.ExecuteNonQuery(storedProcCommand);
             }
-            catch (Exception exc1)
+            catch (Exception exc)
             {
-                LogMessage(exc1);
+                LogMessage(exc);
                 throw;
             }
         }
