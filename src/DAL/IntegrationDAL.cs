@@ -110,9 +110,9 @@ namespace CYRINO.CORE.DAL
                 // procedure cannot come back through it in full.
                 database.AddOutParameter(storedProcCommand, "outputJSON", DbType.String, 8000);
 
-                // If the returned string is null, ToString throws. That is caught below, and data
+                // If the output value is null, reading it throws. That is caught below, and data
                 // then holds the exception message instead of JSON.
-                ent.data = ExecuteDBCommandReturnParameterString(database, storedProcCommand, "outputJSON").ToString();
+                ent.data = ExecuteDBCommandReturnParameterString(database, storedProcCommand, "outputJSON");
                 ent.Status = true;
             }
             catch (Exception exc)
