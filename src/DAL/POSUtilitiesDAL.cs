@@ -118,8 +118,7 @@ namespace CYRINO.CORE.DAL
                 dbLinkserver.AddInParameter(dbCommand, "MachineName", DbType.String,machineName);
                 dbLinkserver.AddInParameter(dbCommand, "ModuleID", DbType.String, moduleID);
                 dbLinkserver.AddInParameter(dbCommand, "FlagGroup", DbType.String, flagGroup);
-                DataTable dt = dbLinkserver.ExecuteDataSet(dbCommand).Tables[0];
-                return dt;
+                return dbLinkserver.ExecuteDataSet(dbCommand).Tables[0];
 
             }
             catch (Exception ex)
@@ -141,8 +140,7 @@ namespace CYRINO.CORE.DAL
             {
                 dbLinkserver.AddInParameter(dbCommand, "CompanyID", DbType.String, companyID);
                 dbLinkserver.AddInParameter(dbCommand, "ModuleID", DbType.String, moduleID);
-                DataTable dt = dbLinkserver.ExecuteDataSet(dbCommand).Tables[0];
-                return dt;
+                return dbLinkserver.ExecuteDataSet(dbCommand).Tables[0];
 
             }
             catch (Exception ex)
