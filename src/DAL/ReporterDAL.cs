@@ -195,12 +195,10 @@ namespace CYRINO.CORE.DAL
         /// </summary>
         public static DataTable GetDropdownList(string sSQL)
         {
-            string sqlCommand = sSQL;
-
             DataTable dt = new DataTable();
 
             Database db = CreateDatabase();
-            DbCommand dbCommand = db.GetSqlStringCommand(sqlCommand);
+            DbCommand dbCommand = db.GetSqlStringCommand(sSQL);
 
             try
             { 
