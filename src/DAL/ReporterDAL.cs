@@ -166,16 +166,16 @@ namespace CYRINO.CORE.DAL
                 {
                     while (dr.Read())
                     {
-                        EmailSetupEntity emaiEntity = new EmailSetupEntity();
+                        EmailSetupEntity emailEntity = new EmailSetupEntity();
 
-                        emaiEntity.ID = DataReaderString(dr, "ID");
-                        emaiEntity.Description = DataReaderString(dr, "Description");
-                        emaiEntity.DataScript = DataReaderString(dr, "DataScript");
-                        emaiEntity.DataExistsScript = DataReaderString(dr, "DataExistsScript");
-                        emaiEntity.DocumentTemplateID = DataReaderString(dr, "DocumentTemplateID");
-                        emaiEntity.IsDefault = DataReaderBoolean(dr, "IsDefault");
+                        emailEntity.ID = DataReaderString(dr, "ID");
+                        emailEntity.Description = DataReaderString(dr, "Description");
+                        emailEntity.DataScript = DataReaderString(dr, "DataScript");
+                        emailEntity.DataExistsScript = DataReaderString(dr, "DataExistsScript");
+                        emailEntity.DocumentTemplateID = DataReaderString(dr, "DocumentTemplateID");
+                        emailEntity.IsDefault = DataReaderBoolean(dr, "IsDefault");
 
-                        entities.Add(emaiEntity);
+                        entities.Add(emailEntity);
                     }
                 }
             }
@@ -386,20 +386,20 @@ namespace CYRINO.CORE.DAL
                 {
                     while (dr.Read())
                     {
-                        EmailReportEntity emaiEntity = new EmailReportEntity();
+                        EmailReportEntity emailEntity = new EmailReportEntity();
 
-                        emaiEntity.ID = DataReaderString(dr, "ID");
-                        emaiEntity.DateFrom = DataReaderDateTime(dr, "DateFrom");
-                        emaiEntity.DateTo = DataReaderDateTime(dr, "DateTo");
-                        emaiEntity.UserName = DataReaderString(dr, "UserID");
-                        emaiEntity.Status = DataReaderString(dr, "Status");
+                        emailEntity.ID = DataReaderString(dr, "ID");
+                        emailEntity.DateFrom = DataReaderDateTime(dr, "DateFrom");
+                        emailEntity.DateTo = DataReaderDateTime(dr, "DateTo");
+                        emailEntity.UserName = DataReaderString(dr, "UserID");
+                        emailEntity.Status = DataReaderString(dr, "Status");
                         // This result set carries no EmailSubject column, so the variant that
                         // skips the subject is used.
-                        emaiEntity.EmailValues = GetReportEmailEntityWithoutSubject(dr);
-                        emaiEntity.FieldValues = GetReportFieldValueEntity(dr);
-                        emaiEntity.AttachmentValues = GetReportAttachmentEntity(dr);
+                        emailEntity.EmailValues = GetReportEmailEntityWithoutSubject(dr);
+                        emailEntity.FieldValues = GetReportFieldValueEntity(dr);
+                        emailEntity.AttachmentValues = GetReportAttachmentEntity(dr);
 
-                        entities.Add(emaiEntity);
+                        entities.Add(emailEntity);
                     }
                 }
             }
@@ -430,27 +430,27 @@ namespace CYRINO.CORE.DAL
                 {
                     while (dr.Read())
                     {
-                        ReportScheduleEntity emaiEntity = new ReportScheduleEntity();
+                        ReportScheduleEntity scheduleEntity = new ReportScheduleEntity();
 
-                        emaiEntity.ID = DataReaderString(dr, "ID");
-                        emaiEntity.ReportID = DataReaderString(dr, "ReportID");
-                        emaiEntity.CompanyID = DataReaderString(dr, "CompanyID");
-                        emaiEntity.EmailSubject = DataReaderString(dr, "EmailSubject");
+                        scheduleEntity.ID = DataReaderString(dr, "ID");
+                        scheduleEntity.ReportID = DataReaderString(dr, "ReportID");
+                        scheduleEntity.CompanyID = DataReaderString(dr, "CompanyID");
+                        scheduleEntity.EmailSubject = DataReaderString(dr, "EmailSubject");
                         // A missing DateFrom falls back to MinValue and a missing DateTo to
                         // MaxValue, which makes the range unbounded on that side rather than
                         // empty.
-                        emaiEntity.DateFrom = DataReaderDateTime(dr, "DateFrom", DateTime.MinValue);
-                        emaiEntity.DateTo = DataReaderDateTime(dr, "DateTo", DateTime.MaxValue);
-                        emaiEntity.UserName = DataReaderString(dr, "UserName");
-                        emaiEntity.UserID = DataReaderString(dr, "UserID");
-                        emaiEntity.ApplicationName = DataReaderString(dr, "ApplicationName");
-                        emaiEntity.EmailSendMode = DataReaderString(dr, "EmailSendMode");
-                        emaiEntity.DataScript = DataReaderString(dr, "DataScript");
-                        emaiEntity.DataExistsScript = DataReaderString(dr, "DataExistsScript");
+                        scheduleEntity.DateFrom = DataReaderDateTime(dr, "DateFrom", DateTime.MinValue);
+                        scheduleEntity.DateTo = DataReaderDateTime(dr, "DateTo", DateTime.MaxValue);
+                        scheduleEntity.UserName = DataReaderString(dr, "UserName");
+                        scheduleEntity.UserID = DataReaderString(dr, "UserID");
+                        scheduleEntity.ApplicationName = DataReaderString(dr, "ApplicationName");
+                        scheduleEntity.EmailSendMode = DataReaderString(dr, "EmailSendMode");
+                        scheduleEntity.DataScript = DataReaderString(dr, "DataScript");
+                        scheduleEntity.DataExistsScript = DataReaderString(dr, "DataExistsScript");
 
-                        emaiEntity.ReportEmailSetupID = DataReaderString(dr, "ReportEmailSetupID");
-                        emaiEntity.FieldValues = GetReportFieldValueEntity(dr);
-                        entities.Add(emaiEntity);
+                        scheduleEntity.ReportEmailSetupID = DataReaderString(dr, "ReportEmailSetupID");
+                        scheduleEntity.FieldValues = GetReportFieldValueEntity(dr);
+                        entities.Add(scheduleEntity);
                     }
                 }
             }
