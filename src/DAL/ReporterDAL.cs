@@ -66,7 +66,7 @@ namespace CYRINO.CORE.DAL
                         rptEntity.TimeFrom = DataReaderBoolean(dr, "TimeFrom");
                         rptEntity.TimeTo = DataReaderBoolean(dr, "TimeTo");
                         // The second argument is presumably the fallback caption when the column
-                        // gives no value. GetReportTAGEntiry reads the same column without a
+                        // gives no value. GetReportTAGEntity reads the same column without a
                         // fallback.
                         rptEntity.DateFromTag = DataReaderString(dr, "DateFrom_Tag", "Date From");
                         rptEntity.DateToTag = DataReaderString(dr, "DateTo_Tag", "Date To");
@@ -81,7 +81,7 @@ namespace CYRINO.CORE.DAL
                         rptEntity.AllowPDFViewer = DataReaderBoolean(dr, "AllowPDFViewer");
 
                         rptEntity.FieldActiveValues = GetReportFieldActiveEntity(dr);
-                        rptEntity.FieldTagValues = GetReportTAGEntiry(dr);
+                        rptEntity.FieldTagValues = GetReportTAGEntity(dr);
                         // Placeholders inside the field scripts are filled in with this caller's
                         // company and user before the scripts are returned.
                         rptEntity.FieldScriptValues = GetReportFieldScriptEntity(dr, companyID, userName);
@@ -828,7 +828,7 @@ namespace CYRINO.CORE.DAL
             };
         }
 
-        private static FieldTagEntity GetReportTAGEntiry(IDataReader dr)
+        private static FieldTagEntity GetReportTAGEntity(IDataReader dr)
         {
             return new FieldTagEntity
             {
