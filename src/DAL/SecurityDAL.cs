@@ -557,12 +557,12 @@ namespace CYRINO.CORE.DAL
             Database db = CreateDatabase();
             try
             {
-                DbCommand DbCommand = db.GetStoredProcCommand("LT_SYS_SecurityToken_INSERT");
-                DbCommand.Parameters.Clear();
-                db.AddOutParameter(DbCommand, "ID", DbType.String, 36);
-                db.AddInParameter(DbCommand, "username", DbType.String, username);
-                db.AddInParameter(DbCommand, "Notes", DbType.String, notes);
-                retVal = ExecuteDBCommandReturnParameterString(db, DbCommand, "ID");
+                DbCommand dbCommand = db.GetStoredProcCommand("LT_SYS_SecurityToken_INSERT");
+                dbCommand.Parameters.Clear();
+                db.AddOutParameter(dbCommand, "ID", DbType.String, 36);
+                db.AddInParameter(dbCommand, "username", DbType.String, username);
+                db.AddInParameter(dbCommand, "Notes", DbType.String, notes);
+                retVal = ExecuteDBCommandReturnParameterString(db, dbCommand, "ID");
             }
             catch (Exception ex)
             {
