@@ -677,7 +677,7 @@ namespace CYRINO.CORE.DAL
             Database db = BaseDAL.CreateDatabase(connectionString);
             DbCommand sSQLCommand = db.GetSqlStringCommand(sSQL);
             sSQLCommand.CommandTimeout = commandTimeout;
-            byte[] sRetVal = null;
+            byte[] retVal = null;
 
             try
             {
@@ -685,10 +685,10 @@ namespace CYRINO.CORE.DAL
                 {
                     while (reader.Read())
                     {
-                        sRetVal = (reader[fieldName] != DBNull.Value) ? (byte[])reader[fieldName] : null;
+                        retVal = (reader[fieldName] != DBNull.Value) ? (byte[])reader[fieldName] : null;
                     }
                 }
-                return sRetVal;
+                return retVal;
             }
             catch (Exception ex)
             {
