@@ -422,7 +422,6 @@ namespace CYRINO.CORE.DAL
         /// </summary>
         public static string AttachmentHeaderInsert(FileAttachmentEntity ah)
         {
-            string sRetVal = string.Empty;
             Database db = BaseDAL.CreateDatabase();
             DbCommand dbCommand = db.GetStoredProcCommand("LT_SYS_Attachments_InsertUpdate");
             db.AddOutParameter(dbCommand, "ID", DbType.String, 36);
@@ -433,8 +432,7 @@ namespace CYRINO.CORE.DAL
             db.AddInParameter(dbCommand, "ModuleName", DbType.String, ah.ModuleName);            
             try
             {
-                sRetVal = ExecuteDBCommandReturnParameterString(db, dbCommand, "ID");
-                return sRetVal;
+                return ExecuteDBCommandReturnParameterString(db, dbCommand, "ID");
             }
             catch (Exception ex)
             {
