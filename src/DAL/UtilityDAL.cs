@@ -12,8 +12,6 @@ namespace CYRINO.CORE.DAL
 
     public class UtilityDAL : BaseDAL
     {
-        #region Good
-
         /// <summary>
         /// Doubles every single quote so the value can sit inside a '...' T-SQL literal without
         /// ending it, e.g. O'Neil becomes O''Neil. A null input stays null, and concatenating null
@@ -654,8 +652,6 @@ namespace CYRINO.CORE.DAL
             }
         }
 
-        #region New
-
         /// <summary>
         /// Returns the field from the last row read, or null when there are no rows or the value is
         /// DBNull. A timeout of 0 means the configured timeout.
@@ -853,9 +849,5 @@ namespace CYRINO.CORE.DAL
                 throw ex;
             }
         }
-
-        #endregion New
-
-        #endregion Good
     }    
 }
