@@ -453,79 +453,81 @@ namespace CYRINO.CORE.BLL
                 script = script.Replace("{@DateTo}", rpv.DateTo.ToString("yyyy-MM-dd HH:mm:ss"));
                 script = script.Replace("{@DateToTag}", rpt.FieldTagValues.DateToTAG);
             }
+            // A field value is typed by the user and placed inside a quoted literal of the script, so
+            // its single quotes are doubled. A null value leaves the placeholder empty.
             if (rpt.FieldActiveValues.FLD01Active)
             {
-                script = script.Replace("{@FLD01}", FormatScriptValue(rpv.FieldValues.FLD01));
+                script = script.Replace("{@FLD01}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD01));
                 script = script.Replace("{@FLD01Tag}", rpt.FieldTagValues.FLD01TAG);
             }
             if (rpt.FieldActiveValues.FLD02Active)
             {
-                script = script.Replace("{@FLD02}", FormatScriptValue(rpv.FieldValues.FLD02));
+                script = script.Replace("{@FLD02}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD02));
                 script = script.Replace("{@FLD02Tag}", rpt.FieldTagValues.FLD02TAG);
             }
             if (rpt.FieldActiveValues.FLD03Active)
             {
-                script = script.Replace("{@FLD03}", FormatScriptValue(rpv.FieldValues.FLD03));
+                script = script.Replace("{@FLD03}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD03));
                 script = script.Replace("{@FLD03Tag}", rpt.FieldTagValues.FLD03TAG);
             }
             if (rpt.FieldActiveValues.FLD04Active)
             {
-                script = script.Replace("{@FLD04}", FormatScriptValue(rpv.FieldValues.FLD04));
+                script = script.Replace("{@FLD04}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD04));
                 script = script.Replace("{@FLD04Tag}", rpt.FieldTagValues.FLD04TAG);
             }
             if (rpt.FieldActiveValues.FLD05Active)
             {
-                script = script.Replace("{@FLD05}", FormatScriptValue(rpv.FieldValues.FLD05));
+                script = script.Replace("{@FLD05}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD05));
                 script = script.Replace("{@FLD05Tag}", rpt.FieldTagValues.FLD05TAG);
             }
             if (rpt.FieldActiveValues.FLD06Active)
             {
-                script = script.Replace("{@FLD06}", FormatScriptValue(rpv.FieldValues.FLD06));
+                script = script.Replace("{@FLD06}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD06));
                 script = script.Replace("{@FLD06Tag}", rpt.FieldTagValues.FLD06TAG);
             }
             if (rpt.FieldActiveValues.FLD07Active)
             {
-                script = script.Replace("{@FLD07}", FormatScriptValue(rpv.FieldValues.FLD07));
+                script = script.Replace("{@FLD07}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD07));
                 script = script.Replace("{@FLD07Tag}", rpt.FieldTagValues.FLD07TAG);
             }
             if (rpt.FieldActiveValues.FLD08Active)
             {
-                script = script.Replace("{@FLD08}", FormatScriptValue(rpv.FieldValues.FLD08));
+                script = script.Replace("{@FLD08}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD08));
                 script = script.Replace("{@FLD08Tag}", rpt.FieldTagValues.FLD08TAG);
             }
             if (rpt.FieldActiveValues.FLD09Active)
             {
-                script = script.Replace("{@FLD09}", FormatScriptValue(rpv.FieldValues.FLD09));
+                script = script.Replace("{@FLD09}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD09));
                 script = script.Replace("{@FLD09Tag}", rpt.FieldTagValues.FLD09TAG);
             }
             if (rpt.FieldActiveValues.FLD10Active)
             {
-                script = script.Replace("{@FLD10}", FormatScriptValue(rpv.FieldValues.FLD10));
+                script = script.Replace("{@FLD10}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD10));
                 script = script.Replace("{@FLD10Tag}", rpt.FieldTagValues.FLD10TAG);
             }
             if (rpt.FieldActiveValues.FLD11Active)
             {
-                script = script.Replace("{@FLD11}", FormatScriptValue(rpv.FieldValues.FLD11));
+                script = script.Replace("{@FLD11}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD11));
                 script = script.Replace("{@FLD11Tag}", rpt.FieldTagValues.FLD11TAG);
             }
             if (rpt.FieldActiveValues.FLD12Active)
             {
-                script = script.Replace("{@FLD12}", FormatScriptValue(rpv.FieldValues.FLD12));
+                script = script.Replace("{@FLD12}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD12));
                 script = script.Replace("{@FLD12Tag}", rpt.FieldTagValues.FLD12TAG);
             }
             if (rpt.FieldActiveValues.FLD13Active)
             {
-                script = script.Replace("{@FLD13}", FormatScriptValue(rpv.FieldValues.FLD13));
+                script = script.Replace("{@FLD13}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD13));
                 script = script.Replace("{@FLD13Tag}", rpt.FieldTagValues.FLD13TAG);
             }
             if (rpt.FieldActiveValues.FLD14Active)
             {
-                script = script.Replace("{@FLD14}", FormatScriptValue(rpv.FieldValues.FLD14));
+                script = script.Replace("{@FLD14}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD14));
                 script = script.Replace("{@FLD14Tag}", rpt.FieldTagValues.FLD14TAG);
             }
             if (rpt.FieldActiveValues.FLD15Active)
             {
-                script = script.Replace("{@FLD15}", FormatScriptValue(rpv.FieldValues.FLD15));
+                script = script.Replace("{@FLD15}", UtilityDAL.EscapeSqlLiteral(rpv.FieldValues.FLD15));
                 script = script.Replace("{@FLD15Tag}", rpt.FieldTagValues.FLD15TAG);
             }
             if (emailSetupValue != null)
@@ -736,12 +738,6 @@ namespace CYRINO.CORE.BLL
                 BaseDAL.LogMessage(ex);
             }
             return report;
-        }
-        // A field value is typed by the user and placed inside a quoted literal of the script, so
-        // its single quotes are doubled. For example, O'Neil becomes O''Neil.
-        static String FormatScriptValue(String sValue)
-        {
-            return (sValue ?? String.Empty).Replace("'", "''");
         }
         static String FormatParameter(String sParam)
         {

@@ -17,7 +17,7 @@ namespace CYRINO.CORE.DAL
         /// ending it, e.g. O'Neil becomes O''Neil. A null input stays null, and concatenating null
         /// into a string adds nothing, so the literal becomes ''.
         /// </summary>
-        private static string EscapeSqlLiteral(string value)
+        internal static string EscapeSqlLiteral(string value)
         {
             return value == null ? null : value.Replace("'", "''");
         }
