@@ -683,13 +683,14 @@ namespace CYRINO.CORE.BLL
 		{
 			string sResult = string.Empty;
 			string sCompany = GetUserCompany();
-			string sKeyCache = sCompany + "-" + GetUserID() + "-" + skey;
+			string sUserID = GetUserID();
+			string sKeyCache = sCompany + "-" + sUserID + "-" + skey;
 
 			Object objCachedValue = HttpContext.Current.Cache[sKeyCache];
 
 			if (objCachedValue == null)
 			{
-				sResult = GetDBConfigurationValue(sCompany, skey, GetApplicationName(), GetUserID());
+				sResult = GetDBConfigurationValue(sCompany, skey, GetApplicationName(), sUserID);
 				SaveToCache(sKeyCache, sResult);
 			}
 			else
