@@ -264,7 +264,7 @@ BEGIN
     SELECT v.ApplicationName, $2, v.Email, 'User account locked out',
            'The account <b>' || v.UserName || '</b> has been locked out. Please contact your systems administrator.<br/><br/>'
            || (SELECT EmailBody FROM LT_SYS_ALERT_EmailIdentifier($2)), v.ID::text, 'UserAccountLockedOut'
-    FROM LT_SYS_User_vw v WHERE v.ID::text = lower($1) AND coalesce(v.Email, '') <> '';
+    FROM LT_SYS_User_SelectByID($1) v WHERE coalesce(v.Email, '') <> '';
 END $$;
 
 CREATE OR REPLACE FUNCTION LT_SYS_Company_SELECT(UserName text, ApplicationName text)

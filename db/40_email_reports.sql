@@ -139,17 +139,15 @@ RETURNS void LANGUAGE sql AS $$
     DELETE FROM LT_SYS_MSG_Notifications WHERE LT_SYS_MSG_Notifications.ID = $1;
 $$;
 
--- Queues the welcome mail to a new user's own address. Users and companies belong to
--- db/20_security.sql and db/10_core.sql; plpgsql resolves them at run time.
+-- Queues the welcome mail to a new user's own address; the user is found by LT_SYS_User_SelectByID
+-- (db/20_security.sql).
 CREATE OR REPLACE FUNCTION LT_SYS_SendNewUserRegistrationEmail(UserID text, CompanyID text DEFAULT NULL)
-RETURNS void LANGUAGE plpgsql AS $$
-BEGIN
+RETURNS void LANGUAGE sql AS $$
     INSERT INTO LT_SYS_MSG_Notifications (CompanyID, ToAddress, EmailSubject, Body, Reference, EmailType)
     SELECT $2, u.Email, 'New user registration',
            'Dear ' || COALESCE(NULLIF(u.Name, ''), u.UserName) || ',<br/><br/>A user account has been created for you. Your user name is <b>'
            || u.UserName || '</b>.', u.ID::text, 'NewUserRegistration'
-    FROM LT_SYS_User_vw u WHERE u.ID::text = $1 AND COALESCE(u.Email, '') <> '';
-END;
+    FROM LT_SYS_User_SelectByID($1) u WHERE COALESCE(u.Email, '') <> '';
 $$;
 
 -- Reports ------------------------------------------------------------------------------------
