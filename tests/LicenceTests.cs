@@ -43,18 +43,15 @@ namespace CYRINO.CORE.Tests
             TestDb.Execute("DELETE FROM LT_SYS_Notes WHERE ModuleName = 'GENERATELICENCE' AND Notes LIKE @p0", "%" + key);
         }
 
-        // A user of the LinkWeb application whose role opens one menu of each given group.
+        // A user of the LinkWeb application whose role opens one menu of each given group. Each menu is
+        // added with its group before Grant, whose own AddMenu then leaves it as it is.
         private Guid UserWithMenus(params string[] groups)
         {
-            TestDb.Execute("INSERT INTO aspnet_Applications (ApplicationName) VALUES ('LinkWeb') ON CONFLICT DO NOTHING");
-            object app = TestDb.Scalar("SELECT ApplicationId FROM aspnet_Applications WHERE ApplicationName = 'LinkWeb'");
-            Guid user = (Guid)TestDb.Scalar("INSERT INTO aspnet_Users (ApplicationId, UserName) VALUES (@p0, @p1) RETURNING UserId", app, "u" + key);
-            object role = TestDb.Scalar("INSERT INTO aspnet_Roles (ApplicationId, RoleName) VALUES (@p0, @p1) RETURNING RoleId", app, "r" + key);
-            TestDb.Execute("INSERT INTO aspnet_UsersInRoles VALUES (@p0, @p1)", user, role);
+            Guid user = SecurityTests.AddUser("u" + key, null);
             foreach (string group in groups)
             {
-                TestDb.Execute("INSERT INTO LT_SYS_Menu (ApplicationName, MenuCode, MenuGroup) VALUES ('LinkWeb', @p0, @p1)", "m" + group, group);
-                TestDb.Execute("INSERT INTO LT_SYS_RoleMenuAccess (APPLICATION_NAME, ROLE_NAME, MENU_CODE, Active) VALUES ('LinkWeb', @p0, @p1, 1)", "r" + key, "m" + group);
+                SecurityTests.AddMenu("m" + group, group);
+                SecurityTests.Grant(user, "r" + key, "m" + group, 1, 0, 0, 0);
             }
             return user;
         }
