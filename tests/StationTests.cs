@@ -42,12 +42,11 @@ namespace CYRINO.CORE.Tests
         [Fact]
         public void GlobalConfigurationListsTheCompanyRulesOfTheModule()
         {
-            object master = TestDb.Scalar("INSERT INTO LT_SYS_ConfigurationMaster (ApplicationName, CompanyID) VALUES ('LinkPOS', @p0) RETURNING ID", module);
-            TestDb.Execute("WITH d AS (INSERT INTO LT_SYS_ConfigurationDetail (ConfigurationMasterID, ModuleID) VALUES (@p0, @p1), (@p0, 'Other') RETURNING ID, ModuleID) "
-                + "INSERT INTO LT_SYS_ConfigurationRule (ConfigurationDetailID, RuleCode, Value) SELECT ID, ModuleID || '.Rule', 'Y' FROM d", master, module);
+            Core.AddRule("LinkPOS", module, module + ".Rule", "Y", module);
+            Core.AddRule("LinkPOS", module, "Other.Rule", "Y", "Other");
             Assert.Equal(module + ".Rule=Y", Flags(POSUtilitiesDAL.GetGlobalConfiguration(module, module)));
             Assert.Equal(0, POSUtilitiesDAL.GetGlobalConfiguration("1001", module).Rows.Count);
-            TestDb.Execute("DELETE FROM LT_SYS_ConfigurationMaster WHERE ID = @p0", master);
+            TestDb.Execute("DELETE FROM LT_SYS_ConfigurationMaster WHERE CompanyID = @p0", module);
         }
     }
 }
